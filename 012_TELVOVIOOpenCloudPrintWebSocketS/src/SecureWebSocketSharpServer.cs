@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Concurrent;
+using System.Configuration;
+using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using TELVOVIO.OpenCloudPrint.Interfaces;
+using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
+using WebSocketSharp;
+using WebSocketSharp.Server;
+
+namespace TELVOVIO.OpenCloudPrint.WebSocketSharp
+{
+    public class SecureWebSocketSharpServer : ISecureWebSocketSharpServer
+    {
+        /// <summary>
+        /// log4NetFactory
+        /// </summary>
+        static ILogFactory log4NetFactory = new Log4NetFactory("Config\\log4net.config", AppDescriptor.AppName);
+
+        /// <summary>
+        /// logger
+        /// </summary>
+        static ILog logger = log4NetFactory.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        /// <summary>
+        /// WebSocketServer
+        /// </summary>
+        private WebSocketServer WebSocketServer;
+
+        /// <summary>
+        /// IsListening
+        /// </summary>
+        public bool? IsListening => WebSocketServer?.IsListening;
+
+        /// <summary>
+        /// WebSocketSessionDict
+        /// </summary>
+        public static ConcurrentDictionary<string, IWebSocketSession> WebSocketSessionDict; 
+
+        /// <summary>
+        /// HostAddress
+        /// </summary>
+        string HostAddress = string.Empty;
+
+        /// <summary>
+        /// Constructors WebSocketServer Address From ConfigurationManager['WebsockSharpSecureWebsocketServerHostAddress']
+        /// </summary>
+        public SecureWebSocketSharpServer()
+        {
+            WebSocketSessionDict = new ConcurrentDictionary<string, IWebSocketSession>();
+            HostAddress = ConfigurationManager.AppSettings["WebsockSharpSecureWebsocketServerHostAddress"] == null ? "wss://0.0.0.0:9114" : ConfigurationManager.AppSettings["WebsockSharpSecureWebsocketServerHostAddress"];
+            InitializeAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Constructors  WebSocketServer Specified Address
+        /// </summary>
+        /// <param name="hostAddress"></param>
+        public SecureWebSocketSharpServer(string hostAddress)
+        {
+            WebSocketSessionDict = new ConcurrentDictionary<string, IWebSocketSession>();
+            HostAddress = string.IsNullOrEmpty(hostAddress) ? "wss://0.0.0.0:9114" : hostAddress;
+            InitializeAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// InitializeAsync
+        /// </summary>
+        /// <returns></returns>
+        private Task InitializeAsync()
+        {
+            return Task.Factory.StartNew(() =>
+            {
+                while (WebSocketServer != null)
+                {
+                    WebSocketServer.Stop();
+                    WebSocketServer = null;
+                }
+                WebSocketServer = new WebSocketServer(HostAddress) { KeepClean = false };
+                WebSocketServer.Log.Level = LogLevel.Info;
+                WebSocketServer.AddWebSocketService<SecureWebSocketSharpService>("/Print");
+                WebSocketServer.AddWebSocketService<SecureWebSocketSharpService>("/print");
+                WebSocketServer.SslConfiguration.ServerCertificate = new X509Certificate2("Config\\localhost.pfx", "password");
+            });
+        }
+
+        /// <summary>
+        /// StartAsync
+        /// </summary>
+        /// <returns></returns>
+        public Task StartAsync()
+        {
+            return Task.Factory.StartNew(() =>
+            {
+                try
+                {
+                    WebSocketServer?.Start();
+                    logger.Warn(string.Format("{0} Listening: {1} {2} {3}", "SecureWebSocketSharpServer", HostAddress, System.DateTime.Now, WebSocketServer.IsListening));
+                }
+                catch (Exception e)
+                {
+                    logger.Error(e);
+                }
+            });
+        }
+
+        public void Stop()
+        {
+            WebSocketServer?.Stop();
+        }
+
+        /// <summary>
+        /// StartAsync
+        /// </summary>
+        /// <param name="action"></param>
+        /// <returns></returns>
+        public Task StartAsync(Action action)
+        {
+            return Task.Factory.StartNew(() =>
+            {
+                WebSocketServer?.Start();
+                action.Invoke();
+            });
+        }
+
+        /// <summary>
+        /// StopAsync
+        /// </summary>
+        /// <param name="action"></param>
+        /// <returns></returns>
+        public Task StopAsync(Action action)
+        {
+            return Task.Factory.StartNew(() =>
+            {
+                while (WebSocketServer != null)
+                {
+                    WebSocketServer?.Stop();
+                    WebSocketServer = null;
+                }
+                action.Invoke();
+            });
+        }
+
+        /// <summary>
+        /// Send text data
+        /// </summary>
+        /// <param name="sessionId">sessionId</param>
+        /// <param name="reponse">reponse</param>
+        /// <param name="action">action</param>
+        /// <returns></returns>
+        public async Task Send(string sessionId, string reponse, Action action)
+        {
+            await Task.Factory.StartNew(() =>
+            {
+                if (WebSocketSessionDict.Keys.Contains(sessionId))
+                {
+                    WebSocketSessionDict[sessionId].Context.WebSocket.Send(reponse);
+                    logger.Info(string.Format("Send Reponse to {0} : {1} {2}", sessionId, reponse, DateTime.Now));
+                }
+                action?.Invoke();
+            });
+        }
+    }
+}

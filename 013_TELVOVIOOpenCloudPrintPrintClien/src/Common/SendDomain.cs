@@ -1,0 +1,69 @@
+using System;
+using Newtonsoft.Json;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+
+namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
+{
+    /// <summary>
+    /// Reply record. The lowercase properties are the JSON view over the private fields, and the
+    /// private fields are what [Serializable] binary serialization stores.
+    /// </summary>
+    [Serializable]
+    public class SendDomain
+    {
+        [JsonProperty("key", Order = 1)]
+        public string key { get { return Key; } set { Key = value; } }
+        [JsonProperty("code", Order = 2)]
+        public string code { get { return Code; } set { Code = value; } }
+        [JsonProperty("success", Order = 3)]
+        public string success { get { return Success; } set { Success = value; } }
+        [JsonProperty("message", Order = 4)]
+        public string message { get { return Message; } set { Message = value; } }
+        [JsonProperty("status", Order = 5)]
+        public string status { get { return Status; } set { Status = value; } }
+        [JsonProperty("content", Order = 6)]
+        public string content { get { return Content; } set { Content = value; } }
+        [JsonProperty("detailinfo", Order = 7)]
+        public JObject detailinfo { get { return DetailInfo; } set { DetailInfo = value; } }
+        /// <summary>
+        /// Serialized as "maskinfo" even though the property is named haskCode. The JSON name is
+        /// what receivers see.
+        /// </summary>
+        [JsonProperty("maskinfo", Order = 8)]
+        public string haskCode { get { return MaskInfo; } set { MaskInfo = value; } }
+
+        private string Code;
+        private string Success;
+        private string Message;
+        private string Key;
+        private string Status;
+        private string Content;
+        private JObject DetailInfo;
+        private string MaskInfo;
+        public SendDomain()
+        {
+
+        }
+        /// <summary>
+        /// Detail defaults to null and maskinfo to an empty string, so a reply without them still
+        /// serializes "maskinfo" as "".
+        /// </summary>
+        public SendDomain(string code, string success, string message, string key, string status, string content, JObject detail = null, string maskinfo="")
+        {
+            Code = code;
+            Success = success;
+            Message = message;
+            Key = key;
+            Status = status;
+            Content = content;
+            DetailInfo = detail;
+            MaskInfo = maskinfo;
+        }
+
+
+        public SendDomain(string message)
+        {
+        }
+    }
+}
