@@ -1,6 +1,6 @@
 using System;
 
-namespace TELVOVIO.OpenCloudPrint.Common
+namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.exception
 {
     [Serializable]
     class PrintException : ApplicationException
