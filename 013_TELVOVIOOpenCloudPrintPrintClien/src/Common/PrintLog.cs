@@ -1,11 +1,11 @@
 using TELVOVIO.OpenCloudPrint.Common;
-using TELVOVIO.OpenCloudPrint.Common.Constants;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.IO;
 using System.Reflection;
 
 
@@ -119,10 +119,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
         public string extend { get; set; }
 
         /// <summary>
-        /// The logger is static and shared by all instances. The log4net config path is relative,
-        /// so it resolves against the current working directory.
+        /// The logger is static and shared by all instances.
         /// </summary>
-        private static ILogFactory log4NetFactory = new Log4NetFactory("Config\\log4net.config", AppDescriptor.AppName);
+        private static ILogFactory log4NetFactory = new Log4NetFactory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\log4net.config"), AppDescriptor.AppName);
         private static ILog logger = log4NetFactory.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         public void Send(string printLog)

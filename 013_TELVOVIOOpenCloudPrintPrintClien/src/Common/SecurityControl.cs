@@ -1,5 +1,4 @@
 using TELVOVIO.OpenCloudPrint.Common;
-using TELVOVIO.OpenCloudPrint.Common.Constants;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;

@@ -46,19 +46,19 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
 
         }
         /// <summary>
-        /// Detail defaults to null and maskinfo to an empty string, so a reply without them still
-        /// serializes "maskinfo" as "".
+        /// info is the message. Detail defaults to null and extendCode, serialized as "maskinfo",
+        /// to an empty string, so a reply without them still serializes "maskinfo" as "".
         /// </summary>
-        public SendDomain(string code, string success, string message, string key, string status, string content, JObject detail = null, string maskinfo="")
+        public SendDomain(string code, string success, string info, string key, string status, string content, JObject detail = null, string extendCode="")
         {
             Code = code;
             Success = success;
-            Message = message;
+            Message = info;
             Key = key;
             Status = status;
             Content = content;
             DetailInfo = detail;
-            MaskInfo = maskinfo;
+            MaskInfo = extendCode;
         }
 
 

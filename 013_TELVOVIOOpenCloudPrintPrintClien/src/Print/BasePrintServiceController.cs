@@ -12,11 +12,9 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows.Forms;
 using TELVOVIO.OpenCloudPrint.Common;
-using TELVOVIO.OpenCloudPrint.Common.Utilities;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using System.Reflection;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using SuperSocket.SocketBase;
 using TELVOVIO.OpenCloudPrint.DataAccess.Entities;
 using MediatR;
 using TELVOVIO.OpenCloudPrint.IOC.MediatorContainer;
@@ -35,13 +33,9 @@ using TELVOVIO.OpenCloudPrint.Interfaces;
 using System.Resources;
 using System.Net;
 using System.Xml.Linq;
-using TELVOVIO.OpenCloudPrint.PrintClient.DAL;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
-using TELVOVIO.OpenCloudPrint.PrintClient.Constants;
 using System.Management;
-using TELVOVIO.OpenCloudPrint.PrintClient.Print.GridView;
 using TELVOVIO.OpenCloudPrint.PrintClient.UI;
-using TELVOVIO.OpenCloudPrint.PrintClient.CloudPrintUtile;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 {

@@ -19,8 +19,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         private static List<PrinterOption> listPrinterOption = new List<PrinterOption>();
 
         /// <summary>
-        /// Reads the name a fresh PrintDocument picked up, which is the system default at the time
-        /// it was created.
+        /// The system's current default printer. Mono keeps the default it read first until the
+        /// installed printers are listed again, so they are listed before the name is read.
         /// </summary>
         public static string DefaultPrinter
         {
@@ -28,7 +28,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             {
                 try
                 {
-                    return fPrintDocument.PrinterSettings.PrinterName;
+                    var installed = PrinterSettings.InstalledPrinters;
+                    return new PrinterSettings().PrinterName;
                 }
                 catch (Exception ex)
                 {

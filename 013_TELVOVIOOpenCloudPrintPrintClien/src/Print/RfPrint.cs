@@ -16,7 +16,7 @@ using System.Reflection;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 {
-    class RfPrint
+    partial class RfPrint
     {
         /// <summary>
         /// The log4net config path is built from the application base directory, so it resolves the

@@ -1,7 +1,6 @@
 using TELVOVIO.OpenCloudPrint.Interfaces.Print;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using TELVOVIO.OpenCloudPrint.Model;
-using PdfiumPrinter;
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
@@ -15,8 +14,6 @@ using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using System.IO;
 using System.Reflection;
-using TELVOVIO.OpenCloudPrint.Common.Win32;
-using TELVOVIO.OpenCloudPrint.Model.BillPrint.StarPosPrint;
 using TELVOVIO.OpenCloudPrint.Common;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.PrintWrapper

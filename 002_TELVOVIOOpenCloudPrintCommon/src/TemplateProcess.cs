@@ -1,17 +1,7 @@
-using TELVOVIO.OpenCloudPrint.Common;
-using TELVOVIO.OpenCloudPrint.Common.Const.BuildInTemplateConst;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
-using TELVOVIO.OpenCloudPrint.Common.Utiles.Xml;
-using TELVOVIO.OpenCloudPrint.Common.Utiles.Xml.Compress;
 using TELVOVIO.OpenCloudPrint.Interfaces;
-using TELVOVIO.OpenCloudPrint.JsEngine;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
-using TELVOVIO.OpenCloudPrint.Mediator;
 using TELVOVIO.OpenCloudPrint.Model;
-using TELVOVIO.OpenCloudPrint.PrintClient.Print;
-using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
-using TELVOVIO.OpenCloudPrint.PrintClient.Print.Executor;
-using TELVOVIO.OpenCloudPrint.PrintClient.Process;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -21,14 +11,15 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 
-namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
+namespace TELVOVIO.OpenCloudPrint.Common
 {
     /// <summary>
     /// Loads template content through three tiers: the in-memory cache, the on-disk cache list and
     /// the template server, in that order. With cache strategy "RealTime" both caches are skipped
-    /// and the server is always asked.
+    /// and the server is always asked. Both caches hold the template as the server encodes it
+    /// (base64); the public methods return the decoded JSON text.
     /// </summary>
-    public class TemplateProcessOld
+    public class TemplateProcess
     {
         static ILogFactory log4NetFactory = new Log4NetFactory(Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, @"Config\log4net.config"));
 
@@ -41,6 +32,19 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
         public static List<TemplateCacheEntity> templateCacheList = new List<TemplateCacheEntity>();
 
         private static  ReaderWriterLockSlim readerWriterLockSlim = new ReaderWriterLockSlim();
+
+        [ThreadStatic]
+        private static int getTemplateContentMode;
+
+        /// <summary>
+        /// Where this thread's last template came from: 1 the memory cache, 2 the local cache
+        /// list, 3 the template server (0 before any).
+        /// </summary>
+        public static int GetTemplateContentMode
+        {
+            get { return getTemplateContentMode; }
+            private set { getTemplateContentMode = value; }
+        }
         
 
         /// <summary>
@@ -64,15 +68,17 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                 if (cacheStrategy != "RealTime")
                 {
                     //首先从内存Cache里面读取
-                    templateContent = TemplateProcessOld.GetTemplateContentFromMemory(url);
+                    templateContent = TemplateProcess.GetTemplateContentFromMemory("template_" + url);
+                    GetTemplateContentMode = 1;
 
                     //如果获取不到，则从本地硬盘CacheList列表里面获取
                     if (string.IsNullOrEmpty(templateContent))
                     {
-                        TemplateCacheEntity tc = TemplateProcessOld.GetTemplateContentFromTemplateCacheList(url);
+                        TemplateCacheEntity tc = TemplateProcess.GetTemplateContentFromTemplateCacheList(url);
                         if (tc != null)
                         {
                             templateContent = tc.tempData;
+                            GetTemplateContentMode = 2;
                         }
                     }
                 }
@@ -96,7 +102,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                 {
 
 
-                     templateCacheEntity = TemplateProcessOld.RequestTemplateContentByUrl(changedUrl);
+                     templateCacheEntity = TemplateProcess.RequestTemplateContentByUrl(changedUrl);
 
                 }
                 catch (WebException)
@@ -104,7 +110,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                     //如果做了切换，则使用老的接口
                     retry++;
 
-                    templateCacheEntity = TemplateProcessOld.RequestTemplateContentByUrl(url);
+                    templateCacheEntity = TemplateProcess.RequestTemplateContentByUrl(url);
                 }
 
 
@@ -114,12 +120,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                     if (!string.IsNullOrEmpty(templateCacheEntity.tempData))
                     {
                         templateContent = templateCacheEntity.tempData;
+                        templateCacheEntity.url = url;
+                        GetTemplateContentMode = 3;
 
                         //写入缓存
-                        TemplateProcessOld.SetTemplateContentMemoryCache("template_" + url, templateContent);
+                        TemplateProcess.SetTemplateContentMemoryCache("template_" + url, templateContent);
 
                         //写入本地缓存
-                        TemplateProcessOld.UpdateTemplateLocalCacheList(templateCacheEntity);
+                        TemplateProcess.UpdateTemplateLocalCacheList(templateCacheEntity);
                     }
                 }
 
@@ -130,7 +138,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                 throw e;
             }
 
-            return templateContent;
+            return Base64Utile.base64enorde(templateContent, false);
         }
 
         /// <summary>
@@ -165,6 +173,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
 
                 //首先从内存Cache里面读取
                 templateContent = GetTemplateContentFromMemory("template_"+TemplateContentURL);
+                GetTemplateContentMode = 1;
 
                 if (!string.IsNullOrEmpty(templateContent) && isCustom == "1")
                 {
@@ -181,11 +190,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                 //如果获取不到，则从本地硬盘CacheList列表里面获取
                 if (string.IsNullOrEmpty(templateContent))
                 {
-                    TemplateCacheEntity tc = TemplateProcessOld.GetTemplateContentFromTemplateCacheList(TemplateContentURL);
+                    TemplateCacheEntity tc = TemplateProcess.GetTemplateContentFromTemplateCacheList(TemplateContentURL);
                     if (tc != null)
                     {
                         templateContent = tc.tempData;
                         customTemplateContent = tc.customTempData;
+                        GetTemplateContentMode = 2;
                         if (!string.IsNullOrEmpty(customTemplateContent))
                         {
                             CachUtile.Add(templateCode + "_isCustom", "1");
@@ -206,6 +216,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                 // Reached on a cache miss or with the RealTime strategy. Throws if the server code
                 // is not 200.
                 TemplateCacheEntity templateCacheEntity = RequestTemplateContentByCode(TemplateContentURL);
+                GetTemplateContentMode = 3;
 
                 //获取templateCacheEntity
                 if (templateCacheEntity != null)
@@ -229,15 +240,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                 }
             }
 
+            templateContent = Base64Utile.base64enorde(templateContent, false);
+            customTemplateContent = Base64Utile.base64enorde(customTemplateContent, false);
         }
 
         
         /// <summary>
-        /// A disk hit is stored under the bare newUrl, while a server result is stored under
-        /// "template_" + newUrl. The memory lookup uses the bare key, so only disk hits are found
-        /// in memory later.
+        /// Disk hits and server results are both kept in memory under "template_" + newUrl.
         /// </summary>
-        public static string GetTemplateContentByUrl(string newUrl,string oldUrl)
+        public static string GetStandardTemplateContentByUrl(string newUrl,string oldUrl)
         {
             string templateContent = string.Empty;
 
@@ -246,16 +257,18 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
             if (cacheStrategy != "RealTime")
             {
                 //首先从内存Cache里面读取
-                templateContent = TemplateProcessOld.GetTemplateContentFromMemory(newUrl);
+                templateContent = TemplateProcess.GetTemplateContentFromMemory("template_" + newUrl);
+                GetTemplateContentMode = 1;
 
                 //如果获取不到，则从本地硬盘CacheList列表里面获取
                 if (string.IsNullOrEmpty(templateContent))
                 {
-                    TemplateCacheEntity tc = TemplateProcessOld.GetTemplateContentFromTemplateCacheList(newUrl);
+                    TemplateCacheEntity tc = TemplateProcess.GetTemplateContentFromTemplateCacheList(newUrl);
                     if (tc != null)
                     {
                         templateContent = tc.tempData;
-                        SetTemplateContentMemoryCache(newUrl, templateContent);
+                        GetTemplateContentMode = 2;
+                        SetTemplateContentMemoryCache("template_" + newUrl, templateContent);
                     }
                 }
             }
@@ -264,6 +277,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
             {
                 //NEW URL
                 TemplateCacheEntity templateCacheEntity = RequestTemplateContentByUrl(newUrl, oldUrl);
+                GetTemplateContentMode = 3;
 
                 //获取templateCacheEntity
                 if (templateCacheEntity != null)
@@ -273,15 +287,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                         templateContent = templateCacheEntity.tempData;
 
                         //写入缓存
-                        TemplateProcessOld.SetTemplateContentMemoryCache("template_" + newUrl, templateContent);
+                        TemplateProcess.SetTemplateContentMemoryCache("template_" + newUrl, templateContent);
 
                         //写入本地缓存
-                        TemplateProcessOld.UpdateTemplateLocalCacheList(templateCacheEntity);
+                        TemplateProcess.UpdateTemplateLocalCacheList(templateCacheEntity);
                     }
                 }
             }
 
-            return templateContent;
+            return Base64Utile.base64enorde(templateContent, false);
 
         }
 
@@ -299,6 +313,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
             if (tre.code == 200)
             {
                 TemplateCacheEntity tc = new TemplateCacheEntity();
+                tc.url = url;
                 // "hh" is the 12-hour clock, so morning and afternoon times produce the same
                 // string.
                 tc.cacheTime = DateTime.Now.ToString("yyyyMMddhhmmss");
@@ -340,6 +355,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                     try
                     {
                           tc = new TemplateCacheEntity();
+                          tc.url = newUrl;
                           tc.cacheTime = DateTime.Now.ToString("yyyyMMddhhmmss");
                           tc.lastUseTime = DateTime.Now.ToString("yyyyMMddhhmmss");
 
@@ -369,13 +385,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                 }
 
                 // This exception, and every other failure in this method, is wrapped by the catch
-                // below into PrintException "JDE0000700".
-                throw new PrintException("TemplateInterfaceResponse is null");
+                // below into the exception "JDE0000700".
+                throw new Exception("TemplateInterfaceResponse is null");
                 
             }
             catch (Exception e)
             {
-                throw new PrintException("JDE0000700", e);
+                throw new Exception("JDE0000700", e);
             }
 
         }
@@ -478,6 +494,24 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
         public void InitialCacheList()
         {
             templateCacheList = TemplateCacheFileProcess.GetTemplateLocalCacheList();
+        }
+
+        /// <summary>
+        /// Writes the local cache list to the cache file.
+        /// </summary>
+        public static void PersistLocalCacheData()
+        {
+            List<TemplateCacheEntity> list;
+            readerWriterLockSlim.EnterReadLock();
+            try
+            {
+                list = templateCacheList.ToList();
+            }
+            finally
+            {
+                readerWriterLockSlim.ExitReadLock();
+            }
+            TemplateCacheFileProcess.WriteCacheFile(list);
         }
 
 
