@@ -24,10 +24,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Check
         private CancellationTokenSource CancellationTokenSource;
         public volatile bool IsCheckUpdate = true;
 
-        public AutoUpdate()
+        static AutoUpdate()
         {
-            // Replaces the static defaults for every instance. A missing AppSettings key sets the
-            // value to null.
+            // Replaces the static defaults before the first use, which UpdateWin makes without
+            // an instance. A missing AppSettings key sets the value to null.
             CheckVersionUrl = System.Configuration.ConfigurationManager.AppSettings["CheckVersionUrl"];
             UpdateLogUrl = System.Configuration.ConfigurationManager.AppSettings["UpdateLogUrl"];
             InstallerDownloadUrl = System.Configuration.ConfigurationManager.AppSettings["InstallerDownloadUrl"];

@@ -53,7 +53,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
                             lbVersion.Text = "版本号:" + ver;
                         }
                         lbVersion.Location = new Point(20, 15 + i * 25);
-                        lbVersion.Height = 15;
+                        lbVersion.Height = 20;
                         lbVersion.BorderStyle = BorderStyle.FixedSingle;
                         lbVersion.AccessibleName = ver;
                         lbVersion.TextAlign = ContentAlignment.MiddleCenter;
@@ -66,7 +66,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
                     Label lbCore = new Label();
                     lbCore.Text = "最新Core组件包";
                     lbCore.Location = new Point(20, 90);
-                    lbCore.Height = 15;
+                    lbCore.Height = 20;
                     lbCore.BorderStyle = BorderStyle.FixedSingle;
                     lbCore.AccessibleName = version;
                     lbCore.TextAlign = ContentAlignment.MiddleCenter;

@@ -19,9 +19,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
   /// Settings dialog that fills its controls from the stored entries on load and, on confirm, saves
   /// only the values that differ from the cached copy.
   /// </summary>
-  public class Settings1:Form
+  public class Settings:Form
   {
-    public Settings1()
+    public Settings()
     {
       this.InitializeComponent();
     }
@@ -350,6 +350,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
 
     private void UpdateStatus(string message)
     {
+      labelStatus.Text = message;
     }
     private System.Resources.ResourceManager resmgr = new System.Resources.ResourceManager(typeof(TELVOVIO.OpenCloudPrint.PrintClient.Properties.Resources));
     private TabControl tabControl1;

@@ -11,7 +11,6 @@ using TELVOVIO.OpenCloudPrint.PrintClient.Print;
 using System.Resources;
 using System.Runtime.InteropServices;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using TELVOVIO.OpenCloudPrint.PrintClient.Config;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
 {
