@@ -1,4 +1,3 @@
-using TELVOVIO.OpenCloudPrint.Common.Utilities;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using TELVOVIO.OpenCloudPrint.Model;
@@ -19,7 +18,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
     /// 快速打印控制器
     /// </summary>
     [ExceptionHandling]
-    internal class FastPrintController : ApiController
+    public class FastPrintController : ApiController
     {
         //默认的日志组件
         private static ILogFactory log4NetFactory = new Log4NetFactory(@"Config\log4net.config", AppDescriptor.AppName);

@@ -1,12 +1,10 @@
 using TELVOVIO.OpenCloudPrint.DataAccess;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
-using TELVOVIO.OpenCloudPrint.Common.Utilities;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using TELVOVIO.OpenCloudPrint.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print;
-using Swashbuckle.Swagger.Annotations;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -18,18 +16,11 @@ using System.Drawing.Printing;
 using System.Collections.Generic;
 using TELVOVIO.OpenCloudPrint.IOC;
 using Autofac;
-using TELVOVIO.OpenCloudPrint.PrintClient.Extensions;
 using MediatR;
 using TELVOVIO.OpenCloudPrint.Mediator;
-using Fleck;
-using PdfiumPrinter;
-using TELVOVIO.OpenCloudPrint.JsEngine;
 using TELVOVIO.OpenCloudPrint.DataAccess.Entities;
-using AutoUpdaterDotNET;
-using Microsoft.Owin.Hosting;
 using TELVOVIO.OpenCloudPrint.FluentScheduler;
 using System.Data;
-using TELVOVIO.OpenCloudPrint.DataAccess.Interfaces.Local;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient
 {
@@ -132,7 +123,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                     cachMsg = new JObject();
 
                     //中介者
-                    mediator = MediatorContainer.MediatRContainer.Container.Resolve<IMediator>();
+                    mediator = IOC.MediatorContainer.MediatRContainer.Container.Resolve<IMediator>();
 
                     try
                     {

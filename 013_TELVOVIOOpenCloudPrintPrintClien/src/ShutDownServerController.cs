@@ -1,8 +1,6 @@
-using TELVOVIO.OpenCloudPrint.Common.Utilities;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using Swashbuckle.Swagger.Annotations;
 using System;
 using System.Web;
 using System.Web.Http;
