@@ -35,6 +35,8 @@ namespace TELVOVIO.OpenCloudPrint.Logging.Log4Net
         /// <param name="log4NetConfigurationFile">The log4net configuration filename.</param>
         public Log4NetFactory(string log4NetConfigurationFile)
         {
+            // The callers write Windows separators; this platform's paths take its own.
+            log4NetConfigurationFile = log4NetConfigurationFile.Replace('\\', Path.DirectorySeparatorChar);
             // Shutdown the existing logger repository if there is one
             LogManager.GetRepository()?.Shutdown();
 
@@ -52,6 +54,7 @@ namespace TELVOVIO.OpenCloudPrint.Logging.Log4Net
         /// <param name="logAppName">The application name to attach to log entries.</param>
         public Log4NetFactory(string log4NetConfigurationFile, string logAppName)
         {
+            log4NetConfigurationFile = log4NetConfigurationFile.Replace('\\', Path.DirectorySeparatorChar);
             // Shutdown the existing logger repository if there is one
             LogManager.GetRepository()?.Shutdown();
 
