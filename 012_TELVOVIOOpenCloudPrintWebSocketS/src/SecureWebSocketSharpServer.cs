@@ -81,7 +81,7 @@ namespace TELVOVIO.OpenCloudPrint.WebSocketSharp
                 WebSocketServer.Log.Level = LogLevel.Info;
                 WebSocketServer.AddWebSocketService<SecureWebSocketSharpService>("/Print");
                 WebSocketServer.AddWebSocketService<SecureWebSocketSharpService>("/print");
-                WebSocketServer.SslConfiguration.ServerCertificate = new X509Certificate2("Config\\localhost.pfx", "password");
+                WebSocketServer.SslConfiguration.ServerCertificate = new X509Certificate2(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config\\localhost.pfx"), "password");
             });
         }
 

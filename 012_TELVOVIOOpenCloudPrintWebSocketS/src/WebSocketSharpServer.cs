@@ -1,4 +1,3 @@
-using TELVOVIO.OpenCloudPrint.Common;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using System;

@@ -12,15 +12,11 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
-using System.Linq;
 using System.Threading.Tasks;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
-using static TELVOVIO.OpenCloudPrint.PrintClient.Common.Constants;
-using TELVOVIO.OpenCloudPrint.PrintClient.ScheduleTask.Models;
-using TELVOVIO.OpenCloudPrint.PrintClient.UI.ViewModel;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient
 {

@@ -1,4 +1,3 @@
-using TELVOVIO.OpenCloudPrint.Common.Utilities;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print;
 using Newtonsoft.Json.Linq;
@@ -9,10 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Printing;
-using System.Net.Sockets;
 using System.IO;
-using System.Web;
 using TELVOVIO.OpenCloudPrint.Interfaces.WebSocket;
 using Autofac;
 using TELVOVIO.OpenCloudPrint.IOC;
@@ -21,14 +17,12 @@ using TELVOVIO.OpenCloudPrint.Interfaces.Print;
 using System.Diagnostics;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.Common;
-using System.IO.Pipes;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers;
 #endregion
 
 #region ***************第三方引入***************
 using Newtonsoft.Json;
 using TELVOVIO.OpenCloudPrint.Model;
-using csscript;
 #endregion
 namespace TELVOVIO.OpenCloudPrint.PrintClient
 {
@@ -235,7 +229,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                             logger.Error("RCV3:" + ex.Message);
                                             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
                                             ISecureWebSocketSharpServer WSSConn = null;
-                                            if (CachUtile.GetValue("disableWSS") == "1")
+                                            if (CachUtile.GetValue("disableWSS") != "1")
                                             {
                                                 WSSConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                                             }
@@ -347,7 +341,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                 }
                                 var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
                                 ISecureWebSocketSharpServer WSSConn = null;
-                                if (CachUtile.GetValue("disableWSS") == "1")
+                                if (CachUtile.GetValue("disableWSS") != "1")
                                 {
                                     WSSConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                                 }
@@ -367,7 +361,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                                 // A job note with Status 3 is published so that subscribers record
                                 // this job as failed.
-                                var publisher = MediatorContainer.MediatRContainer.Container.Resolve<MediatR.IMediator>();
+                                var publisher = IOC.MediatorContainer.MediatRContainer.Container.Resolve<MediatR.IMediator>();
 
                                 bpsc.PJN.JobID = key;
                                 bpsc.PJN.Note = PrintTypes.ResponseMessageByCode(returnErrorEntity.ReturnErrorCode);
@@ -472,7 +466,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                 //send response to webSocketserver
                 var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
                 wsConn?.SendReponse(clientId, msg);
-                if (CachUtile.GetValue("disableWSS") == "1")
+                if (CachUtile.GetValue("disableWSS") != "1")
                 {
                     var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                     wssConn?.Send(clientId, msg);
@@ -488,7 +482,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") == "1")
+            if (CachUtile.GetValue("disableWSS") != "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -505,7 +499,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") == "1")
+            if (CachUtile.GetValue("disableWSS") != "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -518,7 +512,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") == "1")
+            if (CachUtile.GetValue("disableWSS") != "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -531,7 +525,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") == "1")
+            if (CachUtile.GetValue("disableWSS") != "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -544,7 +538,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") == "1")
+            if (CachUtile.GetValue("disableWSS") != "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -557,7 +551,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") == "1")
+            if (CachUtile.GetValue("disableWSS") != "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn.Send(clientId, reponseMsg);

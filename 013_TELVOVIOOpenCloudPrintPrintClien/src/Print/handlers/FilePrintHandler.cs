@@ -7,14 +7,10 @@ using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
-using System.Drawing.Imaging;
-using System.Drawing.Printing;
 using System.IO;
 using PdfiumPrinter;
-using TELVOVIO.OpenCloudPrint.PrintClient.Rules;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
 {

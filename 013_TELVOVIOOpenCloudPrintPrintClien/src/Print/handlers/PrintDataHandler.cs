@@ -1,11 +1,8 @@
-using TELVOVIO.OpenCloudPrint.Common;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.JsEngine;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using TELVOVIO.OpenCloudPrint.PrintClient.Common.Enum;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
-using TELVOVIO.OpenCloudPrint.PrintClient.Rules;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

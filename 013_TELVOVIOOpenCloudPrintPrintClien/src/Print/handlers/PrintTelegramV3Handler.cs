@@ -11,7 +11,6 @@ using TELVOVIO.OpenCloudPrint.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.impl;
-using TELVOVIO.OpenCloudPrint.WebSocketSharp;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -63,9 +62,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
             //开启安全wss服务
             ISecureWebSocketSharpServer wss = null;
 
-            // The secure server is resolved only when the "disableWSS" cache value is "1". The
-            // reply then goes out through it as well as the plain socket.
-            if (CachUtile.GetValue("disableWSS") == "1")
+            // The secure server is resolved unless the "disableWSS" cache value is "1". The reply
+            // then goes out through it as well as the plain socket.
+            if (CachUtile.GetValue("disableWSS") != "1")
             {
                 wss = (ISecureWebSocketSharpServer)WebSocketSharpSecureServerContainer.Container.Resolve(typeof(ISecureWebSocketSharpServer));
 

@@ -1,6 +1,5 @@
 using TELVOVIO.OpenCloudPrint.Common;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
-using TELVOVIO.OpenCloudPrint.Common.Enum;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
 using Newtonsoft.Json.Linq;
 
@@ -8,7 +7,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Reflection;
-using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 

@@ -2,8 +2,6 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using TELVOVIO.OpenCloudPrint.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.impl;
-using TELVOVIO.OpenCloudPrint.Interfaces;
-using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
