@@ -1,5 +1,4 @@
 using TELVOVIO.OpenCloudPrint.Common.Enum;
-using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.impl;

@@ -1,6 +1,4 @@
 using Autofac;
-using TELVOVIO.OpenCloudPrint.Common;
-using TELVOVIO.OpenCloudPrint.Common.Enum;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Interfaces.WebSocket;
