@@ -229,7 +229,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                             logger.Error("RCV3:" + ex.Message);
                                             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
                                             ISecureWebSocketSharpServer WSSConn = null;
-                                            if (CachUtile.GetValue("disableWSS") != "1")
+                                            if (CachUtile.GetValue("disableWSS") == "1")
                                             {
                                                 WSSConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                                             }
@@ -341,7 +341,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                 }
                                 var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
                                 ISecureWebSocketSharpServer WSSConn = null;
-                                if (CachUtile.GetValue("disableWSS") != "1")
+                                if (CachUtile.GetValue("disableWSS") == "1")
                                 {
                                     WSSConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                                 }
@@ -466,7 +466,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                 //send response to webSocketserver
                 var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
                 wsConn?.SendReponse(clientId, msg);
-                if (CachUtile.GetValue("disableWSS") != "1")
+                if (CachUtile.GetValue("disableWSS") == "1")
                 {
                     var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                     wssConn?.Send(clientId, msg);
@@ -482,7 +482,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") != "1")
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -499,7 +499,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") != "1")
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -512,7 +512,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") != "1")
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -525,7 +525,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") != "1")
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -538,7 +538,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") != "1")
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn?.Send(clientId, reponseMsg);
@@ -551,7 +551,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") != "1")
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn.Send(clientId, reponseMsg);

@@ -60,9 +60,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
             //开启安全wss服务
             ISecureWebSocketSharpServer wss = null;
 
-            // The secure server is resolved unless the "disableWSS" cache value is "1". The reply
-            // then goes out through it as well as the plain socket.
-            if (CachUtile.GetValue("disableWSS") != "1")
+            // The secure server is resolved only when the "disableWSS" cache value is "1". The
+            // reply then goes out through it as well as the plain socket.
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 wss = (ISecureWebSocketSharpServer)WebSocketSharpSecureServerContainer.Container.Resolve(typeof(ISecureWebSocketSharpServer));
 
