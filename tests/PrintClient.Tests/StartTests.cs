@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 using Autofac;
@@ -9,8 +8,6 @@ using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.DataAccess;
 using TELVOVIO.OpenCloudPrint.IOC.MediatorContainer;
 using TELVOVIO.OpenCloudPrint.Mediator;
-using TELVOVIO.OpenCloudPrint.PrintClient;
-using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using Xunit;
 
 namespace PrintClient.Tests
@@ -18,43 +15,37 @@ namespace PrintClient.Tests
     /// <summary>
     /// The start: the data file, the mediator bound to the main window, the device ID.
     /// </summary>
+    [Collection("Program")]
     public class StartTests
     {
-        public StartTests()
+        private readonly ProgramFixture program;
+
+        public StartTests(ProgramFixture program)
         {
-            DbSchema.CreateMissingTables();
+            this.program = program;
         }
 
         [Fact]
         public void PrintJobNotificationLandsInTheTableAndTheGrid()
         {
-            using (var form = new MainForm())
+            var jobId = Guid.NewGuid().ToString("N");
+            var mediator = MediatRContainer.Container.Resolve<IMediator>();
+            mediator.Publish(new PrintJobNotification
             {
-                form.Show();
-                Program.RegisterMediator(form);
-                var jobId = Guid.NewGuid().ToString("N");
-                var mediator = MediatRContainer.Container.Resolve<IMediator>();
-                mediator.Publish(new PrintJobNotification
-                {
-                    JobID = jobId, Status = 3, PrintName = "PDF", Num = 2, Version = 1,
-                    Note = "paper out", CreateTime = DateTime.Now, UpdateTime = DateTime.Now
-                }).Wait();
+                JobID = jobId, Status = 3, PrintName = "PDF", Num = 2, Version = 1,
+                Note = "paper out", CreateTime = DateTime.Now, UpdateTime = DateTime.Now
+            }).Wait();
 
-                var watch = Stopwatch.StartNew();
-                while (form.PrintJobGrid.Rows.Count == 0 && watch.ElapsedMilliseconds < 5000)
-                {
-                    Application.DoEvents();
-                }
-                var row = form.PrintJobGrid.Rows[0];
-                Assert.Equal(jobId, row.Cells["JobID"].Value);
-                Assert.Equal("失败", row.Cells["Status"].Value);
-                Assert.Equal("paper out", row.Cells["Note"].Value);
+            var grid = program.MainForm.PrintJobGrid;
+            Assert.True(program.WaitFor(() => grid.Rows.Cast<DataGridViewRow>().Any(r => (string)r.Cells["JobID"].Value == jobId)));
+            var row = program.OnWindow(() => grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells["JobID"].Value == jobId));
+            Assert.Equal("失败", row.Cells["Status"].Value);
+            Assert.Equal("paper out", row.Cells["Note"].Value);
 
-                var stored = new PrintJobManager().GetList(x => x.job_id == jobId).Single();
-                Assert.Equal(3, stored.status);
-                Assert.Equal("PDF", stored.print_name);
-                Assert.Equal(2, stored.num);
-            }
+            var stored = new PrintJobManager().GetList(x => x.job_id == jobId).Single();
+            Assert.Equal(3, stored.status);
+            Assert.Equal("PDF", stored.print_name);
+            Assert.Equal(2, stored.num);
         }
 
         [Fact]
