@@ -2,7 +2,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
 {
     /// <summary>
     /// String codes for print request types (1001 and 0–9) and for result codes (500–519 and
-    /// 600–602). The fields are static but not readonly, so any code can reassign them.
+    /// 600–602). The fields are static but not readonly, so any code can reassign them; the
+    /// POWERED_* printType values are constants, as switch labels need.
     /// </summary>
     public class PrintTypes
     {
@@ -56,6 +57,36 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
         /// websocket批量打印
         /// </summary>
         public static string WS_PREVIW_MULTI = "9";
+
+        /// <summary>
+        /// 打印
+        /// </summary>
+        public const string POWERED_PRINT_DATA = "2";
+
+        /// <summary>
+        /// PDF打印
+        /// </summary>
+        public const string POWERED_PRINT_PDF = "3";
+
+        /// <summary>
+        /// 2.0格式打印（V3内部）
+        /// </summary>
+        public const string POWERED_PRINT_DataInternal = "4";
+
+        /// <summary>
+        /// 保存文件
+        /// </summary>
+        public const string POWERED_SAVE_DATA = "5";
+
+        /// <summary>
+        /// 预览第一页
+        /// </summary>
+        public const string POWERED_PREVIEW_DATA = "8";
+
+        /// <summary>
+        /// 预览多页
+        /// </summary>
+        public const string POWERED_PREVIEW_DATA_MULTI = "9";
 
         /// <summary>
         /// 执行成功

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using System.Net.Http;
 using Newtonsoft.Json.Linq;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Common

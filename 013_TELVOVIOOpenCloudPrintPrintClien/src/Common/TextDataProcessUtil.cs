@@ -1,6 +1,3 @@
-using TELVOVIO.OpenCloudPrint.Common.Utiles;
-using TELVOVIO.OpenCloudPrint.PrintClient.Cache;
-using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
 using System;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Common

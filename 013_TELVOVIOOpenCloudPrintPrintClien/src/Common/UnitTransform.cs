@@ -6,7 +6,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
     /// <summary>
     /// 长度单位转化处理工具类
     /// </summary>
-    public class UnitTransform
+    public static class UnitTransform
     {
         /// <summary>
         /// 203 dots per inch, so 1 mm is about 8 dots (203 / 25.4 ≈ 7.99), matching mmDPI.
@@ -82,7 +82,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        public static float StrDataTransToPrintUnit(string data)
+        public static float StrDataTransToPrintUnit(this string data)
         {
             float result = UnitTransform.StrDataTransToInch(data, "");
             return UnitTransform.TransInchToDOCPrintInch(result);

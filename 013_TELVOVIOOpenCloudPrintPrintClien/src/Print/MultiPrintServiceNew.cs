@@ -1,15 +1,11 @@
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
-using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
-using TELVOVIO.OpenCloudPrint.PrintClient.Processd;
 using TELVOVIO.OpenCloudPrint.PrintClient.Processd.Entity;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
 using System.Linq;

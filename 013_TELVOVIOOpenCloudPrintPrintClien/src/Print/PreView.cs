@@ -1,5 +1,4 @@
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
-using TELVOVIO.OpenCloudPrint.Common.Utilities;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
@@ -7,11 +6,9 @@ using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
 using TELVOVIO.OpenCloudPrint.PrintClient.Processd.Entity;
 using Newtonsoft.Json.Linq;
 using System;
-using System.Reflection;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
-using System.Drawing.Text;
 using System.Linq;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
@@ -77,7 +74,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             // The per-printer offsets cached for this printer are added in millimetres on top of
             // the request offsets.
             y_offset = y_offset + UnitTransform.StrDataTransToInch(MemoryCacheUtil<int>.Get(printName + "-OffsetTop").ToString(), "mm");
-            x_offset = x_offset + UnitTransform.StrDataTransToInch(MemoryCacheUtil<int>.Get(printName + "-offsetLeft").ToString(), "mm");
+            x_offset = x_offset + UnitTransform.StrDataTransToInch(MemoryCacheUtil<int>.Get(printName + "-OffsetLeft").ToString(), "mm");
 
             // Only negative totals are passed to the service. Zero or positive totals leave its
             // current offsets unchanged.
@@ -202,9 +199,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         basePrintService.printTablePlus.cellMode = jTablePlus.CellMode;
                         // Continuation pages start tables 5 units from the top.
                         jTablePlus.Top = 5;
+                        // The table may use the space down to the first item below it, else to
+                        // the page bottom.
                         var printTablePlusBottom = basePrintService.y_height;
-                        // printTablePlusBottom is worked out here but is not passed to the draw
-                        // call, which receives the full height.
                         if (basePrintService.pageFilter != "1" && jTablePlus.ItemBelowTable.Count > 0)
                         {
 
@@ -218,7 +215,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             printTablePlusBottom = printTablePlusBottom - jTablePlus.Top;
                         }
 
-                        basePrintService.printTablePlus.pintTableData(g_next, ref ts, jTablePlus.Left, jTablePlus.Top, jTablePlus.Width, height);
+                        basePrintService.printTablePlus.pintTableData(g_next, ref ts, jTablePlus.Left, jTablePlus.Top, jTablePlus.Width, printTablePlusBottom, 0);
                         //hack如果表格需要延续页码，还原表头信息
                         if (ts.IsNext && jTablePlus.ShowHeader == "1" && trs != null && trs.Count > 0)
                         {

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using System.Reflection;
-using TELVOVIO.OpenCloudPrint.Common.Utilities;
 using TELVOVIO.OpenCloudPrint.JsEngine;
 using System.Text.RegularExpressions;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;

@@ -52,5 +52,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
 
             return null;
         }
+
+        public override void ExecuteRender(Graphics g, JObject ja, float pX, float pY, float trHeight, float tdWidth)
+        {
+        }
     }
 }

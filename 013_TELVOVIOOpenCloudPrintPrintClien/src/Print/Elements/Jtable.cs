@@ -255,6 +255,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             return null;
         }
 
+        public override void ExecuteRender(Graphics g, JObject ja, float pX, float pY, float trHeight, float tdWidth)
+        {
+        }
+
         /// <summary>
         /// With no pen given, a 1-unit black pen is used. Nothing is drawn unless the table-level
         /// border flag is set.

@@ -1,7 +1,5 @@
-using System;
 using System.Drawing;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using TELVOVIO.OpenCloudPrint.PrintClient.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
 using Newtonsoft.Json.Linq;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using TELVOVIO.OpenCloudPrint.PrintClient.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
 using Newtonsoft.Json.Linq;
 
@@ -35,7 +34,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 var position = ja["position"]?.ToString();
                 // Elements without a position count as top logos.
                 position = String.IsNullOrEmpty(position) ? "top" : position;
-                Image img;
+                System.Drawing.Image img;
                 // A logoGray of 1 requests the grayscale version of the image.
                 if (PageEntity.logoGray == 1)
                 {

@@ -4,7 +4,6 @@ using System.Drawing.Drawing2D;
 using Newtonsoft.Json.Linq;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
-using System.Web;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
 {

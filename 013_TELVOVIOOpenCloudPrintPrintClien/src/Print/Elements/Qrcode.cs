@@ -1,8 +1,6 @@
-using System;
 using System.Drawing;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using TELVOVIO.OpenCloudPrint.PrintClient.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
 using Newtonsoft.Json.Linq;
 

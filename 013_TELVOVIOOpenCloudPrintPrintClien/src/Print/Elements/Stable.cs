@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using TELVOVIO.OpenCloudPrint.PrintClient.Model;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
 using TELVOVIO.OpenCloudPrint.PrintClient.Processd;
 using TELVOVIO.OpenCloudPrint.PrintClient.Processd.Entity;

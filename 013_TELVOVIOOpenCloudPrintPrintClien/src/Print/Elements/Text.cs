@@ -1,14 +1,9 @@
 using System;
-using System.Linq;
 using Newtonsoft.Json.Linq;
 
 using System.Drawing;
-using System.Drawing.Text;
-using System.Drawing.Imaging;
-using System.Drawing.Drawing2D;
 
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
-using TELVOVIO.OpenCloudPrint.PrintClient;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements

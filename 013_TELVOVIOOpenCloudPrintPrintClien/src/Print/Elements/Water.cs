@@ -3,7 +3,6 @@ using System.Drawing;
 using Newtonsoft.Json.Linq;
 
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
-using TELVOVIO.OpenCloudPrint.PrintClient;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements

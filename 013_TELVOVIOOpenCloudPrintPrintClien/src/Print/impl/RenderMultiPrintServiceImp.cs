@@ -1,14 +1,9 @@
-using TELVOVIO.OpenCloudPrint.Logging;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
-using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
 using TELVOVIO.OpenCloudPrint.PrintClient.Processd.Entity;
-using TELVOVIO.OpenCloudPrint.PrintClient.Utils;
-using log4net;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Drawing.Printing;
 using System.Linq;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;

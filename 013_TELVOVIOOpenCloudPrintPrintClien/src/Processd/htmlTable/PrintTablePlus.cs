@@ -1,5 +1,4 @@
 using HtmlAgilityPack;
-using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.JsEngine;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
