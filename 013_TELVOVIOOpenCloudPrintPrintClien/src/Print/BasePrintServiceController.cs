@@ -561,8 +561,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             break;
 
                         case PrintTypes.POWERED_SAVE_DATA: //保存图片
-                            fileFormat = jsonObject["fileFormat"]?.ToString();
-                            string dataFormat = jsonObject["dataFormat"]?.ToString();
+                            fileFormat = jsonObject["fileformat"]?.ToString();
+                            string dataFormat = jsonObject["dataformat"]?.ToString();
                             string resolution = jsonObject["resolution"]?.ToString();
 
                             statusJson = DoFileRender(key, dataArray, fileFormat, dataFormat, resolution);
