@@ -11,25 +11,12 @@ namespace TELVOVIO.OpenCloudPrint.Common.Utiles
     /// </summary>
     public class RSAUtile
     {
-        /// <summary>
-        /// The key used when none is given: made once per process, its private part is never kept
-        /// anywhere, so what it encrypts cannot be read back.
-        /// </summary>
-        private static readonly Lazy<string> processKey = new Lazy<string>(() =>
-        {
-            using (var rsa = new RSACryptoServiceProvider(2048))
-            {
-                return rsa.ToXmlString(false);
-            }
-        });
-
         private readonly string publicKeyXml;
 
-        /// <param name="publicKey">An RSA public key in the framework's XML form; empty uses the
-        /// process key.</param>
+        /// <param name="publicKey">An RSA public key in the framework's XML form.</param>
         public RSAUtile(string publicKey)
         {
-            publicKeyXml = string.IsNullOrEmpty(publicKey) ? processKey.Value : publicKey;
+            publicKeyXml = publicKey;
         }
 
         /// <summary>
