@@ -149,7 +149,11 @@ namespace Fleck
 
         internal IPEndPoint Client => Context?.UserEndPoint;
 
-        protected override void OnOpen() => _connection.OnOpen?.Invoke();
+        protected override void OnOpen()
+        {
+            _connection.Capture(Client);
+            _connection.OnOpen?.Invoke();
+        }
 
         protected override void OnMessage(MessageEventArgs e)
         {
@@ -191,17 +195,18 @@ namespace Fleck
         public IWebSocketConnectionInfo ConnectionInfo => this;
         public Guid Id { get; } = Guid.NewGuid();
 
-        public string ClientIpAddress
-        {
-            get
-            {
-                var address = _session.Client?.Address;
-                if (address != null && address.IsIPv4MappedToIPv6) address = address.MapToIPv4();
-                return address?.ToString();
-            }
-        }
+        /// <summary>Taken when the connection opens: the socket's end point is gone once it closes.</summary>
+        public string ClientIpAddress { get; private set; }
 
-        public int ClientPort => _session.Client?.Port ?? 0;
+        public int ClientPort { get; private set; }
+
+        internal void Capture(IPEndPoint client)
+        {
+            var address = client?.Address;
+            if (address != null && address.IsIPv4MappedToIPv6) address = address.MapToIPv4();
+            ClientIpAddress = address?.ToString();
+            ClientPort = client?.Port ?? 0;
+        }
 
         public Task Send(string message) => _session.SendText(message);
     }
