@@ -796,7 +796,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             float totalWidth = 0;
             float totalHeight = 0;
             int totalImageCount = 0;
-            string picData = CachUtile.GetValue("picData");
+            string picData = CachUtile.GetDic("picData");
             string picRatio = CachUtile.GetValue("picRatio");
             int highres = string.IsNullOrEmpty(picRatio) ? 1 : Convert.ToInt32(picRatio);
 

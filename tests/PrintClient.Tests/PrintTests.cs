@@ -1,0 +1,305 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using TELVOVIO.OpenCloudPrint.DataAccess;
+using TELVOVIO.OpenCloudPrint.PrintClient.Common;
+using TELVOVIO.OpenCloudPrint.PrintClient.Print;
+using Xunit;
+using ZXing;
+using ZXing.Common;
+
+namespace PrintClient.Tests
+{
+    /// <summary>
+    /// Print, preview and the 2.0 format over ws://127.0.0.1:9113; printed jobs are read back from
+    /// the cups-pdf folder (~/PDF), previews from the reply.
+    /// </summary>
+    [Collection("Program")]
+    public class PrintTests
+    {
+        private const string TemplateUrl = "http://127.0.0.1:9180/templates/sample.json";
+        private static readonly string Sample = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../stubs/remote_server/data/templates/sample.json"));
+        private static readonly string PdfDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+        private readonly ProgramFixture program;
+
+        public PrintTests(ProgramFixture program) => this.program = program;
+
+        private static JObject Record(int n, int rows) => new JObject
+        {
+            ["orderNo"] = "SO-000" + n, ["qrUrl"] = "https://example.com/o/SO-000" + n,
+            ["goods"] = new JArray(Enumerable.Range(1, rows).Select(i => new JObject { ["name"] = "Row " + i, ["qty"] = i }))
+        };
+
+        private static JObject Telegram(string orderType, JToken tempUrl, string printer = "PDF", JArray data = null) => new JObject
+        {
+            ["key"] = "t4-" + Guid.NewGuid().ToString("N"), ["orderType"] = orderType, ["dataType"] = "app",
+            ["parameters"] = new JObject { ["printName"] = printer, ["tempUrl"] = tempUrl, ["printData"] = data ?? new JArray(Record(1, 2), Record(2, 3)) }
+        };
+
+        private static string Run(string file, string args)
+        {
+            var p = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, UseShellExecute = false });
+            string output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output;
+        }
+
+        private static void WaitCupsIdle()
+        {
+            for (int i = 0; i < 600 && Run("lpstat", "-o").Trim() != ""; i++) Thread.Sleep(100);
+        }
+
+        /// <summary>
+        /// Sends the telegram and returns its reply with the PDF file that CUPS wrote for it (the file
+        /// new since CUPS was last idle, as CUPS titles every job "Untitled"), or null when none came.
+        /// </summary>
+        private static (JObject reply, string pdf) AskAndCollectPdf(JObject telegram, Func<string, bool> match = null, bool expectPdf = true)
+        {
+            WaitCupsIdle();
+            var before = PdfFiles();
+            var text = Telegrams.Ask(Telegrams.Fleck, telegram.ToString(), match ?? (r => r.Contains((string)telegram["key"])));
+            Assert.NotNull(text);
+            string pdf = null;
+            for (int i = 0; i < (expectPdf ? 100 : 10) && pdf == null; i++)
+            {
+                Thread.Sleep(200);
+                WaitCupsIdle();
+                pdf = PdfFiles().Except(before).SingleOrDefault();
+            }
+            return (JObject.Parse(text), pdf);
+        }
+
+        private static string[] PdfFiles() => Directory.Exists(PdfDir) ? Directory.GetFiles(PdfDir) : new string[0];
+
+        private static int PageCount(string pdf) => int.Parse(Run("pdfinfo", pdf).Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
+
+        // One page of the PDF at 100 dpi, where one pixel is one print unit of the template.
+        private static Bitmap Page(string pdf, int page)
+        {
+            string prefix = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Run("pdftoppm", $"-png -r 100 -singlefile -f {page} -l {page} {pdf} {prefix}");
+            using (var file = new Bitmap(prefix + ".png")) { File.Delete(prefix + ".png"); return new Bitmap(file); }
+        }
+
+        private static Bitmap FromBase64(string base64) => new Bitmap(new MemoryStream(Convert.FromBase64String(base64)));
+
+        // The texts of the barcode and the QR code drawn on the page (where sample.json places them).
+        private static string[] Codes(Bitmap page)
+        {
+            var reader = new BarcodeReader { AutoRotate = false, Options = new DecodingOptions { TryHarder = true } };
+            Func<Rectangle, string> read = r => reader.Decode(page.Clone(r, page.PixelFormat))?.Text;
+            return new[] { read(new Rectangle(10, 45, 270, 80)), read(new Rectangle(275, 10, 115, 110)) };
+        }
+
+        // Dark pixels within the rectangle.
+        private static int Ink(Bitmap page, int x, int y, int w, int h) =>
+            Enumerable.Range(x, w).Sum(i => Enumerable.Range(y, h).Count(j => page.GetPixel(i, j).GetBrightness() < 0.5f));
+
+        private void AssertJobRecorded(string key, string status, string printer)
+        {
+            Func<DataGridViewRow> row = () => program.MainForm.PrintJobGrid.Rows.Cast<DataGridViewRow>().FirstOrDefault(r => (string)r.Cells["JobID"].Value == key);
+            Assert.True(program.WaitFor(() => row() != null));
+            Assert.Equal(status, program.OnWindow(() => row().Cells["Status"].Value));
+            Assert.Equal(printer, new PrintJobManager().GetList(x => x.job_id == key).Last().print_name);
+        }
+
+        private static void AssertSamplePages(string pdf)
+        {
+            Assert.NotNull(pdf);
+            Assert.Equal(2, PageCount(pdf));
+            for (int n = 1; n <= 2; n++)
+            {
+                using (var page = Page(pdf, n))
+                {
+                    Assert.Equal(new[] { "SO-000" + n, "https://example.com/o/SO-000" + n }, Codes(page));
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData("url")]
+        [InlineData("inline")]
+        [InlineData("code")]
+        public void PrintOfTwoRecordsLandsAsTwoPdfPages(string templateFrom)
+        {
+            JToken tempUrl = templateFrom == "url" ? (JToken)TemplateUrl
+                : templateFrom == "code" ? new JObject { ["_code"] = "sample" }
+                : new JObject { ["content"] = Sample };
+            var telegram = Telegram("Print", tempUrl);
+            var (reply, pdf) = AskAndCollectPdf(telegram);
+
+            Assert.Equal("true", (string)reply["success"]);
+            Assert.Equal(PrintTypes.RETURN_OK, (string)reply["status"]);
+            Assert.Equal("2-2", (string)reply["detailinfo"]["total"]);
+            AssertSamplePages(pdf);
+            AssertJobRecorded((string)telegram["key"], "完成", "PDF");
+        }
+
+        [Theory]
+        [InlineData("PRE_View", 1)]
+        [InlineData("PRE_View:multi", 2)]
+        public void PreviewRepliesWithThePageImages(string orderType, int images)
+        {
+            var (reply, pdf) = AskAndCollectPdf(Telegram(orderType, TemplateUrl), expectPdf: false);
+
+            Assert.Null(pdf);
+            Assert.Equal(orderType == "PRE_View" ? "8" : "9", (string)reply["code"]);
+            Assert.Equal("2-" + images, (string)reply["detailinfo"]["total"]);
+            var parts = ((string)reply["content"]).Split(',');
+            Assert.Equal(images, parts.Length);
+            for (int n = 1; n <= images; n++)
+            {
+                using (var image = FromBase64(parts[n - 1]))
+                {
+                    Assert.Equal(new Size(393, 590), image.Size);
+                    Assert.Equal(new[] { "SO-000" + n, "https://example.com/o/SO-000" + n }, Codes(image));
+                }
+            }
+        }
+
+        [Fact]
+        public void PdfOrderPrintsAsPrintWithTheShippedSettings()
+        {
+            Assert.NotEqual("true", ConfigurationManager.AppSettings["EnablePDFPrint"]);
+            var (reply, pdf) = AskAndCollectPdf(Telegram("PDF", TemplateUrl));
+
+            Assert.Equal("2", (string)reply["code"]);
+            Assert.Equal("true", (string)reply["success"]);
+            AssertSamplePages(pdf);
+        }
+
+        [Fact]
+        public void UnknownPrinterFallsBackToTheDefaultPrinter()
+        {
+            var telegram = Telegram("Print", TemplateUrl, "NoSuchPrinter");
+            var (reply, pdf) = AskAndCollectPdf(telegram);
+
+            Assert.Equal("true", (string)reply["success"]);
+            Assert.Equal(2, PageCount(pdf));
+            AssertJobRecorded((string)telegram["key"], "完成", PrintNames.DefaultPrinter);
+        }
+
+        private static JObject V2(string taskId) => new JObject
+        {
+            ["taskID"] = taskId, ["appKey"] = "app1", ["operator"] = "op1", ["templateCode"] = "sample",
+            ["printData"] = new JArray(new[] { 1, 2 }.Select(n => new JObject { ["orderNum"] = "SO-000" + n, ["customizedPrintData"] = Record(n, 2).ToString() })),
+            ["outputConfig"] = new JArray(new JObject { ["outputType"] = "0", ["printerName"] = "PDF" })
+        };
+
+        [Fact]
+        public void V2FormatPrintsAndAnswersWithItsTaskId()
+        {
+            var taskId = "t4-" + Guid.NewGuid().ToString("N");
+            var (reply, pdf) = AskAndCollectPdf(V2(taskId), r => r.Contains(taskId));
+
+            Assert.Equal(taskId, (string)reply["taskID"]);
+            Assert.Equal(200, (int)reply["code"]);
+            Assert.Equal("PDF", (string)reply["result"][0]["printerName"]);
+            Assert.Equal(new[] { "SO-0001", "SO-0002" }, reply["result"][0]["successfulOrderNumber"].Select(t => (string)t));
+            AssertSamplePages(pdf);
+        }
+
+        [Fact]
+        public void V2FormatWithoutTemplateCodeAndDataGets401NamingThem()
+        {
+            var taskId = "t4-" + Guid.NewGuid().ToString("N");
+            var telegram = V2(taskId);
+            telegram.Remove("templateCode");
+            telegram.Remove("printData");
+            var (reply, pdf) = AskAndCollectPdf(telegram, r => r.Contains(taskId), false);
+
+            Assert.Null(pdf);
+            Assert.Equal(401, (int)reply["code"]);
+            Assert.StartsWith(",templateCode,printData", (string)reply["msg"]);
+        }
+
+        [Theory]
+        [InlineData("no-template", "JDE0000700")]
+        [InlineData("no-printData", "JDE0001000")]
+        public void BrokenTelegramIsAnsweredAsFailedAndPrintsNothing(string fault, string code)
+        {
+            var telegram = Telegram("Print", fault == "no-template" ? "http://127.0.0.1:9/none.json" : TemplateUrl);
+            if (fault == "no-printData") ((JObject)telegram["parameters"]).Remove("printData");
+            var (reply, pdf) = AskAndCollectPdf(telegram, expectPdf: false);
+
+            Assert.Null(pdf);
+            Assert.Equal("false", (string)reply["success"]);
+            Assert.Contains("[" + code + "]", reply["detailinfo"].ToString());
+            AssertJobRecorded((string)telegram["key"], "失败", "PDF");
+        }
+
+        [Fact]
+        public void LongTableRunsOntoPagesThatRepeatHeaderAndFooter()
+        {
+            // The sample's jtable under a page header and footer, with tables running onto further pages.
+            var table = JObject.Parse(Sample)["items"].First(i => (string)i["type"] == "jtable");
+            table["top"] = 50; table["height"] = 480; table["headerAlwaysRender"] = "true";
+            Func<int, string, JObject> band = (top, text) => JObject.Parse($"{{'type':'page{text}','top':{top - 5},'height':45,'children':[{{'type':'text','left':20,'top':{top},'width':300,'height':30,'fontSize':14,'content':'{text}'}}]}}");
+            var template = new JObject { ["width"] = "100mm", ["height"] = "150mm", ["pageFilter"] = "1", ["items"] = new JArray(band(5, "header"), band(550, "footer"), table) };
+            var data = new JArray(Record(1, 60));
+            // Header text and footer text of the page that starts at top: about the same on every page.
+            Func<Bitmap, int, int[]> headerFooter = (image, top) => new[] { Ink(image, 20, top + 5, 300, 30), Ink(image, 20, top + 545, 300, 30) };
+            Action<int[], int[]> same = (a, b) => Assert.True(a.Zip(b, (x, y) => x > 50 && Math.Abs(x - y) <= x / 10).All(ok => ok), $"{a[0]},{a[1]} vs {b[0]},{b[1]}");
+            // 60 rows of 20 units, 23 on a page: three pages, each with the header, the footer and rows.
+            var (_, pdf) = AskAndCollectPdf(Telegram("Print", new JObject { ["content"] = template.ToString() }, data: data));
+            Assert.Equal(3, PageCount(pdf));
+            int[] first;
+            using (var page = Page(pdf, 1)) first = headerFooter(page, 0);
+            for (int n = 1; n <= 3; n++)
+            {
+                using (var page = Page(pdf, n))
+                {
+                    same(first, headerFooter(page, 0));
+                    Assert.True(Ink(page, 20, 100, 355, 40) > 300, "rows on page " + n);
+                }
+            }
+
+            // The preview stacks the pages, 5 pixels apart.
+            var (reply, _) = AskAndCollectPdf(Telegram("PRE_View:multi", new JObject { ["content"] = template.ToString() }, data: data), expectPdf: false);
+            using (var image = FromBase64((string)reply["content"]))
+            {
+                Assert.Equal(3 * 590, image.Height);
+                same(headerFooter(image, 0), headerFooter(image, 595));
+                same(headerFooter(image, 0), headerFooter(image, 1190));
+            }
+        }
+
+        [Fact]
+        public void LengthsConvertToInchesAndPrintUnits()
+        {
+            foreach (var length in new[] { "25.4mm", "2.54cm", "203px", "1inch", "100" })
+                Assert.Equal(1f, UnitTransform.StrDataTransToInch(length), 3);
+            // A bare number is print units (hundredths of an inch), or the unit the caller names.
+            Assert.Equal(1f, UnitTransform.StrDataTransToInch("25.4", "mm"), 3);
+            Assert.Equal(393.7f, UnitTransform.StrDataTransToPrintUnit("100mm"), 1);
+            Assert.Equal(39.37f, UnitTransform.TransDesignUnitToPrintUnit("100"), 2);
+            Assert.Throws<ApplicationException>(() => UnitTransform.StrDataTransToInch("5cmmm"));
+            Assert.Throws<ApplicationException>(() => UnitTransform.StrDataTransToInch("5pt"));
+        }
+
+        [Fact]
+        public void ErrorMessagesMapToTheUserTextAndReturnCode()
+        {
+            var withDetail = ErrorMessageProcess.ErrorForPrintStatus("JDE0000002:orderType");
+            Assert.Equal("[JDE0000002] orderType入参不能为空", withDetail.RspToUserMsg);
+            Assert.Equal(PrintTypes.RETURN_ERROR_WRONGDATA, withDetail.ReturnErrorCode);
+
+            var noDetail = ErrorMessageProcess.ErrorForPrintStatus("JDE0000200");
+            Assert.Equal("[JDE0000200] 模板地址格式错误", noDetail.RspToUserMsg);
+            Assert.Equal(PrintTypes.RETURN_TO_WRONGTEMPLATEURL, noDetail.ReturnErrorCode);
+
+            Assert.Equal(PrintTypes.RETURN_TEMP_ERROR, ErrorMessageProcess.ErrorForPrintStatus("JDE0000700").ReturnErrorCode);
+
+            var unknown = ErrorMessageProcess.ErrorForPrintStatus("Object reference not set");
+            Assert.Equal("[JDEx000000] Object reference not set", unknown.RspToUserMsg);
+            Assert.Equal(PrintTypes.RETURN_ERROR_OSERROR, unknown.ReturnErrorCode);
+            Assert.Equal("1002", unknown.ReturnErrorCodeV3);
+        }
+    }
+}
