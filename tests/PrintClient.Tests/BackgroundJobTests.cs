@@ -5,9 +5,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
-using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using Quartz;
@@ -29,7 +27,6 @@ namespace PrintClient.Tests
     [Collection("Program")]
     public class BackgroundJobTests : IDisposable
     {
-        private const string Remote = "http://127.0.0.1:9180";
         private static readonly string Home = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly string Data = Path.Combine(Home, "..", "..", "stubs", "remote_server", "data");
         // Until the first test of this class, only the started program sends heartbeats.
@@ -44,13 +41,10 @@ namespace PrintClient.Tests
         private static string Http(string method, string path, string body = "")
         {
             using (var client = new WebClient { Encoding = Encoding.UTF8 })
-                return method == "GET" ? client.DownloadString(path.StartsWith("http") ? path : Remote + path) : client.UploadString(Remote + path, method, body);
+                return method == "GET" ? client.DownloadString(path.StartsWith("http") ? path : TestTools.Stand + path) : client.UploadString(TestTools.Stand + path, method, body);
         }
 
-        /// <summary>The requests the stand-in received that match.</summary>
-        private static JObject[] Record(Func<JObject, bool> match) => JArray.Parse(Http("GET", "/_record")).Cast<JObject>().Where(match).ToArray();
-
-        private static int LastSeq => Record(e => true).Select(e => (int)e["seq"]).DefaultIfEmpty(0).Max();
+        private static int LastSeq => TestTools.Record(e => true).Select(e => (int)e["seq"]).DefaultIfEmpty(0).Max();
 
         private static bool IsHeartbeat(JObject e) => (string)e["endpoint"] == "heartbeat";
 
@@ -60,26 +54,18 @@ namespace PrintClient.Tests
             if (answer != null) Http("POST", "/_heartbeat", answer.ToString());
             var seq = LastSeq;
             ((IJob)new HeartBeatScheduler()).Execute();
-            return Record(e => IsHeartbeat(e) && (int)e["seq"] > seq).LastOrDefault();
+            return TestTools.Record(e => IsHeartbeat(e) && (int)e["seq"] > seq).LastOrDefault();
         }
 
         private static JObject Update(int status, string version) => new JObject
         {
-            ["status"] = status, ["version"] = version, ["url"] = Remote + "/update/setup.exe", ["attachment"] = "notes " + version
+            ["status"] = status, ["version"] = version, ["url"] = TestTools.Stand + "/update/setup.exe", ["attachment"] = "notes " + version
         };
 
         private static JObject Notice(string id, string path) => new JObject
         {
-            ["id"] = id, ["path"] = path, ["link"] = Remote + "/files/sample.pdf", ["duration"] = "3", ["isRepeat"] = "0"
+            ["id"] = id, ["path"] = path, ["link"] = TestTools.Stand + "/files/sample.pdf", ["duration"] = "3", ["isRepeat"] = "0"
         };
-
-        private static bool Wait(Func<bool> condition, int seconds)
-        {
-            var until = DateTime.Now.AddSeconds(seconds);
-            bool done;
-            while (!(done = condition()) && DateTime.Now < until) Thread.Sleep(200);
-            return done;
-        }
 
         /// <summary>What the program logs from now on.</summary>
         private static Func<string> LogFrom()
@@ -89,28 +75,6 @@ namespace PrintClient.Tests
             return () => Encoding.UTF8.GetString(File.ReadAllBytes(file).Skip((int)from).ToArray());
         }
 
-        /// <summary>
-        /// As the server checks it: cipher is the salt under AES keyed by the sign file's SHA-256;
-        /// sign the salt's HMAC of the factors, ordered by the salt's bit parity.
-        /// </summary>
-        private static bool SignVerifies(JObject beat)
-        {
-            var q = beat["query"];
-            var fp = SHA256.Create().ComputeHash(File.ReadAllBytes(AppManagementInfo.GetAppSignPath));
-            var cipher = Convert.FromBase64String((string)q["cipher"]);
-            byte[] salt;
-            using (var aes = Aes.Create())
-            {
-                aes.Padding = PaddingMode.None;
-                salt = aes.CreateDecryptor(fp.Take(16).ToArray(), fp.Skip(16).ToArray()).TransformFinalBlock(cipher, 0, cipher.Length);
-            }
-            var x = salt.Aggregate(0, (a, b) => a ^ b);
-            var factors = new[] { (string)q["uuid"], (string)q["version"], BitConverter.ToString(fp).Replace("-", ""), (string)q["timestamp"] };
-            var body = (string)beat["body"];
-            var text = Enumerable.Range(0, 8).Sum(i => (x >> i) & 1) % 2 == 0 ? string.Concat(factors) + body : body + string.Concat(Enumerable.Reverse(factors));
-            return Convert.ToBase64String(new HMACSHA256(salt).ComputeHash(Encoding.UTF8.GetBytes(text))) == (string)q["sign"];
-        }
-
         [Fact]
         public void StartSendsSignedHeartbeatWithMachineFacts()
         {
@@ -118,7 +82,7 @@ namespace PrintClient.Tests
             var seq = LastSeq;
             // The one the start sent, or (when the record was cleared since) the next timed one.
             JObject beat = null;
-            Assert.True(Wait(() => (beat = Record(e => IsHeartbeat(e) && ((int)e["seq"] > seq
+            Assert.True(TestTools.Until(() => (beat = TestTools.Record(e => IsHeartbeat(e) && ((int)e["seq"] > seq
                 || (long)e["json"]["heartbeatTime"] >= started && (long)e["json"]["heartbeatTime"] < FirstTest)).FirstOrDefault()) != null, 70));
 
             // The device ID (another test may have changed it since).
@@ -127,7 +91,7 @@ namespace PrintClient.Tests
             var body = beat["json"];
             Assert.Equal(new[] { "3.0.0.0", uuid, "3.0.0.0", "STUB-LOC-01", Environment.MachineName },
                 new[] { beat["query"]["version"], body["uuid"], body["pluginVersion"], body["printLocation"], body["computerName"] }.Select(v => (string)v));
-            Assert.True(SignVerifies(beat));
+            Assert.Equal("True", TestTools.SignatureVerifies(beat));
             Assert.All(new[] { "osName", "cpuName", "cpuId", "ipAddress" }, fact => Assert.False(string.IsNullOrEmpty((string)body[fact]), fact));
         }
 
@@ -151,7 +115,7 @@ namespace PrintClient.Tests
             // The client's own version; another version with a status that asks for nothing.
             Beat(Update(202, "3.0.0.0"));
             Beat(Update(200, other));
-            Assert.Empty(Record(e => (int)e["seq"] > seq && (string)e["endpoint"] == "update"));
+            Assert.Empty(TestTools.Record(e => (int)e["seq"] > seq && (string)e["endpoint"] == "update"));
             // 400: the client's download failed, so it is fetched again.
             Beat(Update(400, other));
             Assert.True(File.Exists(Path.Combine(Home, "Update", other, "setup.exe")));
@@ -166,7 +130,7 @@ namespace PrintClient.Tests
             answer.Remove("version");
             var seq = LastSeq;
             Assert.NotNull(Beat(answer));
-            Assert.Empty(Record(e => (int)e["seq"] > seq && (string)e["endpoint"] == "update"));
+            Assert.Empty(TestTools.Record(e => (int)e["seq"] > seq && (string)e["endpoint"] == "update"));
             Assert.Equal("2", CachUtile.GetValue("showIdentify"));
         }
 
@@ -184,7 +148,7 @@ namespace PrintClient.Tests
             Beat(answer);
 
             Assert.Equal("1", CachUtile.GetValue("showIdentify"));
-            Assert.True(Wait(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == "Stub notification"), 3));
+            Assert.True(TestTools.Until(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == "Stub notification"), 3));
             var recorded = JArray.Parse(File.ReadAllText(AppManagementInfo.GetNotificationStatusFile));
             var entry = recorded.Single(n => (string)n["id"] == id);
             Assert.Equal(new[] { id }, entry["status"].ToObject<string[]>());
@@ -196,7 +160,7 @@ namespace PrintClient.Tests
             // again (it was fetched twice: the check and the page).
             var next = Beat(answer);
             Assert.Contains(id, JArray.Parse((string)next["json"]["notificationStatus"]).ToObject<string[]>());
-            Assert.Equal(2, Record(e => (int)e["seq"] > seq && (string)e["path"] == "/notice/sample.html").Length);
+            Assert.Equal(2, TestTools.Record(e => (int)e["seq"] > seq && (string)e["path"] == "/notice/sample.html").Length);
         }
 
         [Fact]
@@ -236,7 +200,7 @@ namespace PrintClient.Tests
                 using (var image = Image.FromStream(new MemoryStream(Convert.FromBase64String((string)reply["detail"]["output"][0]["fileData"]))))
                     return image.Size;
             };
-            Func<int> fetched = () => Record(e => (string)e["endpoint"] == "template_by_code" && (string)e["query"]["tempVersion"] == version).Length;
+            Func<int> fetched = () => TestTools.Record(e => (string)e["endpoint"] == "template_by_code" && (string)e["query"]["tempVersion"] == version).Length;
             var first = render();
             Assert.Equal(1, fetched());
             Assert.InRange(first.Height * 100 / first.Width, 145, 155); // 100 x 150 mm
@@ -288,7 +252,7 @@ namespace PrintClient.Tests
                 TriggerBuilder.Create().StartNow().WithSimpleSchedule(s => s.WithIntervalInHours(1).RepeatForever()).Build()).Wait();
             try
             {
-                Assert.True(Wait(() => logged().Contains("ClearLogJobImpl - NotificationRefresher.RefreshNotificationArea."), 10));
+                Assert.True(TestTools.Until(() => logged().Contains("ClearLogJobImpl - NotificationRefresher.RefreshNotificationArea."), 10));
                 var page = Http("GET", ConfigurationManager.AppSettings["CrystalQuartzUrl"] + "quartz");
                 Assert.Contains("DefaultQuartzScheduler</b> (NON_CLUSTERED): started", page);
                 Assert.Contains("<td>" + name + "</td><td>" + typeof(ClearLogJob).FullName + "</td>", page);

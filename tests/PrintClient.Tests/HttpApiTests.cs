@@ -27,7 +27,6 @@ namespace PrintClient.Tests
     {
         private const string Host = "http://localhost:9112/";
         private static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient { Timeout = TimeSpan.FromMinutes(2) };
-        private static readonly string pdfFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
 
         public HttpApiTests(ProgramFixture program)
         {
@@ -68,39 +67,20 @@ namespace PrintClient.Tests
             };
         }
 
-        private static HashSet<string> PdfFiles() =>
-            new HashSet<string>(Directory.Exists(pdfFolder) ? Directory.GetFiles(pdfFolder, "*.pdf") : new string[0]);
-
         /// <summary>
         /// The page size pdfinfo reads from the first PDF that CUPS writes after before.
         /// </summary>
-        private static string NewPdfPageSize(HashSet<string> before)
+        private static string NewPdfPageSize(string[] before)
         {
             var until = DateTime.Now.AddSeconds(60);
             while (DateTime.Now < until)
             {
-                var file = PdfFiles().Except(before).FirstOrDefault();
-                if (file != null)
-                {
-                    var info = Process.Start(new ProcessStartInfo("pdfinfo", "\"" + file + "\"") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-                    var size = info.StandardOutput.ReadToEnd().Split('\n').FirstOrDefault(l => l.StartsWith("Page size:"));
-                    info.WaitForExit();
-                    if (size != null) return size;
-                }
+                var file = TestTools.PdfFiles().Except(before).FirstOrDefault();
+                var size = file == null ? null : TestTools.Run("pdfinfo", "\"" + file + "\"").Split('\n').FirstOrDefault(l => l.StartsWith("Page size:"));
+                if (size != null) return size;
                 Thread.Sleep(300);
             }
             return null;
-        }
-
-        private static bool WaitForJob(string key, int status, int seconds = 60)
-        {
-            var until = DateTime.Now.AddSeconds(seconds);
-            while (DateTime.Now < until)
-            {
-                if (new PrintJobManager().GetList(x => x.job_id == key).Any(x => x.status == status)) return true;
-                Thread.Sleep(200);
-            }
-            return false;
         }
 
         [Fact]
@@ -122,7 +102,7 @@ namespace PrintClient.Tests
         [Fact]
         public void PrintTelegramPrintsOnThePdfPrinter()
         {
-            var before = PdfFiles();
+            var before = TestTools.PdfFiles();
             var reply = Json(HttpMethod.Post, "api/print", Telegram("Print", "h-print-" + Guid.NewGuid().ToString("N")));
             Assert.Equal("true", (string)reply["success"]);
             Assert.Equal("1-1", (string)reply["detailinfo"]["total"]);
@@ -167,9 +147,9 @@ namespace PrintClient.Tests
                 Assert.Equal("PrintJob Excuted", (string)reply["Message"]);
 
                 CachUtile.Add("queueSize", "5");
-                var before = PdfFiles();
+                var before = TestTools.PdfFiles();
                 Json(HttpMethod.Post, "api/FastPrint", Telegram("Print", queued));
-                Assert.True(WaitForJob(queued, (int)PrintJobStatus.FINISHED));
+                Assert.True(TestTools.Until(() => new PrintJobManager().GetList(x => x.job_id == queued).Any(x => x.status == (int)PrintJobStatus.FINISHED), 60));
                 Assert.Equal("Page size:       283 x 425 pts", NewPdfPageSize(before));
                 // The printer's queue runs in order: the first telegram would have come first.
                 Assert.Empty(new PrintJobManager().GetList(x => x.job_id == unqueued));

@@ -1,8 +1,6 @@
 using System;
 using System.Configuration;
-using System.Diagnostics;
 using System.Linq;
-using System.Threading;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
@@ -49,30 +47,8 @@ namespace PrintClient.Tests
             return Ask(Telegrams.Fleck, new JObject { ["version"] = "3", ["cmd"] = cmd, ["requestId"] = requestId }.ToString(), requestId);
         }
 
-        private static string Run(string file, string args)
-        {
-            var start = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true };
-            using (var process = Process.Start(start))
-            {
-                var text = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return text.Trim();
-            }
-        }
-
         /// <summary>The CUPS default destination, as lpstat reports it.</summary>
-        private static string CupsDefault() => Run("lpstat", "-d").Split(':').Last().Trim();
-
-        private static bool Until(Func<bool> condition, int seconds = 15)
-        {
-            var until = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.Now > until) return false;
-                Thread.Sleep(100);
-            }
-            return true;
-        }
+        private static string CupsDefault() => TestTools.Run("lpstat", "-d").Split(':').Last().Trim();
 
         private static void AssertReply(JObject reply, string key, string code, string success)
         {
@@ -82,7 +58,7 @@ namespace PrintClient.Tests
             Assert.Equal(success, (string)reply["success"]);
         }
 
-        private static string CupsPrinters() => string.Join(",", Run("lpstat", "-e").Split('\n').Select(p => p.Trim()).OrderBy(p => p));
+        private static string CupsPrinters() => string.Join(",", TestTools.Run("lpstat", "-e").Trim().Split('\n').Select(p => p.Trim()).OrderBy(p => p));
 
         [Fact]
         public void QueryOrdersGetTheControllersReplies()
@@ -130,7 +106,7 @@ namespace PrintClient.Tests
             }
             finally
             {
-                Run("lpoptions", "-d PDF");
+                TestTools.Run("lpoptions", "-d PDF");
             }
         }
 
@@ -219,7 +195,7 @@ namespace PrintClient.Tests
             }
             finally
             {
-                Run("lpoptions", "-d PDF");
+                TestTools.Run("lpoptions", "-d PDF");
             }
         }
 
@@ -246,7 +222,7 @@ namespace PrintClient.Tests
             var noOrder = Telegrams.AskByKey(Telegrams.Fleck, new JObject { ["key"] = key });
             AssertReply(noOrder, key, "2", "false");
             Assert.Contains("orderType入参不能为空", (string)noOrder["message"]);
-            Assert.True(Until(() => new PrintJobManager().GetList(x => x.job_id == key).Any(j => j.status == 3)));
+            Assert.True(TestTools.Until(() => new PrintJobManager().GetList(x => x.job_id == key).Any(j => j.status == 3)));
         }
 
         [Fact]
@@ -288,11 +264,11 @@ namespace PrintClient.Tests
             {
                 var telegram = Order("SET_DefaultPrinter", NewKey(), "PDF2").ToString();
                 Assert.Null(Telegrams.Ask(Telegrams.InSecure, telegram, null, 5));
-                Assert.True(Until(() => CupsDefault() == "PDF2"));
+                Assert.True(TestTools.Until(() => CupsDefault() == "PDF2"));
             }
             finally
             {
-                Run("lpoptions", "-d PDF");
+                TestTools.Run("lpoptions", "-d PDF");
             }
         }
 
@@ -305,10 +281,10 @@ namespace PrintClient.Tests
             using (var socket = new WebSocket(Telegrams.Fleck))
             {
                 socket.Connect();
-                Assert.True(Until(() => (id = fleck.WebSocketConnDict.Keys.Except(before).FirstOrDefault()) != null));
+                Assert.True(TestTools.Until(() => (id = fleck.WebSocketConnDict.Keys.Except(before).FirstOrDefault()) != null));
                 socket.Close();
             }
-            Assert.True(Until(() => !fleck.WebSocketConnDict.ContainsKey(id)));
+            Assert.True(TestTools.Until(() => !fleck.WebSocketConnDict.ContainsKey(id)));
         }
     }
 }

@@ -1,10 +1,8 @@
 using System;
 using System.Configuration;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using TELVOVIO.OpenCloudPrint.DataAccess;
@@ -25,7 +23,6 @@ namespace PrintClient.Tests
     {
         private const string TemplateUrl = "http://127.0.0.1:9180/templates/sample.json";
         private static readonly string Sample = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../stubs/remote_server/data/templates/sample.json"));
-        private static readonly string PdfDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
         private readonly ProgramFixture program;
 
         public PrintTests(ProgramFixture program) => this.program = program;
@@ -42,48 +39,24 @@ namespace PrintClient.Tests
             ["parameters"] = new JObject { ["printName"] = printer, ["tempUrl"] = tempUrl, ["printData"] = data ?? new JArray(Record(1, 2), Record(2, 3)) }
         };
 
-        private static string Run(string file, string args)
-        {
-            var p = Process.Start(new ProcessStartInfo(file, args) { RedirectStandardOutput = true, UseShellExecute = false });
-            string output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return output;
-        }
-
-        private static void WaitCupsIdle()
-        {
-            for (int i = 0; i < 600 && Run("lpstat", "-o").Trim() != ""; i++) Thread.Sleep(100);
-        }
-
         /// <summary>
         /// Sends the telegram and returns its reply with the PDF file that CUPS wrote for it (the file
         /// new since CUPS was last idle, as CUPS titles every job "Untitled"), or null when none came.
         /// </summary>
         private static (JObject reply, string pdf) AskAndCollectPdf(JObject telegram, Func<string, bool> match = null, bool expectPdf = true)
         {
-            WaitCupsIdle();
-            var before = PdfFiles();
+            TestTools.WaitCupsIdle();
+            var before = TestTools.PdfFiles();
             var text = Telegrams.Ask(Telegrams.Fleck, telegram.ToString(), match ?? (r => r.Contains((string)telegram["key"])));
             Assert.NotNull(text);
-            string pdf = null;
-            for (int i = 0; i < (expectPdf ? 100 : 10) && pdf == null; i++)
-            {
-                Thread.Sleep(200);
-                WaitCupsIdle();
-                pdf = PdfFiles().Except(before).SingleOrDefault();
-            }
-            return (JObject.Parse(text), pdf);
+            return (JObject.Parse(text), TestTools.NewPdfs(before, 1, expectPdf ? 20 : 2).SingleOrDefault());
         }
-
-        private static string[] PdfFiles() => Directory.Exists(PdfDir) ? Directory.GetFiles(PdfDir) : new string[0];
-
-        private static int PageCount(string pdf) => int.Parse(Run("pdfinfo", pdf).Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
 
         // One page of the PDF at 100 dpi, where one pixel is one print unit of the template.
         private static Bitmap Page(string pdf, int page)
         {
             string prefix = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            Run("pdftoppm", $"-png -r 100 -singlefile -f {page} -l {page} {pdf} {prefix}");
+            TestTools.Run("pdftoppm", $"-png -r 100 -singlefile -f {page} -l {page} {pdf} {prefix}");
             using (var file = new Bitmap(prefix + ".png")) { File.Delete(prefix + ".png"); return new Bitmap(file); }
         }
 
@@ -112,7 +85,7 @@ namespace PrintClient.Tests
         private static void AssertSamplePages(string pdf)
         {
             Assert.NotNull(pdf);
-            Assert.Equal(2, PageCount(pdf));
+            Assert.Equal(2, TestTools.PdfPages(pdf));
             for (int n = 1; n <= 2; n++)
             {
                 using (var page = Page(pdf, n))
@@ -181,7 +154,7 @@ namespace PrintClient.Tests
             var (reply, pdf) = AskAndCollectPdf(telegram);
 
             Assert.Equal("true", (string)reply["success"]);
-            Assert.Equal(2, PageCount(pdf));
+            Assert.Equal(2, TestTools.PdfPages(pdf));
             AssertJobRecorded((string)telegram["key"], "完成", PrintNames.DefaultPrinter);
         }
 
@@ -248,7 +221,7 @@ namespace PrintClient.Tests
             Action<int[], int[]> same = (a, b) => Assert.True(a.Zip(b, (x, y) => x > 50 && Math.Abs(x - y) <= x / 10).All(ok => ok), $"{a[0]},{a[1]} vs {b[0]},{b[1]}");
             // 60 rows of 20 units, 23 on a page: three pages, each with the header, the footer and rows.
             var (_, pdf) = AskAndCollectPdf(Telegram("Print", new JObject { ["content"] = template.ToString() }, data: data));
-            Assert.Equal(3, PageCount(pdf));
+            Assert.Equal(3, TestTools.PdfPages(pdf));
             int[] first;
             using (var page = Page(pdf, 1)) first = headerFooter(page, 0);
             for (int n = 1; n <= 3; n++)

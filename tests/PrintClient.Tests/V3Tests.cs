@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -20,8 +19,6 @@ namespace PrintClient.Tests
     [Collection("Program")]
     public class V3Tests
     {
-        private const string Stand = "http://127.0.0.1:9180";
-        private static readonly string PdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
         private static readonly JObject Data = JObject.Parse("{orderNo:'SO-0001',qrUrl:'https://example.com/o/1',goods:[{name:'Widget',qty:2}]}");
         private readonly ProgramFixture program;
 
@@ -34,15 +31,16 @@ namespace PrintClient.Tests
         public void PrintByTemplateCodeWithEncryptedDataMakesOnePdfJob()
         {
             var token = Guid.NewGuid().ToString("N");
-            var before = PdfFiles();
+            TestTools.WaitCupsIdle();
+            var before = TestTools.PdfFiles();
             var id = NewId();
             var reply = Send("print", id, Task(Pdf(), Doc("d1", Data), Encrypted("d2", "StubAesKey-16chr", token)));
 
             Assert.Equal("1000", (string)reply["code"]);
-            var pdf = NewPdfs(before, 1).Single();
-            Assert.Equal(2, Pages(pdf));
+            var pdf = TestTools.NewPdfs(before, 1).Single();
+            Assert.Equal(2, TestTools.PdfPages(pdf));
             var png = Path.GetTempFileName();
-            Run("pdftoppm", $"-png -r 20 \"{pdf}\" \"{png}\"");
+            TestTools.Run("pdftoppm", $"-png -r 20 \"{pdf}\" \"{png}\"");
             var pages = new[] { png + "-1.png", png + "-2.png" }.Select(File.ReadAllBytes).ToArray();
             foreach (var f in new[] { png, png + "-1.png", png + "-2.png" }) File.Delete(f);
             Assert.NotEqual(pages[0], pages[1]); // SO-0001 and the decrypted SO-0002
@@ -55,7 +53,7 @@ namespace PrintClient.Tests
             Assert.Equal(2, (int)log["json"]["totalPrintCount"]);
             // The secret request for the token, signed with the fingerprint of JD打印组件.exe.
             var secret = WaitForRecord(r => (string)r["path"] == "/secret/retrieve" && ((string)r["body"]).Contains(token));
-            Assert.Equal("True", SignatureVerifies(secret));
+            Assert.Equal("True", TestTools.SignatureVerifies(secret));
         }
 
         [Fact]
@@ -83,17 +81,18 @@ namespace PrintClient.Tests
         [Fact]
         public void FilePrintPrintsBase64AndUrlPdfsAndNamesTheUnsupportedType()
         {
-            var url = Stand + "/files/sample.pdf";
+            var url = TestTools.Stand + "/files/sample.pdf";
             var base64 = Convert.ToBase64String(new WebClient().DownloadData(url));
-            var before = PdfFiles();
+            TestTools.WaitCupsIdle();
+            var before = TestTools.PdfFiles();
             var reply = Send("fileprint", NewId(), Task(Pdf(), FileDoc("f1", "pdf", "base64", base64), FileDoc("f2", "pdf", "url", url), FileDoc("f3", "docx", "url", url)));
 
             Assert.Equal("1001", (string)reply["code"]);
             Assert.Equal("部分成功,失败1条", (string)reply["message"]);
             Assert.Equal(JToken.Parse("[{printer:'PDF',info:[{documentId:'f3',error:'JDE0100001'}]}]"), reply["detail"]["output"], JToken.EqualityComparer);
-            var printed = NewPdfs(before, 2);
+            var printed = TestTools.NewPdfs(before, 2);
             Assert.Equal(2, printed.Length);
-            Assert.All(printed, f => Assert.Equal(1, Pages(f)));
+            Assert.All(printed, f => Assert.Equal(1, TestTools.PdfPages(f)));
 
             // Nothing printed: the last error is the reply's code and message.
             reply = Send("fileprint", NewId(), Task(Pdf(), FileDoc("f4", "docx", "url", url)));
@@ -205,75 +204,11 @@ namespace PrintClient.Tests
             return program.OnWindow(() => rows().Select(r => $"{r.Cells["Status"].Value}|{r.Cells["PrintName"].Value}|{r.Cells["Num"].Value}|{r.Cells["Note"].Value}").ToArray());
         }
 
-        private static string[] PdfFiles()
-        {
-            WaitForIdlePrinter();
-            return Directory.Exists(PdfDir) ? Directory.GetFiles(PdfDir) : new string[0];
-        }
-
-        /// <summary>
-        /// The PDF files that CUPS wrote since the snapshot, once its queue is empty again.
-        /// </summary>
-        private static string[] NewPdfs(string[] before, int expected)
-        {
-            var until = DateTime.Now.AddSeconds(30);
-            string[] added;
-            do
-            {
-                Thread.Sleep(500);
-                WaitForIdlePrinter();
-                added = PdfFiles().Except(before).ToArray();
-            } while (added.Length < expected && DateTime.Now < until);
-            return added;
-        }
-
-        private static void WaitForIdlePrinter()
-        {
-            var until = DateTime.Now.AddSeconds(30);
-            while (Run("lpstat", "-o").Trim() != "" && DateTime.Now < until) Thread.Sleep(300);
-        }
-
-        private static int Pages(string pdf) =>
-            int.Parse(Run("pdfinfo", $"\"{pdf}\"").Split('\n').First(l => l.StartsWith("Pages:")).Substring(6).Trim());
-
         private static JObject WaitForRecord(Func<JObject, bool> match)
         {
-            var until = DateTime.Now.AddSeconds(30);
-            while (true)
-            {
-                var found = JArray.Parse(new WebClient { Encoding = Encoding.UTF8 }.DownloadString(Stand + "/_record")).OfType<JObject>().LastOrDefault(match);
-                if (found != null || DateTime.Now > until) return found ?? throw new Exception("not recorded");
-                Thread.Sleep(300);
-            }
-        }
-
-        /// <summary>
-        /// Checks the recorded request's signature with the stand-in's own check, given the file
-        /// the program hashes (JD打印组件.exe beside it).
-        /// </summary>
-        private static string SignatureVerifies(JObject request)
-        {
-            var stand = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../stubs/remote_server"));
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JD打印组件.exe");
-            var script = $"import json,sys,types; sys.path.insert(0,'{stand}'); import server; server.ARGS=types.SimpleNamespace(sign_file=sys.argv[1]); " +
-                "x=json.load(sys.stdin); print(server.check_sign(x['query'], x['body'].encode())['ok'])";
-            return Run("python3", $"-c \"{script}\" \"{exe}\"", request.ToString()).Trim();
-        }
-
-        private static string Run(string file, string args, string input = null)
-        {
-            var start = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = input != null };
-            using (var process = Process.Start(start))
-            {
-                if (input != null)
-                {
-                    process.StandardInput.Write(input);
-                    process.StandardInput.Close();
-                }
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
+            JObject found = null;
+            Assert.True(TestTools.Until(() => (found = TestTools.Record(match).LastOrDefault()) != null, 30), "not recorded");
+            return found;
         }
     }
 }

@@ -109,10 +109,10 @@ namespace PrintClient.Tests
             Assert.Equal(Data, (string)telegram["parameters"]["printData"][0]);
             Assert.Equal("t8", (string)telegram["parameters"]["customData"][0]["note"]);
 
-            var pdfs = PdfFiles();
+            var pdfs = TestTools.PdfFiles();
             Click(tool, "btnPrint");
             Assert.True(program.WaitFor(() => Text(tool, "txtMsg").Contains("print success all"), 60));
-            Assert.True(program.WaitFor(() => PdfFiles().Except(pdfs).Any(f => new FileInfo(f).Length > 0), 60));
+            Assert.True(program.WaitFor(() => TestTools.PdfFiles().Except(pdfs).Any(f => new FileInfo(f).Length > 0), 60));
         }
 
         [Fact]
@@ -337,8 +337,6 @@ namespace PrintClient.Tests
 
         private static string Resource(string name) =>
             new ResourceManager(typeof(Settings).Assembly.GetType("TELVOVIO.OpenCloudPrint.PrintClient.Properties.Resources")).GetString(name);
-
-        private static string[] PdfFiles() => Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF"), "*.pdf");
 
         private static string DictValue(string name) => new DictManager().GetList(x => x.name == name).Single().value;
 
