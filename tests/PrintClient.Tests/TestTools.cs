@@ -16,6 +16,21 @@ namespace PrintClient.Tests
     public static class TestTools
     {
         public const string Stand = "http://127.0.0.1:9180";
+
+        /// <summary>
+        /// Print data as an "encrypt" document carries it: base64 of the AES (ECB) cipher of the
+        /// JSON, a dot, and the token the secret service knows the key by.
+        /// </summary>
+        public static string EncryptPrintData(string json, string key, string token)
+        {
+            using (var aes = System.Security.Cryptography.Aes.Create())
+            {
+                aes.Key = Encoding.UTF8.GetBytes(key);
+                aes.Mode = System.Security.Cryptography.CipherMode.ECB;
+                var plain = Encoding.UTF8.GetBytes(json);
+                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)) + "." + token;
+            }
+        }
         private static readonly string PdfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "PDF");
 
         /// <summary>The PDF files in ~/PDF, where CUPS writes its jobs.</summary>

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -183,17 +182,10 @@ namespace PrintClient.Tests
         {
             var data = (JObject)Data.DeepClone();
             data["orderNo"] = "SO-0002";
-            using (var aes = Aes.Create())
-            {
-                aes.Key = Encoding.UTF8.GetBytes(key);
-                aes.Mode = CipherMode.ECB;
-                var plain = Encoding.UTF8.GetBytes(data.ToString());
-                var cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
-                var doc = Doc(id, data);
-                doc["dataType"] = "encrypt";
-                doc["printData"] = Convert.ToBase64String(cipher) + "." + token;
-                return doc;
-            }
+            var doc = Doc(id, data);
+            doc["dataType"] = "encrypt";
+            doc["printData"] = TestTools.EncryptPrintData(data.ToString(), key, token);
+            return doc;
         }
 
         private string[] GridRows(string jobId)

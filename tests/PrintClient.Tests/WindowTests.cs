@@ -7,7 +7,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Resources;
-using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -30,7 +29,7 @@ namespace PrintClient.Tests
     public class WindowTests : IDisposable
     {
         private const string Template = "http://127.0.0.1:9180/templates/sample.json";
-        private static readonly string Data = Encrypt("{\"orderNo\":\"SO-W8\",\"qrUrl\":\"https://example.com/o/SO-W8\",\"goods\":[{\"name\":\"Widget\",\"qty\":2}]}");
+        private static readonly string Data = TestTools.EncryptPrintData("{\"orderNo\":\"SO-W8\",\"qrUrl\":\"https://example.com/o/SO-W8\",\"goods\":[{\"name\":\"Widget\",\"qty\":2}]}", "StubAesKey-16chr", "window-tests");
         private static readonly string[] CacheKeys = { "port", "queueSize", "log", "isUseCatch", "pausePrint", "autoStartup", "lang", "picData" };
         private readonly ProgramFixture program;
         private readonly Dictionary<string, string> cache;
@@ -289,17 +288,6 @@ namespace PrintClient.Tests
 
         // Print data as a web page gets it: AES (ECB, PKCS7) under the key of the secret service's
         // stand-in (stubs/remote_server/data/secret.json), then "." and the token that names it.
-        private static string Encrypt(string json)
-        {
-            using (var aes = Aes.Create())
-            {
-                aes.Key = Encoding.UTF8.GetBytes("StubAesKey-16chr");
-                aes.Mode = CipherMode.ECB;
-                var plain = Encoding.UTF8.GetBytes(json);
-                return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length)) + ".window-tests";
-            }
-        }
-
         private Form MenuItem(string text)
         {
             var before = Forms.ToList();
