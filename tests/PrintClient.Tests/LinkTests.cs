@@ -143,10 +143,10 @@ namespace PrintClient.Tests
             Assert.Equal("1000", (string)uuid["code"]);
             Assert.Equal(new DictManager().GetList(x => x.name == "UUID").Single().value, (string)uuid["detail"]["uuid"]);
 
-            // The handler reports success with whatever serial the controller found: none under Mono.
+            // Mono has no WMI: the failed read answers the failure code with the controller's message.
             var serial = V3("get_cpuserialnum", NewKey());
-            Assert.Equal("1000", (string)serial["code"]);
-            Assert.Equal("", (string)serial["detail"]["serialNum"]);
+            Assert.Equal("1002", (string)serial["code"]);
+            Assert.Equal("获取CPU序列号失败", (string)serial["message"]);
         }
 
         [Fact]

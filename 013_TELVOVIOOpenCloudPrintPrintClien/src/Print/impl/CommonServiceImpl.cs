@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using TELVOVIO.OpenCloudPrint.PrintClient.Print.exception;
 
 namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
 {
@@ -45,11 +46,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
         }
 
         /// <summary>
-        /// The content of an older reply under the given name.
+        /// The content of an older reply under the given name. A failed reply is thrown with its
+        /// message, which the v3 handler's catch turns into the reply's code and message.
         /// </summary>
         private static string Detail(string name, string reponse)
         {
-            return new JObject { [name] = JObject.Parse(reponse)["content"]?.ToString() }.ToString();
+            var reply = JObject.Parse(reponse);
+            if ((string)reply["success"] == "false") throw new PrintException((string)reply["message"]);
+            return new JObject { [name] = reply["content"]?.ToString() }.ToString();
         }
     }
 }
