@@ -40,9 +40,9 @@ Control endpoints for tests (these are not recorded):
   POST /_printlog {"fail": N} (the next N print-log posts get error_response)   GET /_health
 Each recorded request is one JSON line in the record file (default <data>/received.jsonl).
 Signatures are always checked for shape (both sign and cipher are base64 of 32 bytes, and the
-timestamp is a number). With --sign-file (the file the client hashes, JD打印组件.exe) they are
-also fully verified: the server decrypts cipher with AES-128-CBC to get the salt, then checks the
-HMAC-SHA256.
+timestamp is a number). With --sign-file (the file the client hashes, the one
+AppManagementInfo.GetAppSignPath names) they are also fully verified: the server decrypts cipher
+with AES-128-CBC to get the salt, then checks the HMAC-SHA256.
 """
 import argparse, base64, hashlib, hmac, json, mimetypes, os, threading, time
 from functools import reduce

@@ -6,6 +6,7 @@ using MediatR;
 using TELVOVIO.OpenCloudPrint.Common;
 using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.DataAccess;
+using TELVOVIO.OpenCloudPrint.DataAccess.Entities;
 using TELVOVIO.OpenCloudPrint.IOC.MediatorContainer;
 using TELVOVIO.OpenCloudPrint.Mediator;
 using Xunit;
@@ -55,28 +56,39 @@ namespace PrintClient.Tests
             Action clearDict = () => dict.Delete(x => x.name == "UUID");
             Action clearRegistry = () => Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\TELVOVIO\OpenCloudPrint", false);
             Func<string> dictValue = () => dict.GetList(x => x.name == "UUID").Single().value;
+            var foundRow = dict.GetList(x => x.name == "UUID").SingleOrDefault();
+            var foundRegistry = RegistryKeyUtile.GetUUID();
+            try
+            {
+                // Both empty: a new 32-digit ID goes into both.
+                clearDict(); clearRegistry();
+                var created = AppManagementInfo.GetUUID();
+                Assert.Matches("^[0-9a-f]{32}$", created);
+                Assert.Equal(created, dictValue());
+                Assert.Equal(created, RegistryKeyUtile.GetUUID());
 
-            // Both empty: a new 32-digit ID goes into both.
-            clearDict(); clearRegistry();
-            var created = AppManagementInfo.GetUUID();
-            Assert.Matches("^[0-9a-f]{32}$", created);
-            Assert.Equal(created, dictValue());
-            Assert.Equal(created, RegistryKeyUtile.GetUUID());
+                // Only the registry: the table gets the registry's ID.
+                clearDict();
+                Assert.Equal(created, AppManagementInfo.GetUUID());
+                Assert.Equal(created, dictValue());
 
-            // Only the registry: the table gets the registry's ID.
-            clearDict();
-            Assert.Equal(created, AppManagementInfo.GetUUID());
-            Assert.Equal(created, dictValue());
+                // Only the table: the registry gets the table's ID.
+                clearRegistry();
+                Assert.Equal(created, AppManagementInfo.GetUUID());
+                Assert.Equal(created, RegistryKeyUtile.GetUUID());
 
-            // Only the table: the registry gets the table's ID.
-            clearRegistry();
-            Assert.Equal(created, AppManagementInfo.GetUUID());
-            Assert.Equal(created, RegistryKeyUtile.GetUUID());
-
-            // Both, differing: the registry wins and the table follows.
-            RegistryKeyUtile.SetUUID("0123456789abcdef0123456789abcdef");
-            Assert.Equal("0123456789abcdef0123456789abcdef", AppManagementInfo.GetUUID());
-            Assert.Equal("0123456789abcdef0123456789abcdef", dictValue());
+                // Both, differing: the registry wins and the table follows.
+                RegistryKeyUtile.SetUUID("0123456789abcdef0123456789abcdef");
+                Assert.Equal("0123456789abcdef0123456789abcdef", AppManagementInfo.GetUUID());
+                Assert.Equal("0123456789abcdef0123456789abcdef", dictValue());
+            }
+            finally
+            {
+                // The device ID found goes back into both stores.
+                clearDict(); clearRegistry();
+                if (foundRow != null) dict.Insert(new DictEntity("UUID", foundRow.value, foundRow.note));
+                if (foundRegistry != null) RegistryKeyUtile.SetUUID(foundRegistry);
+            }
         }
     }
 }

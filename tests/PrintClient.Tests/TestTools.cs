@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using TELVOVIO.OpenCloudPrint.Common;
 
 namespace PrintClient.Tests
 {
@@ -96,12 +97,12 @@ namespace PrintClient.Tests
 
         /// <summary>
         /// Checks the recorded request's signature (AppSignCalculator) with the stand-in's own check,
-        /// given the file the program hashes (JD打印组件.exe beside it); "True" when it holds.
+        /// given the file the program hashes (the one AppManagementInfo.GetAppSignPath names); "True" when it holds.
         /// </summary>
         public static string SignatureVerifies(JObject request)
         {
             var stand = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../stubs/remote_server"));
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "JD打印组件.exe");
+            var exe = AppManagementInfo.GetAppSignPath;
             var script = $"import json,sys,types; sys.path.insert(0,'{stand}'); import server; server.ARGS=types.SimpleNamespace(sign_file=sys.argv[1]); " +
                 "x=json.load(sys.stdin); print(server.check_sign(x['query'], x['body'].encode())['ok'])";
             return Run("python3", $"-c \"{script}\" \"{exe}\"", request.ToString()).Trim();

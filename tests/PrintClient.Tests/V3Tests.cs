@@ -50,7 +50,7 @@ namespace PrintClient.Tests
             var log = WaitForRecord(r => ((string)r["path"]).StartsWith("/gateway") && (string)r["json"]?["key"] == id);
             Assert.Equal("1000", (string)log["json"]["printStatus"]);
             Assert.Equal(2, (int)log["json"]["totalPrintCount"]);
-            // The secret request for the token, signed with the fingerprint of JD打印组件.exe.
+            // The secret request for the token, signed with the fingerprint of the signing copy of the program.
             var secret = WaitForRecord(r => (string)r["path"] == "/secret/retrieve" && ((string)r["body"]).Contains(token));
             Assert.Equal("True", TestTools.SignatureVerifies(secret));
         }

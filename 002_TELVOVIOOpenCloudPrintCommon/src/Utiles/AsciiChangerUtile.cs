@@ -10,7 +10,7 @@ namespace TELVOVIO.OpenCloudPrint.Common.Utiles
     public class AsciiChangerUtile
     {
         /// <summary>
-        /// The text whose codes the value holds, e.g. "4A44" gives "JD". Empty for null or empty;
+        /// The text whose codes the value holds, e.g. "4142" gives "AB". Empty for null or empty;
         /// a value that is not such codes is returned as it is.
         /// </summary>
         public static string AsciiToStr(string ascii)
