@@ -140,13 +140,14 @@ namespace PrintClient.Tests
         public void FastPrintQueuesOnlyWhenQueueSizeIsSet()
         {
             string unqueued = "h-fast-unset-" + Guid.NewGuid().ToString("N"), queued = "h-fast-set-" + Guid.NewGuid().ToString("N");
+            var shipped = CachUtile.GetValue("queueSize");
             try
             {
                 CachUtile.Delete("queueSize");
                 var reply = Json(HttpMethod.Post, "api/FastPrint", Telegram("Print", unqueued));
                 Assert.Equal("PrintJob Excuted", (string)reply["Message"]);
 
-                CachUtile.Add("queueSize", "5");
+                CachUtile.Add("queueSize", shipped);
                 var before = TestTools.PdfFiles();
                 Json(HttpMethod.Post, "api/FastPrint", Telegram("Print", queued));
                 Assert.True(TestTools.Until(() => new PrintJobManager().GetList(x => x.job_id == queued).Any(x => x.status == (int)PrintJobStatus.FINISHED), 60));
@@ -156,7 +157,7 @@ namespace PrintClient.Tests
             }
             finally
             {
-                CachUtile.Delete("queueSize");
+                CachUtile.Add("queueSize", shipped);
             }
         }
 

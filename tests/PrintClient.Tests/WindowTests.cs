@@ -34,6 +34,7 @@ namespace PrintClient.Tests
         private readonly ProgramFixture program;
         private readonly Dictionary<string, string> cache;
         private readonly List<Action> restore = new List<Action>();
+        private readonly List<DictEntity> rows = new DictManager().GetList();
 
         public WindowTests(ProgramFixture program)
         {
@@ -45,6 +46,7 @@ namespace PrintClient.Tests
         {
             Do(() => Forms.Where(f => f != program.MainForm).Reverse().ToList().ForEach(f => f.Close()));
             restore.AsEnumerable().Reverse().ToList().ForEach(r => r());
+            rows.ForEach(r => new DictManager().Update(r));
             foreach (var k in cache) CachUtile.Add(k.Key, k.Value);
         }
 
@@ -143,8 +145,6 @@ namespace PrintClient.Tests
         public void SettingsSaveTheQueueSizeInTheDictAndTheCache()
         {
             // The port stays as it is: a changed one restarts the program.
-            SetDict("port", CachUtile.GetValue("port") ?? "9113");
-            SetDict("queueSize", "500");
             var settings = OpenFromMenu("Settings");
             Assert.Equal(500, program.OnWindow(() => Get<NumericUpDown>(settings, "numericUpDownQueueSize").Value));
             Do(() => Get<NumericUpDown>(settings, "numericUpDownQueueSize").Value = 321);
@@ -159,7 +159,6 @@ namespace PrintClient.Tests
         [Fact]
         public void PortContaining9114IsRefusedWithItsMessage()
         {
-            SetDict("port", "9113");
             foreach (var port in new[] { "9114", "19114" })
             {
                 var settings = OpenFromMenu("Settings");
@@ -186,8 +185,7 @@ namespace PrintClient.Tests
                 else if (File.Exists(entry)) File.Delete(entry);
                 if (!dirExisted && Directory.Exists(dir)) Directory.Delete(dir);
             });
-            // Loading "false" already turns it off.
-            SetDict("autoStartup", "false");
+            // The shipped "false" already turns it off as the window loads.
             var settings = OpenFromMenu("Settings");
             var box = Get<CheckBox>(settings, "checkBoxAutoStartup");
 
@@ -328,7 +326,7 @@ namespace PrintClient.Tests
 
         private static string DictValue(string name) => new DictManager().GetList(x => x.name == name).Single().value;
 
-        // Gives the dict table a row, as an installed data file has; it goes back as it was.
+        // Gives the dict table a row that a new data file lacks; it goes back as it was.
         private void SetDict(string name, string value)
         {
             var dict = new DictManager();
