@@ -49,6 +49,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                 //2.获取相应打印机的工作组件
                 var printservice = PrintContainer.Container.ResolveNamed<IPrintWrapperService>(printName);
+                bool queued = false;
                 if (printservice != null)
                 {
                     //3.判断打印队列是否超过配置的上限，超过了则丢弃本次打印任务，否则放入打印队列。
@@ -56,7 +57,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                     if (queueSize > 0)
                     {
                         if (!(printservice.PrintQueue.Count > queueSize))
+                        {
                             printservice.PrintQueue.Enqueue(new TelegramContext() { ClientId = Guid.NewGuid().ToString(), Telegram = JsonConvert.SerializeObject(telegramEntity) });
+                            queued = true;
+                        }
                     }
                 }
 
@@ -64,9 +68,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                 {
                     Code = "2",
                     Key = telegramEntity.Key,
-                    Success = "true",
-                    Message = "PrintJob Excuted",
-                    Status = "Success",
+                    Success = queued ? "true" : "false",
+                    Message = queued ? "PrintJob Excuted" : "PrintJob Discarded",
+                    Status = queued ? "Success" : "Failed",
                     Content = string.Empty
                 }; 
             }

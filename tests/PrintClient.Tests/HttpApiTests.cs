@@ -145,11 +145,12 @@ namespace PrintClient.Tests
             {
                 CachUtile.Delete("queueSize");
                 var reply = Json(HttpMethod.Post, "api/FastPrint", Telegram("Print", unqueued));
-                Assert.Equal("PrintJob Excuted", (string)reply["Message"]);
+                Assert.Equal("PrintJob Discarded", (string)reply["Message"]);
+                Assert.Equal("false", (string)reply["Success"]);
 
                 CachUtile.Add("queueSize", shipped);
                 var before = TestTools.PdfFiles();
-                Json(HttpMethod.Post, "api/FastPrint", Telegram("Print", queued));
+                Assert.Equal("PrintJob Excuted", (string)Json(HttpMethod.Post, "api/FastPrint", Telegram("Print", queued))["Message"]);
                 Assert.True(TestTools.Until(() => new PrintJobManager().GetList(x => x.job_id == queued).Any(x => x.status == (int)PrintJobStatus.FINISHED), 60));
                 Assert.Equal("Page size:       283 x 425 pts", NewPdfPageSize(before));
                 // The printer's queue runs in order: the first telegram would have come first.
