@@ -30,7 +30,7 @@ namespace PrintClient.Tests
     {
         private const string Template = "http://127.0.0.1:9180/templates/sample.json";
         private static readonly string Data = TestTools.EncryptPrintData("{\"orderNo\":\"SO-W8\",\"qrUrl\":\"https://example.com/o/SO-W8\",\"goods\":[{\"name\":\"Widget\",\"qty\":2}]}", "StubAesKey-16chr", "window-tests");
-        private static readonly string[] CacheKeys = { "port", "queueSize", "log", "isUseCatch", "pausePrint", "autoStartup", "lang", "picData" };
+        private static readonly string[] CacheKeys = { "port", "queueSize", "log", "isUseCatch", "pausePrint", "autoStartup", "lang", "picData", "cacheStrategy" };
         private readonly ProgramFixture program;
         private readonly Dictionary<string, string> cache;
         private readonly List<Action> restore = new List<Action>();
@@ -154,6 +154,17 @@ namespace PrintClient.Tests
             Assert.Equal("321", DictValue("queueSize"));
             Assert.Equal("321", CachUtile.GetValue("queueSize"));
             Assert.Equal(CachUtile.GetValue("port"), DictValue("port"));
+        }
+
+        [Fact]
+        public void SettingsSaveTheChosenCacheStrategy()
+        {
+            SetDict("cacheStrategy", "RealTime");
+            var settings = OpenFromMenu("Settings");
+            Do(() => Get<RadioButton>(settings, "radioButtonCacheStrategyLocalOnly").Checked = true);
+            Click(settings, "buttonConfirmSettings");
+            Assert.Equal("LocalOnly", DictValue("cacheStrategy"));
+            Assert.Equal("LocalOnly", CachUtile.GetValue("cacheStrategy"));
         }
 
         [Fact]

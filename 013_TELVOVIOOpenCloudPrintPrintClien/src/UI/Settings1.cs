@@ -181,6 +181,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
       {
         resourceCache = "LocalOnly";
       }
+      if (!string.IsNullOrEmpty(resourceCache) &&
+          resourceCache != CachUtile.GetValue(GlobalConstants.ResourceCacheStrategy))
+      {
+        SetValue(GlobalConstants.ResourceCacheStrategy, resourceCache);
+      }
       
       string serverPort = textPort.Text.Trim();
       if (!string.IsNullOrEmpty(serverPort) &&

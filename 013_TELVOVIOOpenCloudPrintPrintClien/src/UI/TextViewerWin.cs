@@ -244,7 +244,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
                 JObject jsonMsg = JObject.Parse(txtText.Text.Trim());
                 // Only the parsed copy that is sent gets the preview order type. txtText keeps its
                 // text, so a later Print still sends what the box shows.
-                jsonMsg["ordertype"] = "PRE_View:multi";
+                jsonMsg["orderType"] = "PRE_View:multi";
                 // The JSON is parsed before the connection is checked, so malformed text is
                 // reported even when the socket is closed.
                 if (wsc.IsAlive == WebSocketState.Open)
