@@ -123,6 +123,23 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void UpdateCheckComparesVersionsPartByPart()
+        {
+            var check = typeof(TELVOVIO.OpenCloudPrint.PrintClient.Win.UpdateWin).Assembly.GetType("TELVOVIO.OpenCloudPrint.PrintClient.Check.AutoUpdate");
+            var shipped = CachUtile.GetValue("version");
+            try
+            {
+                // Older than the stand-in's version.txt, 3.0.0.1.
+                CachUtile.Add("version", "2.10.0.0");
+                Assert.Equal("LocalVersionSmallerThanServerVision", check.GetMethod("NeedUpdateVersion").Invoke(Activator.CreateInstance(check, true), null).ToString());
+            }
+            finally
+            {
+                CachUtile.Add("version", shipped);
+            }
+        }
+
+        [Fact]
         public void HeartbeatAnswerWithoutVersionOrIdentifyUpdatesNothing()
         {
             CachUtile.Add("showIdentify", "1");

@@ -34,10 +34,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Check
         }
 
         /// <summary>
-        /// Versions are compared by joining their dot-separated parts into one integer. Example:
-        /// "1.2.10" becomes 1210 and "1.3.0" becomes 130, so fields with different widths compare
-        /// wrongly. Server text that is not numeric, or a trailing newline, throws inside the try
-        /// and returns Indefinite.
+        /// Versions are compared part by part, so "1.2.10" is older than "1.3.0". Server text that
+        /// is not a version of two to four numeric parts throws inside the try and returns
+        /// Indefinite.
         /// </summary>
         public VersionEnum NeedUpdateVersion()
         {
@@ -48,8 +47,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Check
                 {
                     return VersionEnum.LocalVersionIndefinite;
                 }
-                string[] localVision = localVisionStr.Split('.');
-
                 WebClient httpClient = new WebClient();
                 var data = httpClient.DownloadData(CheckVersionUrl);
                 string serverVision = Encoding.UTF8.GetString(data);
@@ -58,9 +55,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Check
                     logger.Error("Can't get server version.");
                     return VersionEnum.ServerVisionIndefinite;
                 }
-                string[] newVision = serverVision.Split('.');
-                var localIntVision = Convert.ToInt32(string.Join("", localVision));
-                var serverIntVision = Convert.ToInt32(string.Join("", newVision));
+                var localIntVision = new Version(localVisionStr);
+                var serverIntVision = new Version(serverVision);
                 if (localIntVision == serverIntVision)
                 {
                     return VersionEnum.LocalVersionMatchedServerVision;

@@ -19,7 +19,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
         private static ILog logger = log4NetFactory.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private string version = "";
-        private string downloadUrl = "http://print-update.example/OpenCloudPrint/setup";
+        private string downloadUrl = "https://print-update.example/OpenCloudPrint/setup";
         public DownloadForm()
         {
             InitializeComponent();
