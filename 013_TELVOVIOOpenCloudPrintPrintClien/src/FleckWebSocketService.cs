@@ -150,11 +150,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                         }
                     };
 
-                    //Start Register Schedule ...
-                    action?.Invoke();
-
                     logger.Info(string.Format("WS Service Started! {0} ", socket.ConnectionInfo.Id));
                 });
+
+                //Start Register Schedule ...
+                action?.Invoke();
             });
         }
 

@@ -273,6 +273,28 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void StartActionRunsOnceAndNotForEachConnection()
+        {
+            var port = CachUtile.GetValue("port");
+            CachUtile.Add("port", "9117");
+            FleckWebSocketService fleck;
+            try { fleck = new FleckWebSocketService(); }
+            finally { CachUtile.Add("port", port); }
+            var runs = 0;
+            fleck.StartAsync(() => runs++).Wait();
+            try
+            {
+                for (var i = 0; i < 2; i++)
+                    using (var socket = new WebSocket("ws://127.0.0.1:9117")) socket.Connect();
+                Assert.Equal(1, runs);
+            }
+            finally
+            {
+                fleck.StopAsync(null).Wait();
+            }
+        }
+
+        [Fact]
         public void ClosedConnectionLeavesTheFleckConnections()
         {
             var fleck = (FleckWebSocketService)FleckContainer.Container.Resolve<IFleckWebSocketService>();
