@@ -56,9 +56,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                 {
                     Interlocked.Increment(ref PrintCount);
                     logger.Info($"{PrintCount} 接收的信息=={value}");
-                    await PrintAsync(session, value);
+                    try
+                    {
+                        await PrintAsync(session, value);
 
-                    session.Send(GetReponseMsg("10001", "发送成功！", "", "", "", "true"));
+                        session.Send(GetReponseMsg("10001", "发送成功！", "", "", "", "true"));
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Error($"{e} {DateTime.Now.ToString()}");
+                    }
                 };
             }).ContinueWith(task =>
             {
@@ -86,7 +93,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
 
         static string GetReponseMsg(string code, string message, string content, string key, string status, string isSucess)
         {
-            string templete = "{\"code\":\"" + code + "\",\"success\":\"" + isSucess + "\",\"message\":\"" + message + "\",\"key\":\"" + key + "\",\"status\":\"" + status + "\",\"content\":\"" + content + "\"}";
+            string templete = "{\"code\":" + JsonConvert.ToString(code) + ",\"success\":" + JsonConvert.ToString(isSucess) + ",\"message\":" + JsonConvert.ToString(message) + ",\"key\":" + JsonConvert.ToString(key) + ",\"status\":" + JsonConvert.ToString(status) + ",\"content\":" + JsonConvert.ToString(content) + "}";
 
             return templete;
         }
@@ -114,7 +121,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                     {
                         //判断本地是否存在
                         string localPrints = CachUtile.GetDic(CommonFileds.PRINTERS);
-                        if (localPrints.IndexOf(printName) == -1)
+                        if (!localPrints.Split(',').Contains(printName))
                         {
                             MessageBox.Show("打印机【" + printName + "】在本地不存", "提示");
                             return;
@@ -149,7 +156,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                             logger.Info($"拉取数据模式，cookies不能为空");
                             break;
                         }
-                        string useCach = requestData[CommonFileds.IS_USE_CATCH].ToString();
+                        string useCach = requestData[CommonFileds.IS_USE_CATCH]?.ToString();
                         var handler = new PrintHandler(printData.ToString(), 0, "");
                         if ("1" == useCach)
                         {
@@ -163,9 +170,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                             logger.Info($"拉取数据模式，cookies不能为空");
                             break;
                         }
-                        useCach = requestData[CommonFileds.IS_USE_CATCH].ToString();
+                        useCach = requestData[CommonFileds.IS_USE_CATCH]?.ToString();
                         var templetType = "1";
-                        if (string.IsNullOrEmpty(requestData["tempType"].ToString()))
+                        if (string.IsNullOrEmpty(requestData["tempType"]?.ToString()))
                         {
                             logger.Info($"拉取数据模式，模版类型为空，默认为运单拉取（1）");
                         }
@@ -186,7 +193,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                         string key = requestData.ContainsKey("key") ? requestData["key"].ToString() : "";
 
                         #region 动态设置打印机
-                        if (requestData[CommonFileds.PRINT_NAME] != null && "" != requestData[CommonFileds.COOKIES].ToString())
+                        if (requestData[CommonFileds.PRINT_NAME] != null && "" != printName)
                         {
                             CachUtile.Add(CommonFileds.PRINT_NAME, printName);
                         }
@@ -200,7 +207,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                         printName = requestData.ContainsKey(CommonFileds.PRINT_NAME) ? requestData[CommonFileds.PRINT_NAME].ToString() : "";
 
                         #region 动态设置打印机
-                        if (requestData[CommonFileds.PRINT_NAME] != null && "" != requestData[CommonFileds.COOKIES].ToString())
+                        if (requestData[CommonFileds.PRINT_NAME] != null && "" != printName)
                         {
                             CachUtile.Add(CommonFileds.PRINT_NAME, printName);
                         }
@@ -215,7 +222,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                         printName = requestData.ContainsKey(CommonFileds.PRINT_NAME) ? requestData[CommonFileds.PRINT_NAME].ToString() : "";
 
                         #region 动态设置打印机
-                        if (requestData[CommonFileds.PRINT_NAME] != null && "" != requestData[CommonFileds.COOKIES].ToString())
+                        if (requestData[CommonFileds.PRINT_NAME] != null && "" != printName)
                         {
                             CachUtile.Add(CommonFileds.PRINT_NAME, printName);
                         }
@@ -263,7 +270,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                             {
                                 string sql = "select note from dict where name='startKeys'";
                                 SQLiteDataReader dataRead = sqLiteHelper.ExecuteQuery(sql);
-                                keys = dataRead.GetString(dataRead.GetOrdinal("note"));
+                                if (dataRead.Read())
+                                {
+                                    keys = dataRead.GetString(dataRead.GetOrdinal("note"));
+                                }
                             }
                             string msgs = GetReponseMsg("10008", "未打印key", keys, "", "8", "true");
                             webSocketSession.Send(msgs);

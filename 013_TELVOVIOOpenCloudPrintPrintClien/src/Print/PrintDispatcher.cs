@@ -50,9 +50,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             if (!string.IsNullOrEmpty(printNames))
             {
                 string xxP = CachUtile.GetDic(CommonFileds.PRINTERS);
-                // This is a substring test on the cached list string, so a name that is part of
-                // another printer's name also passes.
-                if (xxP.IndexOf(printNames) == -1)
+                // The cached list is the printer names joined with commas; only a whole name passes.
+                if (Array.IndexOf(xxP.Split(','), printNames) == -1)
                 {
                     MessageBox.Show("打印机【" + printNames + "】在本地不存", "提示");
                     return;
@@ -131,7 +130,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             }
 
             // 是否开启缓存数据
-            string isUserCatch = oj[CommonFileds.IS_USE_CATCH].ToString();
+            string isUserCatch = oj[CommonFileds.IS_USE_CATCH]?.ToString();
             PrintHandler l_PrintHandler = new PrintHandler(oj.ToString(), 0, "");
             if ("1" == isUserCatch)
             {
@@ -155,11 +154,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             }
 
             //是否开启缓存数据
-            string isUserCatch = oj[CommonFileds.IS_USE_CATCH].ToString();
+            string isUserCatch = oj[CommonFileds.IS_USE_CATCH]?.ToString();
             string tempType = "1";
-            // An empty template type keeps the default "1". A missing key throws when ToString is
-            // called on null.
-            if (string.IsNullOrEmpty(oj["tempType"].ToString()))
+            // An empty or missing template type keeps the default "1".
+            if (string.IsNullOrEmpty(oj["tempType"]?.ToString()))
             {
                 logger.Info("拉取数据模式，模版类型为空，默认为运单拉取（1）");
             }
