@@ -89,7 +89,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                         }
                         catch (Exception ex)
                         {
-                            throw new PrintException("JDE0006003", secret, ex);
+                            throw new PrintException("JDE0006003", ex);
                         }
                     }
                     else
