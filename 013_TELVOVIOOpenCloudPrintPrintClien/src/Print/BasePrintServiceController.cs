@@ -683,7 +683,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 Directory.CreateDirectory(filefolder);
                             }
 
-                            string fd = filefolder + "\\" + key.Replace(":", "").Replace(@"//", "").Replace(@"\", "").Replace("?", "") + DateTime.Now.ToString("yyyyMMddhhmmssfff") + ".jpg";
+                            string fd = filefolder + "\\" + key.Replace(":", "").Replace("/", "").Replace(@"\", "").Replace("?", "") + DateTime.Now.ToString("yyyyMMddhhmmssfff") + ".jpg";
                             ImageCodecInfo myImageCodecInfo = ImageChangeUtile.GetEncoderInfo("image/jpeg");
                             System.Drawing.Imaging.Encoder myEncoder =System.Drawing.Imaging.Encoder.Quality;
                             EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, (long)100);
@@ -845,7 +845,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     Directory.CreateDirectory(filefolder);
                 }
 
-                string fd = filefolder + "\\" + key.Replace(":", "").Replace(@"//", "").Replace(@"\", "").Replace("?", "") + DateTime.Now.ToString("yyyyMMddhhmmssfff") + ".jpg";
+                string fd = filefolder + "\\" + key.Replace(":", "").Replace("/", "").Replace(@"\", "").Replace("?", "") + DateTime.Now.ToString("yyyyMMddhhmmssfff") + ".jpg";
                 ImageCodecInfo myImageCodecInfo = ImageChangeUtile.GetEncoderInfo("image/jpeg");
                 System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Quality;
                 EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, (long)100);
@@ -2443,7 +2443,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         retInputStr = retInputStr.Replace(temp, "&");
                         break;
                     case "&quot;":
-                        retInputStr = retInputStr.Replace(temp, "\"");
+                        // The input is serialised JSON, so the quote keeps its JSON escape.
+                        retInputStr = retInputStr.Replace(temp, "\\\"");
                         break;
                     case "&times;":
                         retInputStr = retInputStr.Replace(temp, "*");
