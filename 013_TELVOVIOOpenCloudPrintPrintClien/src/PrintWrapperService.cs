@@ -569,7 +569,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             //send response to webSocketserver
             var wsConn = FleckContainer.Container.Resolve<IFleckWebSocketService>();
             wsConn?.SendReponse(clientId, reponseMsg);
-            if (CachUtile.GetValue("disableWSS") != "1")
+            if (CachUtile.GetValue("disableWSS") == "1")
             {
                 var wssConn = WebSocketSharpSecureServerContainer.Container.Resolve<ISecureWebSocketSharpServer>();
                 wssConn.Send(clientId, reponseMsg);
