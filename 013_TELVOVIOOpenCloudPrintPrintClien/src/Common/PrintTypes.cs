@@ -220,7 +220,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
                     returnMessage = "解析数据错误";
                     break;
                 case "511":
-                    returnMessage = "数据处理正常";
+                    returnMessage = "数据解密失败";
                     break;
                 case "512":
                     returnMessage = "渲染正常";
