@@ -81,8 +81,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                     {
                         case "pdf":
                             var printer1 = new PdfPrinter(printer);
-                            var doc = PdfDocument.Load(sourceFile);
-                            printer1.Print(doc, 1);
+                            using (var doc = PdfDocument.Load(sourceFile))
+                            {
+                                printer1.Print(doc, 1);
+                            }
                             break;
                         default:
                             throw new PrintException("JDE0100001");
@@ -191,7 +193,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                 if (flag)
                 {
                     this._fileType = fileType;
-                    this.tempFileName = this.tempFileName + "." + fileType;
+                    this.tempFileName = Path.ChangeExtension(this.tempFileName, fileType);
                 }
                 else
                 {
