@@ -252,19 +252,19 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                     string templateCode = pdd.templateCode;
                     string templateVersion = pdd.templateVersion;
 
-                    // Page size comes only from the first document's template. Later templates
+                    // Page size comes only from the first template that is fetched. Later templates
                     // with a different size do not change it.
-                    if (i == 0)
+                    if (string.IsNullOrEmpty(tempCode))
                     {
-                        tempCode = templateCode;
-                        tempVer = templateVersion;
                         GetTemplateContentByCode(templateCode, templateVersion, ref templateContent, ref templateCustom);
                         SetDocumentPageSize(templateContent);
+                        tempCode = templateCode;
+                        tempVer = templateVersion;
                     }
                     else
                     {
-                        //相邻两个模板版本不一致情况
-                        if (!(templateCode == tempCode && templateVersion == tempVer))
+                        //相邻两个模板版本不一致情况, or the last fetch failed and left no content
+                        if (!(templateCode == tempCode && templateVersion == tempVer) || string.IsNullOrEmpty(templateContent))
                         {
                             tempCode = templateCode;
                             tempVer = templateVersion;
