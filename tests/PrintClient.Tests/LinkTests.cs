@@ -188,6 +188,12 @@ namespace PrintClient.Tests
                 key = NewKey();
                 AssertReply(jwms(8, key, null), key, "10006", "false");
 
+                // printType 5 without tempUrl previews pages that are already merged (version 7).
+                key = NewKey();
+                var text = new JObject { ["type"] = "text", ["left"] = 20, ["top"] = 20, ["width"] = 300, ["height"] = 30, ["content"] = "Say &quot;hi&quot;" };
+                var page = new JObject { ["width"] = "100mm", ["height"] = "30mm", ["items"] = new JArray(text) };
+                AssertReply(jwms(5, key, new JObject { ["printName"] = "PDF", ["printData"] = new JArray(page) }), key, "9", "true");
+
                 key = NewKey();
                 var version = jwms(9, key, null);
                 AssertReply(version, key, "10005", "true");
@@ -237,6 +243,9 @@ namespace PrintClient.Tests
                 clear();
                 var key = NewKey();
                 Assert.Null(Telegrams.AskByKey(Telegrams.Secure, Order("GET_Version", key), 5));
+                Func<string, JObject> preview = k => new JObject { ["orderType"] = "PRE_View", ["key"] = k, ["dataType"] = "app", ["parameters"] = new JObject {
+                    ["printName"] = "PDF", ["tempUrl"] = TestTools.Stand + "/templates/sample.json", ["printData"] = JArray.Parse("[{orderNo:'SO-1',qrUrl:'https://example.com/o/1',goods:[]}]") } };
+                Assert.Null(Telegrams.AskByKey(Telegrams.Secure, preview(NewKey()), 10));
 
                 dict.Insert(new DictEntity("disableWSS", "1", "LinkTests"));
                 new RefreshCacheScheduler().Execute();
@@ -244,6 +253,8 @@ namespace PrintClient.Tests
                 var reply = Telegrams.AskByKey(Telegrams.Secure, Order("GET_Version", key));
                 AssertReply(reply, key, "10005", "true");
                 Assert.Equal(ConfigurationManager.AppSettings["Version"], (string)reply["content"]);
+                key = NewKey();
+                AssertReply(Telegrams.AskByKey(Telegrams.Secure, preview(key)), key, "8", "true");
 
                 var id = NewKey();
                 var v3 = Ask(Telegrams.Secure, new JObject { ["version"] = "3", ["cmd"] = "get_version", ["requestId"] = id }.ToString(), id);

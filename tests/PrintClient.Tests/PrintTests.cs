@@ -3,8 +3,10 @@ using System.Configuration;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
+using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.DataAccess;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print;
@@ -137,6 +139,29 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void LocalPreviewOfAKeyWithSlashesIsSavedInThePreviewFolder()
+        {
+            var picData = CachUtile.GetValue("picData");
+            CachUtile.Add("picData", "local");
+            try
+            {
+                var telegram = Telegram("PRE_View", TemplateUrl);
+                var id = ((string)telegram["key"]).Substring(3);
+                telegram["key"] = "t4/" + id;
+                var (reply, _) = AskAndCollectPdf(telegram, expectPdf: false);
+
+                Assert.Equal("true", (string)reply["success"]);
+                Assert.StartsWith(Application.StartupPath + @"\Preview\t4" + id, (string)reply["detailinfo"]["imgpath"]);
+                // libgdiplus saves to the path as written, so the image is found by its name.
+                Assert.Contains(id, TestTools.Run("find", $"\"{Application.StartupPath}\" -maxdepth 2 -name \"*{id}*\" -print -delete"));
+            }
+            finally
+            {
+                CachUtile.Add("picData", picData);
+            }
+        }
+
+        [Fact]
         public void PdfOrderPrintsAsPrintWithTheShippedSettings()
         {
             Assert.NotEqual("true", ConfigurationManager.AppSettings["EnablePDFPrint"]);
@@ -208,6 +233,22 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void DataEncryptedWithAnotherKeyFailsAndTheLogLeavesOutTheKey()
+        {
+            var key = "t4-" + Guid.NewGuid().ToString("N");
+            var content = new JObject { ["dataType"] = "encrypt", ["printData"] = TestTools.EncryptPrintData(Record(1, 1).ToString(), "WrongAesKey-16ch", key), ["tempUrl"] = TemplateUrl };
+            var telegram = new JObject { ["orderType"] = "Print", ["key"] = key, ["version"] = "2", ["parameters"] = new JObject { ["printName"] = "PDF", ["contents"] = new JArray(content) } };
+            var (reply, pdf) = AskAndCollectPdf(telegram, expectPdf: false);
+
+            Assert.Null(pdf);
+            Assert.Equal("[JDE0006003] 动态数据解密失败", (string)reply["message"]);
+            JObject log = null;
+            Assert.True(TestTools.Until(() => (log = TestTools.Record(r => ((string)r["path"]).StartsWith("/gateway") && (string)r["json"]?["key"] == key).LastOrDefault()) != null, 30));
+            Assert.Contains("JDE0006003", (string)log["json"]["errorMessage"]);
+            Assert.DoesNotContain(Convert.ToBase64String(Encoding.UTF8.GetBytes("StubAesKey-16chr")), log.ToString());
+        }
+
+        [Fact]
         public void LongTableRunsOntoPagesThatRepeatHeaderAndFooter()
         {
             // The sample's jtable under a page header and footer, with tables running onto further pages.
@@ -273,6 +314,8 @@ namespace PrintClient.Tests
             Assert.Equal("[JDEx000000] Object reference not set", unknown.RspToUserMsg);
             Assert.Equal(PrintTypes.RETURN_ERROR_OSERROR, unknown.ReturnErrorCode);
             Assert.Equal("1002", unknown.ReturnErrorCodeV3);
+
+            Assert.Equal("数据解密失败", PrintTypes.ResponseMessageByCode(PrintTypes.RETURN_ERROR_DATADECRYPT));
         }
     }
 }

@@ -100,6 +100,21 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void FilePrintOfManyDocumentsStillPrintsTheLast()
+        {
+            // 59 documents whose local file is gone fail on their own; the 60th prints.
+            var docs = Enumerable.Range(1, 59).Select(n => FileDoc("g" + n, "pdf", "path", "/nonexistent/" + n + ".pdf")).ToList();
+            docs.Add(FileDoc("last", "pdf", "url", TestTools.Stand + "/files/sample.pdf"));
+            TestTools.WaitCupsIdle();
+            var before = TestTools.PdfFiles();
+            var reply = Send("fileprint", NewId(), Task(Pdf(), docs.ToArray()));
+
+            Assert.Equal("1001", (string)reply["code"]);
+            Assert.DoesNotContain(reply["detail"]["output"][0]["info"], i => (string)i["documentId"] == "last");
+            Assert.Single(TestTools.NewPdfs(before, 1));
+        }
+
+        [Fact]
         public void PrintRejectsMissingCallerFieldsAndTooManyDocuments()
         {
             var task = Task(Pdf(), Doc("e1", Data));
