@@ -152,8 +152,9 @@ namespace PrintClient.Tests
 
                 Assert.Equal("true", (string)reply["success"]);
                 Assert.StartsWith(Application.StartupPath + @"\Preview\t4" + id, (string)reply["detailinfo"]["imgpath"]);
-                // libgdiplus saves to the path as written, so the image is found by its name.
-                Assert.Contains(id, TestTools.Run("find", $"\"{Application.StartupPath}\" -maxdepth 2 -name \"*{id}*\" -print -delete"));
+                // libgdiplus saves to the path as written (backslashes in the name), so the image is
+                // found by its name beside the program's folder.
+                Assert.Contains(id, TestTools.Run("find", $"\"{Path.GetDirectoryName(Application.StartupPath)}\" -maxdepth 3 -name \"*{id}*\" -print -delete"));
             }
             finally
             {
