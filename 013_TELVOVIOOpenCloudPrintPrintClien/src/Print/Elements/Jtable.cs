@@ -18,7 +18,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             {
                 return null;
             }
-            var lists = (JArray)ja["lists"];
+            var lists = (JArray)ja["lists"] ?? new JArray();
             var headers = new JArray(); //表头
             if (!string.IsNullOrEmpty(ja["headers"]?.ToString()))
             {
@@ -45,7 +45,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             // The loop walks lists while printed rows are removed from this separate parsed copy.
             // Rows print in order, so RemoveAt(0) always drops the row just drawn, and _lists
             // holds exactly the rows still left.
-            var _lists = JArray.Parse(ja["lists"].ToString());
+            var _lists = JArray.Parse(lists.ToString());
             var width = string.IsNullOrEmpty(ja["width"]?.ToString()) ? 0 : ja["width"].ToString().StrDataTransToPrintUnit();
             var height = string.IsNullOrEmpty(ja["height"]?.ToString()) ? 0 : ja["height"].ToString().StrDataTransToPrintUnit();
             var top = (ja["top"]?.ToString() ?? "0.0").StrDataTransToPrintUnit();

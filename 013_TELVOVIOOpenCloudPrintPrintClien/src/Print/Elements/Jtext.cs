@@ -69,7 +69,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             var font = jObject["fontFamily"] != null
                 ? jObject["fontFamily"].ToString()
                 : "黑体";
-            var size = jObject["fontSize"] == null ? 0 : (float) jObject["fontSize"];
+            var size = jObject["fontSize"] == null ? 18 : (float) jObject["fontSize"];
             var function = jObject["function"]?.ToString();
             switch (function)
             {
@@ -107,8 +107,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                     logger.Error("Text border width data error:" + e.Message);
                 }
             }
-            // Converts after the border step; a missing fontSize stays 0 here and reaches the Font
-            // constructor as 0.
+            // Converts after the border step; a missing fontSize is 18, as in Text.
             size = UnitTransform.StrDataTransToPrintUnit(size.ToString());//转换字体单位 =》mm
             //2. font color ==> color
             var color = jObject["color"] != null ? jObject["color"].ToString() : "#000000";
@@ -206,14 +205,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             switch (whiteSpace)
             {
                 case "pre-line":
-                    // This assignment replaces every earlier flag, including the
-                    // vertical-direction flags set for "tb".
-                    fmtText.FormatFlags = StringFormatFlags.LineLimit;
+                    // This assignment replaces every earlier flag, keeping the vertical-direction
+                    // flags for "tb".
+                    fmtText.FormatFlags = StringFormatFlags.LineLimit | (writingMode == "tb" ? StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft : 0);
                     break;
                 case "pre-wrap":
-                    // Also replaces the vertical-direction flags; the box is then widened or
+                    // Likewise keeps the vertical-direction flags; the box is then widened or
                     // heightened to the measured text rather than shrinking the font.
-                    fmtText.FormatFlags = StringFormatFlags.NoClip;
+                    fmtText.FormatFlags = StringFormatFlags.NoClip | (writingMode == "tb" ? StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft : 0);
                     switch (writingMode)
                     {
                         case "tb":
@@ -234,7 +233,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 default:
                     // Default and nowrap keep the box size and shrink the font until the text fits
                     // instead.
-                    fmtText.FormatFlags = StringFormatFlags.NoClip;
+                    fmtText.FormatFlags = StringFormatFlags.NoClip | (writingMode == "tb" ? StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft : 0);
                     switch (writingMode) {
                         case "tb":
                             AutoSmallForVerticalText(ref ft, value, width, height, g, fontWeight, fmtText);
@@ -285,8 +284,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
         }
 
         /// <summary>
-        /// Shrinks the font by 0.25 per step until the wrapped text height fits the box; the
-        /// caller's font is disposed and replaced through the ref parameter.
+        /// Shrinks the font by 0.25 per step until the wrapped text height fits the box; a height of
+        /// 0 (none given) keeps the font. The caller's font is disposed and replaced through the
+        /// ref parameter.
         /// </summary>
         private void AutoSmallForMulti(ref Font f, string content, float rectWidth, float rectHeight,
             Graphics g, FontStyle style, StringFormat fmtText)
@@ -294,7 +294,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             var size = f.Size;
             var conFont = g.MeasureString(content, f, (int)rectWidth, fmtText);
 
-            while (conFont.Height > rectHeight)
+            while (rectHeight > 0 && conFont.Height > rectHeight)
             {
                 f.Dispose();
                 size -= 0.25f;

@@ -49,13 +49,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             // Only the exact lowercase "v" gives a vertical line; anything else is horizontal.
             if ("v".Equals(orient))
             {
-                // length is added in raw form, without the unit conversion applied to top and
-                // left.
-                g.DrawLine(p, left, top, left, top + float.Parse(length));
+                // length is converted like top and left.
+                g.DrawLine(p, left, top, left, top + UnitTransform.StrDataTransToPrintUnit(length));
             } else
             {
-                g.DrawLine(p, left, top, left + float.Parse(length), top);
+                g.DrawLine(p, left, top, left + UnitTransform.StrDataTransToPrintUnit(length), top);
             }
+            p.Dispose();
             return null;
         }
 

@@ -286,6 +286,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                     g.DrawString(content, _font, textColor, rf, fmtText);  //绘制文本水印  
                 }
                 fmtText.Dispose();
+                _font.Dispose();
             }
             catch (Exception ex)
             {
@@ -294,15 +295,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
         }
 
         /// <summary>
-        /// Shrinks the font in 0.25-point steps until the wrapped text fits the height. There is no
-        /// lower bound, so text that never fits drives the size to zero or below and the Font
-        /// constructor throws.
+        /// Shrinks the font in 0.25-point steps until the wrapped text fits the height; a height of
+        /// 0 (none given) keeps the font. There is no lower bound, so text that never fits drives
+        /// the size to zero or below and the Font constructor throws.
         /// </summary>
         private void AutoSmallForMulti(ref Font f, string content, float rectWidth, float rectHeight, Graphics g, FontStyle style, StringFormat fmtText)
         {
             float size = f.Size;
             float textHeight = g.MeasureString(content, f, (int)rectWidth, fmtText).Height;
-            while (textHeight > rectHeight)
+            while (rectHeight > 0 && textHeight > rectHeight)
             {
                 f.Dispose();
                 size -= 0.25f;

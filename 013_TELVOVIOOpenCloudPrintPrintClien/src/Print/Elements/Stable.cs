@@ -64,6 +64,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 // CurrentPage indexes the bitmap list, so a table rendered into fewer pages than
                 // the current page number throws.
                 g.DrawImage(aryList[MaxPage], r);
+                aryList.ForEach(b => b.Dispose());
             }
             return null;
         }

@@ -35,17 +35,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
 
             int WaterOpacity = PageEntity.WaterOpacity;
             string fontName = ja["fontName"] != null ? ja["fontName"].ToString() : "黑体";
-            // A missing fontSize gives 0, and subtracting 1.57 makes a negative size, which the
-            // Font constructor rejects with an exception. There is no catch here, so that
-            // exception reaches the caller.
-            float size = ja["fontSize"] == null ? 0.0f : (float)ja["fontSize"];
+            // A missing fontSize defaults to 18, as in Text.
+            float size = ja["fontSize"] == null ? 18.0f : (float)ja["fontSize"];
 
            
             var whiteSpace = ja["whiteSpace"] != null ? ja["whiteSpace"].ToString() : "normal";
             var writingMode = ja["writingMode"] != null ? ja["writingMode"].ToString() : "lr";
-            // The 1.57 reduction is always applied here, unlike Text, which applies it only to
-            // sizes of 5 or more.
-            Font font = new System.Drawing.Font(fontName, size - 1.57f, FontStyle.Bold);
+            // As in Text, sizes of 5 or more are reduced by 1.57 before use.
+            Font font = new System.Drawing.Font(fontName, size >= 5 ? size - 1.57f : size, FontStyle.Bold);
 
 
             StringFormat fmtText = new StringFormat();
@@ -134,8 +131,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
         }
 
         /// <summary>
-        /// Steps the font size down by 0.25 until the wrapped text height fits. There is no lower
-        /// bound, and the caller's font is disposed and replaced through the ref parameter.
+        /// Steps the font size down by 0.25 until the wrapped text height fits; a height of 0 (none
+        /// given) keeps the font. There is no lower bound, and the caller's font is disposed and
+        /// replaced through the ref parameter.
         /// </summary>
         private void AutoSmallForMulti(ref Font f, string content, float rectWidth, float rectHeight, Graphics g, FontStyle style, StringFormat fmtText)
         {
@@ -146,7 +144,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
 
 
 
-            while (currentHeight > rectHeight)
+            while (rectHeight > 0 && currentHeight > rectHeight)
             {
                 f.Dispose();
                 size = size - 0.25f;

@@ -43,9 +43,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases
                         {
                             continue;
                         }
-                        // SingleInstance shares one renderer across all pages, so the PageEntity
-                        // set per call is shared state between concurrent renders.
-                        containerBuilder.RegisterType(item).Named<IRenderGraphicsElement>(item.Name).SingleInstance();
+                        // Each resolve gives a new renderer, so the PageEntity set per call is
+                        // not shared between concurrent renders.
+                        containerBuilder.RegisterType(item).Named<IRenderGraphicsElement>(item.Name);
                     }
                 }
                 container = containerBuilder.Build();
