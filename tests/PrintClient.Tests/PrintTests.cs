@@ -3,11 +3,13 @@ using System.Configuration;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using TELVOVIO.OpenCloudPrint.DataAccess;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print;
+using TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases;
 using Xunit;
 using ZXing;
 using ZXing.Common;
@@ -70,9 +72,9 @@ namespace PrintClient.Tests
             return new[] { read(new Rectangle(10, 45, 270, 80)), read(new Rectangle(275, 10, 115, 110)) };
         }
 
-        // Dark pixels within the rectangle.
-        private static int Ink(Bitmap page, int x, int y, int w, int h) =>
-            Enumerable.Range(x, w).Sum(i => Enumerable.Range(y, h).Count(j => page.GetPixel(i, j).GetBrightness() < 0.5f));
+        // Dark pixels within the rectangle (or pixels darker than the given brightness).
+        private static int Ink(Bitmap page, int x, int y, int w, int h, float below = 0.5f) =>
+            Enumerable.Range(x, w).Sum(i => Enumerable.Range(y, h).Count(j => page.GetPixel(i, j).GetBrightness() < below));
 
         private void AssertJobRecorded(string key, string status, string printer)
         {
@@ -240,6 +242,40 @@ namespace PrintClient.Tests
                 Assert.Equal(3 * 590, image.Height);
                 same(headerFooter(image, 0), headerFooter(image, 595));
                 same(headerFooter(image, 0), headerFooter(image, 1190));
+            }
+        }
+
+        [Theory]
+        [InlineData("{'type':'water','left':20,'top':20,'width':300,'height':60,'content':'WATERMARK'}")]
+        [InlineData("{'type':'jtext','left':20,'top':20,'width':300,'height':60,'value':'No font size'}")]
+        [InlineData("{'type':'paging','left':20,'top':50,'width':300,'content':'Page # / &'}")]
+        [InlineData("{'type':'line','left':20,'top':50,'lineWidth':'2','orient':'h','length':'50mm'}")]
+        public void ElementWithoutFontSizeHeightOrPrintUnitsIsDrawn(string element)
+        {
+            var template = new JObject { ["width"] = "100mm", ["height"] = "150mm", ["pageFilter"] = "0", ["items"] = new JArray(JObject.Parse(element)) };
+            var (reply, _) = AskAndCollectPdf(Telegram("PRE_View", new JObject { ["content"] = template.ToString() }, data: new JArray(Record(1, 1))), expectPdf: false);
+            using (var image = FromBase64((string)reply["content"]))
+            {
+                Assert.True(Ink(image, 20, 20, 300, 60, 0.9f) > 150, element);
+            }
+        }
+
+        [Fact]
+        public void PagesRenderedAtOnceKeepTheirOwnOffsets()
+        {
+            // A jtable of five empty rows (no text: libgdiplus draws no text on two threads at
+            // once) drawn on several pages at once, each page shifted down by 0 or 200.
+            var table = JObject.Parse("{'type':'jtable','left':20,'top':135,'width':355,'height':300,'border':'true','lists':[" + string.Join(",", Enumerable.Repeat("[{'width':355,'height':8,'show':'true'}]", 5)) + "]}");
+            var pages = Enumerable.Range(0, 16).Select(n => new Bitmap(393, 590)).ToArray();
+            var graphics = pages.Select(Graphics.FromImage).ToArray();
+            foreach (var g in graphics) g.Clear(Color.White);
+            Task.WaitAll(Enumerable.Range(0, 16).Select(n => Task.Run(() => GraphicsElementLocator.ExecuteRenderGraphicsElementAsync("Jtable", graphics[n], (JObject)table.DeepClone(), new PageEntity { OffsetY = n % 2 * 200 }))).ToArray());
+            for (int n = 0; n < 16; n++)
+            {
+                graphics[n].Dispose();
+                Assert.True(Ink(pages[n], 20, 135 + n % 2 * 200, 355, 40) > 300, "table on page " + n);
+                Assert.Equal(0, Ink(pages[n], 0, n % 2 == 0 ? 300 : 0, 393, 290));
+                pages[n].Dispose();
             }
         }
 
