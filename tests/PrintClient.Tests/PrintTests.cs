@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
+using TELVOVIO.OpenCloudPrint.Common.Utiles;
 using TELVOVIO.OpenCloudPrint.DataAccess;
 using TELVOVIO.OpenCloudPrint.PrintClient.Common;
 using TELVOVIO.OpenCloudPrint.PrintClient.Print;
@@ -240,6 +241,43 @@ namespace PrintClient.Tests
                 Assert.Equal(3 * 590, image.Height);
                 same(headerFooter(image, 0), headerFooter(image, 595));
                 same(headerFooter(image, 0), headerFooter(image, 1190));
+            }
+
+            // The same as a version 3 task, by a template code put in the template cache: the rows
+            // of the second page run down to the footer.
+            var code = "t4-" + Guid.NewGuid().ToString("N");
+            CachUtile.Add("template_" + ConfigurationManager.AppSettings["GetTemplateContentCodeURL"] + "?tempCode=" + code, Base64Utile.base64enorde(template.ToString(), true));
+            var id = "v3-" + Guid.NewGuid().ToString("N");
+            var task = new JObject
+            {
+                ["callSystem"] = "wms", ["printLocation"] = "desk", ["operator"] = "tester", ["outputConfig"] = new JArray(new JObject { ["outputType"] = "0", ["printerName"] = "PDF" }),
+                ["documents"] = new JArray(new JObject { ["documentId"] = "d1", ["templateCode"] = code, ["printData"] = data[0].ToString() })
+            };
+            (_, pdf) = AskAndCollectPdf(new JObject { ["version"] = "3", ["cmd"] = "print", ["requestId"] = id, ["task"] = task }, r => r.Contains(id));
+            Assert.Equal(3, TestTools.PdfPages(pdf));
+            using (var page = Page(pdf, 2)) Assert.True(Ink(page, 20, 505, 355, 35) > 300, "rows down to the footer");
+        }
+
+        [Fact]
+        public void ItemsBelowALongTableEndItsPrintAndPreview()
+        {
+            // The sample's html table, running onto further pages, with a text in mixed case and an
+            // item of no type below it: the text is drawn once the table has ended.
+            var table = JObject.Parse(Sample)["items"].First(i => (string)i["type"] == "html");
+            table["top"] = 20;
+            var end = JObject.Parse("{'type':'Text','left':290,'top':500,'width':90,'height':25,'fontSize':14,'content':'END'}");
+            var template = new JObject { ["width"] = "100mm", ["height"] = "150mm", ["pageFilter"] = "1", ["items"] = new JArray(table, end, new JObject { ["type"] = "", ["top"] = 500 }) };
+            var data = new JArray(Record(1, 60));
+            var (_, pdf) = AskAndCollectPdf(Telegram("Print", new JObject { ["content"] = template.ToString() }, data: data));
+            int pages = TestTools.PdfPages(pdf);
+            Assert.InRange(pages, 2, 5);
+            using (var page = Page(pdf, pages)) Assert.True(Ink(page, 290, 500, 90, 25) > 50, "END on the last page");
+
+            var (reply, _) = AskAndCollectPdf(Telegram("PRE_View:multi", new JObject { ["content"] = template.ToString() }, data: data), expectPdf: false);
+            using (var image = FromBase64((string)reply["content"]))
+            {
+                Assert.Equal(pages * 590, image.Height);
+                Assert.True(Ink(image, 290, (pages - 1) * 595 + 500, 90, 25) > 50, "END on the last preview page");
             }
         }
 

@@ -170,10 +170,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                         {
                                             string eltype = jObject["type"].ToString();
                                             if (string.IsNullOrEmpty(eltype)) continue;
-                                            // This check uses the type as written while the lookup
-                                            // lower-cases it, so a type given in upper case is
-                                            // skipped here.
-                                            if (!PrintClient.Common.PrintItemDictMap.ElementDrawerDict.ContainsKey(eltype)) continue;
+                                            // The check lower-cases the type as the lookup does, so
+                                            // a type given in upper case is drawn too.
+                                            if (!PrintClient.Common.PrintItemDictMap.ElementDrawerDict.ContainsKey(eltype.ToLower())) continue;
                                             SettingUtil.DebugLogRecord("【" + key + "】render table-related item type=\"" + eltype + "\" ");
                                             GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintClient.Common.PrintItemDictMap.ElementDrawerDict[eltype.ToLower()], e.Graphics, jObject, new PageEntity()
                                             {
@@ -193,10 +192,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                             logger.Error(string.Format("Document page[{0}] table related item render error:{1} {2}{3}{4}",
                                                 printTaskCurrentPage, ex.GetType(), ex.Message, Environment.NewLine, jObject));
                                         }
-                                        // Each item is removed whether or not it rendered, so a
-                                        // failing item is logged once and not retried on every
-                                        // page.
-                                        tableObj.ItemBelowTable.Remove(jObject);
+                                        // Each item is removed whether or not it rendered (also
+                                        // when skipped), so a failing item is logged once and not
+                                        // retried on every page.
+                                        finally
+                                        {
+                                            tableObj.ItemBelowTable.Remove(jObject);
+                                        }
                                     }
                                 }
                             }
@@ -204,6 +206,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             {
                                 logger.Error(string.Format("Document page[{0}] table print error:{1} {2} {3}{4}",
                                             printTaskCurrentPage, ex.GetType(), ex.Message, Environment.NewLine, listTablePlus[i].Table.Html));
+                                // A table that fails to draw is dropped with its items, so it is
+                                // not tried again on every following page.
+                                listTablePlus[i].Table.IsNext = false;
+                                listTablePlus[i].ItemBelowTable.Clear();
                             }
                         }
                         // A table leaves the queue only once it is finished and has no pending

@@ -240,10 +240,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             foreach (JObject item in lastBelows)
                             {
                                 var jsonItemType = item["type"].ToString();
-                                // The key check uses the raw type while the lookup lowercases it,
-                                // so a type containing capitals is skipped.
-                                if (string.IsNullOrEmpty(jsonItemType) || !PrintItemDictMap.ElementDrawerDict.ContainsKey(jsonItemType))
+                                // The key check lowercases the type as the lookup does. An item
+                                // that cannot be drawn is still removed, so the table can end.
+                                if (string.IsNullOrEmpty(jsonItemType) || !PrintItemDictMap.ElementDrawerDict.ContainsKey(jsonItemType.ToLower()))
                                 {
+                                    jTablePlus.ItemBelowTable.Remove(item);
                                     continue;
                                 }
                                 GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[jsonItemType.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity });

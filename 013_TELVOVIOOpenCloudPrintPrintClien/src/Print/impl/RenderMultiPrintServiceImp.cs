@@ -184,9 +184,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                         {
                                             logger.Error(string.Format("Document page[{0}] table related item render error:{1} {2}{3}{4}", printTaskCurrentPage, belowItemEx.GetType(), belowItemEx.Message, Environment.NewLine, soarItem));
                                         }
-                                        // The item is removed even when its render failed, so a
-                                        // failed below-table item is never retried.
-                                        item.ItemBelowTable.Remove(soarItem);
+                                        // The item is removed even when it was skipped or its render
+                                        // failed, so a failed below-table item is never retried.
+                                        finally
+                                        {
+                                            item.ItemBelowTable.Remove(soarItem);
+                                        }
                                     }
                                 }
 
@@ -194,13 +197,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                             catch (Exception ex)
                             {
                                 // One failing table is logged and skipped, and the other tables on
-                                // this page still render.
+                                // this page still render. It is dropped with its items, so it is
+                                // not tried again on every following page.
                                 logger.Error(string.Format("Document page[{0}] table print error:{1} {2} {3}{4}", printTaskCurrentPage, ex.GetType(), ex.Message, Environment.NewLine, listTablePlus[i].Table.Html));
+                                listTablePlus[i].Table.IsNext = false;
+                                listTablePlus[i].ItemBelowTable.Clear();
                             }
                         }
                         // A table is dropped only when it has no rows left and no below-table
-                        // items pending. A table that ended but lost its items to an earlier
-                        // exception would stay.
+                        // items pending.
                         listTablePlus.RemoveAll(t => t.Table.IsNext == false && (t.ItemBelowTable == null || t.ItemBelowTable.Count == 0));
                     }
 
@@ -263,10 +268,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
 
                             if (PageFooter != null)
                             {
-                                // The header height is subtracted twice: once through "top" and
-                                // once through st. With a header height of 60 and a footer top of
-                                // 1000, top is 60 and height is 1000 - 60 - 60 = 880.
-                                listJtable[i]["height"] = Convert.ToSingle(PageFooter.top) - Convert.ToSingle(listJtable[i]["top"]) - st;
+                                // The table runs from "top" down to the footer. With a header
+                                // height of 60 and a footer top of 1000, top is 60 and height is
+                                // 1000 - 60 = 940.
+                                listJtable[i]["height"] = Convert.ToSingle(PageFooter.top) - Convert.ToSingle(listJtable[i]["top"]);
                             }
                             else
                             {
