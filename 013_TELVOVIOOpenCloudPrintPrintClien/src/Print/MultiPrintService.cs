@@ -105,9 +105,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         {
             System.Threading.ThreadStart threadStart = new System.Threading.ThreadStart(SaveDB);
             System.Threading.Thread thread = new System.Threading.Thread(threadStart);
-            // The insert runs on a separate thread, so it may not be done when the first status
-            // update runs.
+            // The insert runs on a separate thread; printing waits for it, so the row exists
+            // when the first status update runs.
             thread.Start();
+            thread.Join();
         }
 
         private void SaveDB()

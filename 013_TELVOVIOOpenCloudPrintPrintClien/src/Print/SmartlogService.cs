@@ -165,7 +165,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         string sendMsg = JsonConvert.SerializeObject(log);
 
                         SysLogSaveAs(logNm);
-                        System.IO.File.WriteAllText(logNm, Base64Utile.base64enorde(sendMsg, true) + Environment.NewLine);
+                        System.IO.File.AppendAllText(logNm, Base64Utile.base64enorde(sendMsg, true) + Environment.NewLine);
                     }
                     SysLogSaveAs(logNm);
                 });
