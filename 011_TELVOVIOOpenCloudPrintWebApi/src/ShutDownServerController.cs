@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Web.Http;
 
 namespace TELVOVIO.OpenCloudPrint.WebApi
@@ -9,6 +10,8 @@ namespace TELVOVIO.OpenCloudPrint.WebApi
         // GET api/ShutDownServer
        public void Get()
         {
+            if (!RequestContext.IsLocal)
+                throw new HttpResponseException(HttpStatusCode.Forbidden);
             System.Environment.Exit(0);
         }
     }

@@ -211,7 +211,8 @@ namespace PrintClient.Tests
         /// <summary>
         /// The built program started once more, on its own address (http://localhost:9116/), in a
         /// folder of links to the test folder's files, so that it ends without ending the tests
-        /// (its sockets and dashboard find their ports taken and log it).
+        /// (its sockets and dashboard find their ports taken and log it). A request from another
+        /// address than the one it listens on is refused.
         /// </summary>
         [Fact]
         public void ShutDownServerEndsTheProgram()
@@ -237,6 +238,15 @@ namespace PrintClient.Tests
                 {
                     try { if (http.GetStringAsync("http://localhost:9116/api/HealthCheck").Result == "true") break; }
                     catch (AggregateException) { Thread.Sleep(500); }
+                }
+                Assert.False(program.HasExited);
+                // From 127.0.0.2, the listener being on 127.0.0.1: refused, and the program goes on.
+                using (var other = new System.Net.Sockets.TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 0)))
+                {
+                    other.Connect("127.0.0.1", 9116);
+                    var ask = Encoding.ASCII.GetBytes("GET /api/ShutDownServer HTTP/1.1\r\nHost: localhost:9116\r\nConnection: close\r\n\r\n");
+                    other.GetStream().Write(ask, 0, ask.Length);
+                    Assert.Equal("HTTP/1.1 403 Forbidden", new StreamReader(other.GetStream()).ReadLine());
                 }
                 Assert.False(program.HasExited);
                 try { http.GetAsync("http://localhost:9116/api/ShutDownServer").Wait(); }
