@@ -40,8 +40,7 @@ namespace TELVOVIO.OpenCloudPrint.QuartzNet
         /// </summary>
         public virtual async Task Initialize()
         {
-            // Failures are only logged, leaving scheduler null so later Start, Stop, Pause and
-            // Resume throw NullReferenceException or log.
+            // Failures are logged and thrown on, so that no server is made without a scheduler.
             try
             {
                 schedulerFactory = CreateSchedulerFactory();
@@ -52,6 +51,7 @@ namespace TELVOVIO.OpenCloudPrint.QuartzNet
             catch (Exception ex)
             {
                 logger.Error($"Server initialization failed:{ex.Message}", ex);
+                throw;
             }
         }
 
@@ -78,30 +78,28 @@ namespace TELVOVIO.OpenCloudPrint.QuartzNet
         {
             try
             {
-                // Start errors are logged as fatal but not rethrown, and the success message below
-                // is still written.
+                // Start errors are logged as fatal but not rethrown.
                 scheduler.Start().GetAwaiter().GetResult();
+                logger.Info("Scheduler started successfully");
             }
             catch (Exception ex)
             {
                 logger.Fatal($"Scheduler start failed: {ex.Message}", ex);
             }
-            logger.Info("Scheduler started successfully");
         }
 
         public virtual void Stop()
         {
             try
             {
-                // The returned task is not awaited, so waiting for jobs happens in the background
-                // and exceptions from it are not caught here.
-                scheduler.Shutdown(waitForJobsToComplete: true);
+                // Returns once the running jobs have completed.
+                scheduler.Shutdown(waitForJobsToComplete: true).GetAwaiter().GetResult();
+                logger.Info("Scheduler shutdown complete");
             }
             catch (Exception ex)
             {
                 logger.Error($"Scheduler stop failed: {ex.Message}", ex);
             }
-            logger.Info("Scheduler shutdown complete");
         }
 
         public virtual void Dispose()

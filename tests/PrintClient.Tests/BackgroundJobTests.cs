@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.Configuration;
 using System.Diagnostics;
 using System.Drawing;
@@ -6,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using Quartz;
@@ -239,6 +241,34 @@ namespace PrintClient.Tests
                 dict.Delete(x => x.name == name);
                 CachUtile.Delete(name);
             }
+        }
+
+        /// <summary>Folder 010's QuartzServer on a scheduler of its own (Settings), not the start's.</summary>
+        private class OwnQuartzServer : QuartzServer
+        {
+            public static NameValueCollection Settings;
+            protected override ISchedulerFactory CreateSchedulerFactory() => new StdSchedulerFactory(Settings);
+        }
+
+        private class SlowJob : Quartz.IJob
+        {
+            public static volatile bool Done;
+            public async Task Execute(IJobExecutionContext context) { await Task.Delay(2000); Done = true; }
+        }
+
+        [Fact]
+        public void QuartzServerFailsOnBadConfigurationAndStopWaitsForRunningJobs()
+        {
+            OwnQuartzServer.Settings = new NameValueCollection { ["quartz.scheduler.instanceName"] = "own-" + Guid.NewGuid(), ["quartz.jobStore.type"] = "No.Such.JobStore, Nowhere" };
+            Assert.Throws<TypeLoadException>(() => new OwnQuartzServer());
+
+            OwnQuartzServer.Settings = new NameValueCollection { ["quartz.scheduler.instanceName"] = "own-" + Guid.NewGuid() };
+            var server = new OwnQuartzServer();
+            server.Start();
+            server.Scheduler.ScheduleJob(JobBuilder.Create<SlowJob>().Build(), TriggerBuilder.Create().StartNow().Build()).Wait();
+            Assert.True(TestTools.Until(() => server.Scheduler.GetCurrentlyExecutingJobs().Result.Count == 1));
+            server.Stop();
+            Assert.True(SlowJob.Done);
         }
 
         [Fact]
