@@ -93,7 +93,7 @@ namespace TELVOVIO.OpenCloudPrint.WebSocketSharp
             return Task.Factory.StartNew(() =>
             {
                 WebSocketServer?.Start();
-                logger.Warn(string.Format("{0} Listening: {1} {2} {3}", "InSecureWebSocketSharpServer", HostAddress, System.DateTime.Now, WebSocketServer.IsListening));
+                logger.Warn(string.Format("{0} Listening: {1} {2} {3}", "InSecureWebSocketSharpServer", HostAddress, System.DateTime.Now, IsListening));
             });
         }
 

@@ -27,7 +27,7 @@ namespace TELVOVIO.OpenCloudPrint.WebSocketSharp
         public WebSocketSharpServer()
         {
             WebSocketSessionDict = new ConcurrentDictionary<string, IWebSocketSession>();
-            HostAddress = ConfigurationManager.AppSettings["InSecureWebsockSharpWebsocketServerHostAddress"] == null ? "wss://0.0.0.0:9113" : ConfigurationManager.AppSettings["InSecureWebsockSharpWebsocketServerHostAddress"];
+            HostAddress = ConfigurationManager.AppSettings["InSecureWebsockSharpWebsocketServerHostAddress"] == null ? "ws://0.0.0.0:9113" : ConfigurationManager.AppSettings["InSecureWebsockSharpWebsocketServerHostAddress"];
 
             InitializeAsync().GetAwaiter().GetResult();
         }
