@@ -130,8 +130,7 @@ namespace TELVOVIO.OpenCloudPrint.Common
                         return;
                     var fileInfo = FileHelper.GetFileInfo(GetResourceAppkeyPinRelationFilePath);
                     TimeSpan ts = DateTime.Now - fileInfo.LastWriteTime;
-                    // This checks the raw stored text, not the parsed items.
-                    if (!dataStr.Contains(pinAppkey))
+                    if (!oldArray.Values<string>().Contains(pinAppkey))
                     {
                         if (ts.TotalSeconds < 300)
                         {
