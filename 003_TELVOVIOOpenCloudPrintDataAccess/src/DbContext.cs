@@ -136,7 +136,7 @@ namespace TELVOVIO.OpenCloudPrint.DataAccess
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
-        public virtual List<T> GetById(dynamic id)
+        public virtual T GetById(dynamic id)
         {
             return dbContext.GetById(id);
         } 

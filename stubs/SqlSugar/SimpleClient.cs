@@ -85,16 +85,12 @@ namespace SqlSugar
             return all.Skip((int)Math.Min(offset, int.MaxValue)).Take(size).ToList();
         }
 
-        /// <summary>
-        /// The rows whose primary key equals <paramref name="id"/> (none or one). It returns a list,
-        /// not a single entity, because DbContext.GetById returns this result as List&lt;T&gt;
-        /// through a dynamic call, which would fail at run time on a T.
-        /// </summary>
-        public List<T> GetById(object id)
+        /// <summary>The row whose primary key equals <paramref name="id"/>, or null when there is none.</summary>
+        public T GetById(object id)
         {
             var key = Info.RequireSingleKey();
             var ps = new List<SugarParameter> { new SugarParameter("@id", SqlValue.ToDb(id)) };
-            return _db.Query<T>(SelectSql + " WHERE " + key.Sql + " = @id", ps);
+            return _db.Query<T>(SelectSql + " WHERE " + key.Sql + " = @id", ps).FirstOrDefault();
         }
 
         #endregion

@@ -90,5 +90,14 @@ namespace PrintClient.Tests
                 if (foundRegistry != null) RegistryKeyUtile.SetUUID(foundRegistry);
             }
         }
+
+        [Fact]
+        public void GetByIdReturnsTheRowOrNull()
+        {
+            var dict = new DictManager();
+            var port = dict.GetList(x => x.name == "port").Single();
+            Assert.Equal(port.value, dict.GetById(port.id).value);
+            Assert.Null(dict.GetById(-1));
+        }
     }
 }
