@@ -244,6 +244,32 @@ namespace PrintClient.Tests
         }
 
         [Fact]
+        public void WaybillCodeWithHyphensIsPrintedWhole()
+        {
+            // The child code equals the parent code: the barcode carries the child code alone.
+            var template = JObject.Parse("{'width':'100mm','height':'150mm','items':[{'type':'barcode','left':20,'top':55,'width':250,'height':60,'format':'CODE128','content':'子单号：@{wallBillCode}'}," +
+                "{'type':'text','left':20,'top':20,'width':250,'height':30,'content':'母单号：@{parentWaybillCode}'}]}");
+            var data = new JArray(new JObject { ["wallBillCode"] = "JD-001-2", ["parentWaybillCode"] = "JD-001-2" });
+            var (reply, _) = AskAndCollectPdf(Telegram("PRE_View", new JObject { ["content"] = template.ToString() }, data: data), expectPdf: false);
+            using (var image = FromBase64((string)reply["content"])) Assert.Equal("JD-001-2", Codes(image)[0]);
+        }
+
+        [Theory]
+        [InlineData("<thead><tr><th>Item</th><th>Qty</th></tr></thead><tr><td>@{name}</td><td>@{qty}</td></tr>")]
+        [InlineData("<thead><tr><th>Item</th><th>State</th></tr></thead><tbody><tr><td>@{name}</td><td>@{state}</td></tr></tbody>")]
+        [InlineData("<tbody><tr><td>@{name}</td><td>@{qty}</td></tr></tbody><tfoot><tr><td>sum[@{qty}]</td><td>sum[@{qty}]</td></tr></tfoot>")]
+        public void HtmlDataTableShowsItsThreeRows(string rows)
+        {
+            // Rows without a tbody; an enum field the rows lack; two sums in one footer row.
+            var template = JObject.Parse("{'width':'100mm','height':'150mm','enumValues':{'goods[].state':{'1':'open'}},'items':[{'type':'html','left':20,'top':20,'width':300,'height':200}]}");
+            template["items"][0]["content"] = "<table dataTableTemplate=\"{data:goods}\" border=\"1\">" + rows + "</table>";
+            var (reply, _) = AskAndCollectPdf(Telegram("PRE_View", new JObject { ["content"] = template.ToString() }, data: new JArray(Record(1, 2))), expectPdf: false);
+            Assert.Equal("true", (string)reply["success"]);
+            // The third row (below a head row of 20 or a body row of 18 units, and one of 18) holds text.
+            using (var image = FromBase64((string)reply["content"])) Assert.True(Ink(image, 23, 61, 140, 10) > 5);
+        }
+
+        [Fact]
         public void LengthsConvertToInchesAndPrintUnits()
         {
             foreach (var length in new[] { "25.4mm", "2.54cm", "203px", "1inch", "100" })

@@ -51,14 +51,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 {
                     var itemStyleStr = new Dictionary<string, string>();
                     HtmlAttribute style = node.Attributes["style"];
-                    // Only nodes with a style attribute get an entry, so list positions follow
-                    // styled nodes only. The colspan and rowspan of an unstyled node end up in a
-                    // dictionary that is never returned.
+                    // Every node gets an entry, so list positions follow node positions. An
+                    // unstyled node's entry holds only its colspan and rowspan, if any.
                     if (style != null)
                     {
                         itemStyleStr = GetStyles(style.Value);
-                        rtn.Add(itemStyleStr);
                     }
+                    rtn.Add(itemStyleStr);
                     var colspan = node.Attributes["colspan"];
                     if (colspan != null)
                     {
@@ -87,7 +86,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 foreach (HtmlNode node in trs)
                 {
                     var tds = new List<string>();
-                    var cs = node.SelectNodes(".//*");
+                    var cs = node.SelectNodes("./td|./th");
                     if (cs != null)
                     {
                         foreach (HtmlNode c in cs)
@@ -122,19 +121,19 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 }
             }
             var mytable = doucment.DocumentNode.SelectSingleNode("//table[1]");
-            // Paths starting with "//" search the whole document, not only mytable. Only the first
-            // header row is read.
-            var trs1 = mytable.SelectNodes("//thead[1]/tr[1]");
+            // Only mytable's own sections are read, and only its first header row. Rows written
+            // directly under the table, without a tbody, are body rows.
+            var trs1 = mytable.SelectNodes("./thead[1]/tr[1]");
             if (trs1 != null)
             {
                 setValues(table, trs1, 1);
             }
-            var trs2 = mytable.SelectNodes("//tbody[1]/tr");
+            var trs2 = mytable.SelectNodes("./tbody[1]/tr|./tr");
             if (trs2 != null)
             {
                 setValues(table, trs2, 2);
             }
-            var trs3 = mytable.SelectNodes("//tfoot[1]/tr");
+            var trs3 = mytable.SelectNodes("./tfoot[1]/tr");
             if (trs3 != null)
             {
                 setValues(table, trs3, 3);

@@ -405,20 +405,17 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 if (checkNode != null)
                 {
                     HtmlAttribute checkAttr = checkNode.Attributes["style"];
-                    if (checkAttr != null)
+                    Dictionary<string, string> checkstyle = GetStyles(checkAttr?.Value ?? "");
+                    if (checkstyle.ContainsKey("height"))
                     {
-                        Dictionary<string, string> checkstyle = GetStyles(checkAttr.Value);
-                        if (checkstyle.ContainsKey("height"))
+                        pageheight = checkstyle["height"];
+                    }
+                    else
+                    {
+                        HtmlAttribute heightAttr = checkNode.Attributes["height"];
+                        if (!string.IsNullOrEmpty(heightAttr?.Value))
                         {
-                            pageheight = checkstyle["height"];
-                        }
-                        else
-                        {
-                            HtmlAttribute heightAttr = checkNode.Attributes["height"];
-                            if (!string.IsNullOrEmpty(heightAttr?.Value))
-                            {
-                                pageheight = heightAttr?.Value;
-                            }
+                            pageheight = heightAttr?.Value;
                         }
                     }
                 }

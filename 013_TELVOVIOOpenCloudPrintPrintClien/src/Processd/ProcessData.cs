@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -25,6 +26,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         private static ILog logger = log4NetFactory.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private JDCarrier jDCarrier = new JDCarrier();
+        //每段C#脚本只编译一次，编译出的程序集无法卸载
+        private static ConcurrentDictionary<string, AsmHelper> cscriptCache = new ConcurrentDictionary<string, AsmHelper>();
         public bool useNewPrintData = false;//是否使用新的打印数据协议（newPrintData）
 
         /// <summary>
@@ -390,12 +393,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                     string tmp = jo["content"] == null ? "" : jo["content"].ToString();
                     if (tmp.Contains("母单号：@{parentWaybillCode}"))
                     {
-                        tmp = "parentWaybillCodeInvisible:" + tmp.Split('-')[1];
+                        tmp = "parentWaybillCodeInvisible:" + tmp.Split(new[] { '-' }, 2)[1];
                         jo["content"] = tmp;
                     }
                     if (tmp.Contains("子单号：@{wallBillCode}"))
                     {
-                        tmp = tmp.Split('-')[1];
+                        tmp = tmp.Split(new[] { '-' }, 2)[1];
                         jo["content"] = tmp;
                     }
                 }
@@ -413,7 +416,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         }
                         else
                         {
-                            jo["content"] = tmp.Split('@')[0] + tmp.Split('-')[1];
+                            jo["content"] = tmp.Split('@')[0] + tmp.Split(new[] { '-' }, 2)[1];
                         }
                     }
                     if (tmp.Contains("子单号：@{wallBillCode}"))
@@ -424,7 +427,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         }
                         else
                         {
-                            jo["content"] = tmp.Split('@')[0] + tmp.Split('-')[1];
+                            jo["content"] = tmp.Split('@')[0] + tmp.Split(new[] { '-' }, 2)[1];
                         }
                     }
                 }
@@ -805,7 +808,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                                 }
                             }
                         }
-                        trDataStr.Append(HtmlNodeCollectionToString(tbTRTDs1));
+                        HtmlNode tbTR1 = trs1[0].CloneNode(false);
+                        tbTR1.InnerHtml = HtmlNodeCollectionToString(tbTRTDs1);
+                        trDataStr.Append(HtmlNodeToString(tbTR1));
                     }
                 }
 
@@ -855,7 +860,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 }
                 if (trs1 != null)
                 {
-                    table.InnerHtml = trDataStr.ToString();
+                    table.InnerHtml = theadDataStr.ToString() + trDataStr.ToString() + tfoot?.OuterHtml;
                 }
 
             }
@@ -920,7 +925,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         {
             HtmlDocument doc1 = new HtmlDocument();
             doc1.LoadHtml(html);
-            return doc1.DocumentNode.SelectNodes("./tr");
+            return doc1.DocumentNode.SelectNodes("./td");
         }
 
         private string HtmlEscapeCharacterReplace(string inputStr)
@@ -1469,7 +1474,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         private string ProcessTableFoot(string footStr, JToken value)
         {
             string resultstr = footStr;
-            Regex regex = new Regex(@"sum\[.*\]");
+            Regex regex = new Regex(@"sum\[.*?\]");
             MatchCollection mc = regex.Matches(footStr);
             if (mc.Count > 0)
             {
@@ -1556,7 +1561,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                     newPatten = newPattenArr[0];
                 }
 
-                if (newPatten == filedName && enumValues.ContainsKey(newPatten))
+                if (newPatten == filedName && enumValues.ContainsKey(newPatten) && val != null)
                 {
                     val = enumValues[filedName][val != null ? val.ToString() : null];
                 }
@@ -1588,7 +1593,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
             string cscript = str.Replace("cscript[", "").Replace("]", "");
             cscript = scriptTemplate.Replace("#####", cscript);
 
-            var cs = new AsmHelper(CSScript.LoadCode(cscript));
+            var cs = cscriptCache.GetOrAdd(cscript, code => new AsmHelper(CSScript.LoadCode(code)));
             var retv = cs.Invoke("Calc.CScript");
             str = retv.ToString();
             return str;
