@@ -64,9 +64,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
         public List<List<List<string>>> getTablePages(Table table, int height, int titleHeight)
         {
             List<Dictionary<string, string>> theadTrStyles = table.TheadTrStyles;
-            // 25 is the row height whenever the first row style has no height.
+            // 25 is the row height whenever the first row style has no height, or a percentage
+            // one, which has no size to be taken of.
             int theadTrHeight = 25;
-            if (theadTrStyles != null && theadTrStyles.Count > 0 && theadTrStyles[0].ContainsKey("height"))
+            if (theadTrStyles != null && theadTrStyles.Count > 0 && theadTrStyles[0].ContainsKey("height") && !theadTrStyles[0]["height"].Contains("%"))
             {
 
                 theadTrHeight = (int)getTrHight(theadTrStyles[0], "height");
@@ -74,7 +75,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
             List<Dictionary<string, string>> tbodyTrStyles = table.TbodyTrStyles;
             int tbodyTrHeight = 25;
-            if (tbodyTrStyles != null && tbodyTrStyles.Count > 0 && tbodyTrStyles[0].ContainsKey("height"))
+            if (tbodyTrStyles != null && tbodyTrStyles.Count > 0 && tbodyTrStyles[0].ContainsKey("height") && !tbodyTrStyles[0]["height"].Contains("%"))
             {
 
                 tbodyTrHeight = (int)getTrHight(tbodyTrStyles[0], "height");
@@ -92,9 +93,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
             else
             {
                 //可分页总处的总行数
-                int canPingNum = (height - titleHeight - theadTrHeight) / tbodyTrHeight;
-                // Example: height 500, title 50, header 25, row 25 gives (500 - 50 - 25) / 25 = 17
-                // rows on the first page.
+                int canPingNum = (height - titleHeight - theadTrHeight * (table.TheadRows == null ? 1 : table.TheadRows.Count)) / tbodyTrHeight;
+                // Example: height 500, title 50, one header row of 25, row 25 gives
+                // (500 - 50 - 25) / 25 = 17 rows on the first page.
                 residue.Add(tbodyRows.Take(canPingNum).ToList());
                 if (tbodyRows.Count > canPingNum)
                 {
@@ -142,7 +143,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
             List<Dictionary<string, string>> theadTrStyles = table.TheadTrStyles;
             int theadTrHeight = 25;
-            if (theadTrStyles != null && theadTrStyles.Count > 0 && theadTrStyles[0].ContainsKey("height"))
+            if (theadTrStyles != null && theadTrStyles.Count > 0 && theadTrStyles[0].ContainsKey("height") && !theadTrStyles[0]["height"].Contains("%"))
             {
 
                 theadTrHeight = (int)getTrHight(theadTrStyles[0], "height");
@@ -156,15 +157,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     g.DrawLine(pen, left, top, left + width, top);
                     // Column lines are drawn before the cell text so they span the full header
                     // block.
-                    drawVLine(theadStyles, g, theadRows.Count, top, left, width, theadTrHeight, null);
-                    drawLineAndData(theadRows, theadStyles, g, top, left, width, theadTrHeight, null);
-                    top = top + theadTrHeight;
+                    // Header colspan cells add up the body column widths they cover.
+                    drawVLine(theadStyles, g, theadRows.Count, top, left, width, theadTrHeight, table.TbodyStyles);
+                    drawLineAndData(theadRows, theadStyles, g, top, left, width, theadTrHeight, table.TbodyStyles);
+                    top = top + theadTrHeight * theadRows.Count;
                 }
             }
 
             List<Dictionary<string, string>> tbodyTrStyles = table.TbodyTrStyles;
             int tbodyTrHeight = 25;
-            if (tbodyTrStyles != null && tbodyTrStyles.Count > 0 && tbodyTrStyles[0].ContainsKey("height"))
+            if (tbodyTrStyles != null && tbodyTrStyles.Count > 0 && tbodyTrStyles[0].ContainsKey("height") && !tbodyTrStyles[0]["height"].Contains("%"))
             {
 
                 tbodyTrHeight = (int)getTrHight(tbodyTrStyles[0], "height");
@@ -173,7 +175,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
             if (tbodyStyles != null && tbodyStyles.Count != 0)
             {
                 Dictionary<string, string> styles = table.TableStyes;
-                if (styles.ContainsKey("height"))
+                if (styles != null && styles.ContainsKey("height"))
                 {
                     string tableHeight = styles["height"];
                     // A fixed table height caps the rows drawn: 300px at 25 per row keeps at most
@@ -189,7 +191,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
             List<Dictionary<string, string>> tfootTrStyles = table.TfootTrStyles;
             int tfootTrHeight = 25;
-            if (tfootTrStyles != null && tfootTrStyles.Count > 0 && tfootTrStyles[0].ContainsKey("height"))
+            if (tfootTrStyles != null && tfootTrStyles.Count > 0 && tfootTrStyles[0].ContainsKey("height") && !tfootTrStyles[0]["height"].Contains("%"))
             {
                 tfootTrHeight = (int)getTrHight(tfootTrStyles[0], "height");
             }
@@ -235,7 +237,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     if (dic.ContainsKey("colspan"))
                     {
                         // The cell covers refer columns num - colspan to num - 1; refer must be
-                        // non-null for any style with colspan.
+                        // non-null for any style with colspan (the body styles, for header and
+                        // footer).
                         int colspan = Convert.ToInt16(dic["colspan"]);
                         num += colspan;
                         List<Dictionary<string, string>> ppp = refer.Take(num).Skip(num - colspan).ToList();
@@ -255,18 +258,18 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                         }
                     }
                     Rectangle r = new Rectangle(margin, (int)Convert.ToInt16(top + i * lineHeight), (int)Convert.ToInt16(size), (int)Convert.ToInt16(lineHeight));
-                    Font font = new Font("Arial", (float)Convert.ToInt16(fontSize), System.Drawing.FontStyle.Regular);
+                    Font font = new Font("Arial", Convert.ToSingle(fontSize), System.Drawing.FontStyle.Regular);
                     if (dic.ContainsKey("text-align"))
                     {
                         string alignment = dic["text-align"];
                         setFmt(alignment);
                     }
-                    // A cell with a comma is read as "content,type,WxH", for example
-                    // "A1,qrcode,60*60", and is drawn as a code image 5 px right and 2 px below
-                    // the cell corner, never as text.
-                    if (str.Contains(","))
+                    // A cell read as "content,type,WxH" with type qrcode or barcode, for example
+                    // "A1,qrcode,60*60", is drawn as a code image 5 px right and 2 px below the
+                    // cell corner; other text, commas included, is drawn as text.
+                    string[] arr = str.Split(',');
+                    if (arr.Length == 3 && (arr[1] == "qrcode" || arr[1] == "barcode"))
                     {
-                        string[] arr = str.Split(',');
                         string content = arr[0];
                         // An empty first part leaves the cell blank.
                         if (!string.IsNullOrEmpty(content))
