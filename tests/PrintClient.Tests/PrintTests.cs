@@ -243,6 +243,46 @@ namespace PrintClient.Tests
             }
         }
 
+        // The preview (pages stacked) of a page with one html table, 300 wide at (20, 20).
+        private static Bitmap PreviewHtmlTable(string table, string whiteSpace = "")
+        {
+            var item = new JObject { ["type"] = "html", ["left"] = 20, ["top"] = 20, ["width"] = 300, ["height"] = 500, ["whiteSpace"] = whiteSpace, ["content"] = table };
+            var template = new JObject { ["width"] = "100mm", ["height"] = "150mm", ["pageFilter"] = "1", ["items"] = new JArray(item) };
+            var (reply, _) = AskAndCollectPdf(Telegram("PRE_View:multi", new JObject { ["content"] = template.ToString() }, data: new JArray(Record(1, 1))), expectPdf: false);
+            return FromBase64((string)reply["content"]);
+        }
+
+        [Theory]
+        // A number takes the cell's format: 5.000000000 reaches past x 35.
+        [InlineData("<tr><td format='0.000000000'>5</td></tr>", "", 35, 24, 30, 10, true)]
+        // A cell with hidden overflow leaves the next row's long text wrapping onto a line below y 58.
+        [InlineData("<tr><td style='overflow:hidden'>a</td><td>b</td></tr><tr><td>Long text that wraps onto further lines of its cell, Long text that wraps onto further lines of its cell, and on.</td><td></td></tr>", "normal", 25, 58, 130, 8, true)]
+        // A cell merged over the last two columns (240 wide) keeps to one line, so the table ends at 56.
+        [InlineData("<tr><td style='width:10%'>1</td><td style='width:10%'>2</td><td style='width:40%'>3</td><td style='width:40%'>4</td></tr><tr><td>a</td><td>b</td><td colspan='2'>A merged cell whose text fits on one line</td></tr>", "normal", 15, 60, 320, 15, false)]
+        // A nested table is as wide as its cell: no line crosses the empty second cell.
+        [InlineData("<tr><td><table><tbody><tr><td>x</td></tr><tr><td>y</td></tr></tbody></table></td><td></td></tr>", "normal", 180, 33, 130, 10, false)]
+        // A column 0.5in wide is 50 units: its right edge at 370.
+        [InlineData("<tr><td style='width:40%'>a</td><td style='width:60%'>b</td><td style='width:0.5in'>c</td></tr>", "", 366, 22, 8, 14, true)]
+        public void HtmlTableDrawsItsCells(string rows, string whiteSpace, int x, int y, int w, int h, bool ink)
+        {
+            using (var image = PreviewHtmlTable("<table><tbody>" + rows + "</tbody></table>", whiteSpace))
+            {
+                Assert.Equal(ink, Ink(image, x, y, w, h) > 10);
+            }
+        }
+
+        [Fact]
+        public void HtmlTableFooterThatDoesNotFitGoesToTheNextPage()
+        {
+            // A header of 20 and 30 rows of 18 end at 580, 5 above the page's table room; the footer follows.
+            var rows = string.Concat(Enumerable.Range(1, 30).Select(i => $"<tr><td>Row {i}</td></tr>"));
+            using (var image = PreviewHtmlTable($"<table><thead><tr><th>Item</th></tr></thead><tbody>{rows}</tbody><tfoot><tr><td>Total</td></tr></tfoot></table>"))
+            {
+                Assert.Equal(2 * 590, image.Height);
+                Assert.True(Ink(image, 20, 590, 300, 30) > 10);
+            }
+        }
+
         [Fact]
         public void LengthsConvertToInchesAndPrintUnits()
         {

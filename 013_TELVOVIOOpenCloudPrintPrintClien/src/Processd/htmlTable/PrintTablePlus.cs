@@ -56,7 +56,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 string heightStr = styles[fieldName].Trim();
                 if (heightStr.Contains("px") || heightStr.Contains("in"))
                 {
-                    height = Convert.ToSingle(heightStr.Replace("px", "").Replace("in", "").Trim());
+                    height = Convert.ToSingle(heightStr.Replace("px", "").Replace("in", "").Trim()) * (heightStr.Contains("in") ? 100 : 1);
                 }
                 else if (heightStr.Contains("%"))
                 {
@@ -106,7 +106,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 string cWidth = style["width"];
                 if (cWidth.Contains("px") || cWidth.Contains("in"))
                 {
-                    rectWidth = Convert.ToSingle(cWidth.Replace("px", "").Replace("in", "").Trim());
+                    //英寸换算为打印单位（百分之一英寸）
+                    rectWidth = Convert.ToSingle(cWidth.Replace("px", "").Replace("in", "").Trim()) * (cWidth.Contains("in") ? 100 : 1);
                 }
                 else
                 {
@@ -127,7 +128,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
                     if (preWidth.Contains("px") || preWidth.Contains("in"))
                     {
-                        preRowWidth = Convert.ToSingle(preWidth.Replace("px", "").Replace("in", "").Trim());
+                        preRowWidth = Convert.ToSingle(preWidth.Replace("px", "").Replace("in", "").Trim()) * (preWidth.Contains("in") ? 100 : 1);
                     }
                     else
                     {
@@ -177,7 +178,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 float lH = 18;
                 if (currStyles != null && currStyles.ContainsKey("height"))
                 {
-                    lH = Convert.ToSingle(currStyles["height"].Replace("px", "").Replace("in", "").Trim());
+                    lH = Convert.ToSingle(currStyles["height"].Replace("px", "").Replace("in", "").Trim()) * (currStyles["height"].Contains("in") ? 100 : 1);
                 }
 
                 if (currStyles != null && currStyles.ContainsKey("overflow") && currStyles["overflow"] == "hidden")
@@ -202,7 +203,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             foreach (var item in mergeList)
                             {
                                 Dictionary<string, string> tdStyle = item.Styles;
-                                w += getWidth(tdStyle, width, preTr, W_index);
+                                w += getWidth(tdStyle, width, preTr, col + W_index);
                                 W_index += 1;
                             }
                             col += W_index;
@@ -315,7 +316,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 float lH = 18;
                 if (currStyles != null && currStyles.ContainsKey("height"))
                 {
-                    lH = Convert.ToSingle(currStyles["height"].Replace("px", "").Replace("in", "").Trim());
+                    lH = Convert.ToSingle(currStyles["height"].Replace("px", "").Replace("in", "").Trim()) * (currStyles["height"].Contains("in") ? 100 : 1);
                 }
                 if ((cellMode != "compress-wrap" && cellMode != "pre-line") && !string.IsNullOrEmpty(cu.Value))
                 {
@@ -581,7 +582,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                         default:
                             if (!string.IsNullOrEmpty(format))
                             {
-                                cu.Value = string.Format("{0:" + format + "}", cu.Value);
+                                cu.Value = decimal.TryParse(cu.Value, out decimal num) ? num.ToString(format) : cu.Value;
                             }
                             else
                             {
@@ -727,13 +728,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                         float tempActLeft = actLeft;
                         float tempWidth = width;
                         PrintTablePlus ptp = new PrintTablePlus();
-                        ptp.pintTableData(g, ref tp, actLeft, actTop, width, pageHeight - actTop, 0);
+                        ptp.pintTableData(g, ref tp, actLeft, actTop, cellWidth, pageHeight - actTop, 0);
                     }
                     else
                     {
                         string innerText = GetHtmlInnerText(cu.Value);
                         g.DrawString(innerText, font, new SolidBrush(Color.Black), rect1, fmt);
                     }
+                    //还原换行，字符不换行只作用于本单元格
+                    fmt.FormatFlags = StringFormatFlags.NoClip;
                 }
 
                 //画左竖线
@@ -1027,15 +1030,18 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     //如果没有表头则以表体中的单元格标签设置主样式
                     if (tablePlus.Tbody != null)
                     {
-                        tds = tablePlus.Tbody.Rows[0].Cols;
+                        th = tablePlus.Tbody.Rows[0];
+                        tds = th.Cols;
                     }
                     else if (tablePlus.Thead != null)
                     {
-                        tds = tablePlus.Thead.Rows[0].Cols;
+                        th = tablePlus.Thead.Rows[0];
+                        tds = th.Cols;
                     }
                     else if (tablePlus.Tbody != null)
                     {
-                        tds = tablePlus.Tbody.Rows[0].Cols;
+                        th = tablePlus.Tbody.Rows[0];
+                        tds = th.Cols;
                     }
                 }
 
@@ -1086,7 +1092,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
                     if (thbfReal.Rows.Count == 0 && !tablePlus.IsNext)
                     {
-                        tableH = 0;
                         Entity.Thbf thbfa = tablePlus.Tfoot;
                         if (thbfa != null)
                         {
@@ -1311,7 +1316,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
             if (styles != null && styles.ContainsKey("height"))
             {
                 var height1 = styles["height"];
-                return result.Take(1).ToList();
+                if (height1.Replace("px", "").Trim() != "-1")
+                {
+                    return result.Take(1).ToList();
+                }
             }
             return result;
         }
