@@ -156,8 +156,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 {
                     g.DrawLine(pen, left, top, left + width, top);
                     // Column lines are drawn before the cell text so they span the full header
-                    // block.
-                    // Header colspan cells add up the body column widths they cover.
+                    // block; header colspan cells add up the body column widths they cover.
                     drawVLine(theadStyles, g, theadRows.Count, top, left, width, theadTrHeight, table.TbodyStyles);
                     drawLineAndData(theadRows, theadStyles, g, top, left, width, theadTrHeight, table.TbodyStyles);
                     top = top + theadTrHeight * theadRows.Count;
