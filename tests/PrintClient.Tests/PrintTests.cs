@@ -329,7 +329,8 @@ namespace PrintClient.Tests
         [InlineData("{'type':'jtext','left':20,'top':20,'width':300,'height':60,'value':'No font size'}")]
         [InlineData("{'type':'paging','left':20,'top':50,'width':300,'content':'Page # / &'}")]
         [InlineData("{'type':'line','left':20,'top':50,'lineWidth':'2','orient':'h','length':'50mm'}")]
-        public void ElementWithoutFontSizeHeightOrPrintUnitsIsDrawn(string element)
+        [InlineData("{'type':'jtable','left':20,'top':20,'width':300,'height':60,'border':'true','hideSummary':'false','summaryRow':[[{'width':300,'height':40,'show':'true','children':[{'type':'text','value':'TOTAL','height':40,'fontSize':20}]}]]}")]
+        public void ElementMissingAnOptionalPropertyIsDrawn(string element)
         {
             var template = new JObject { ["width"] = "100mm", ["height"] = "150mm", ["pageFilter"] = "0", ["items"] = new JArray(JObject.Parse(element)) };
             var (reply, _) = AskAndCollectPdf(Telegram("PRE_View", new JObject { ["content"] = template.ToString() }, data: new JArray(Record(1, 1))), expectPdf: false);

@@ -329,7 +329,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 else
                 {//特殊处理jtable
 
-                    jitem["lists"] = JArray.Parse(newcontent);
+                    if (!string.IsNullOrEmpty(newcontent))
+                        jitem["lists"] = JArray.Parse(newcontent);
                     if (!string.IsNullOrEmpty(jthead))
                         jitem["headers"] = JArray.Parse(newjthead);
                     if (!string.IsNullOrEmpty(jtfoot))

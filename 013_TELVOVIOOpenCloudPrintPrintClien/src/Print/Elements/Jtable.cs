@@ -18,7 +18,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             {
                 return null;
             }
-            var lists = (JArray)ja["lists"] ?? new JArray();
+            var lists = ja["lists"] as JArray ?? new JArray();
             var headers = new JArray(); //表头
             if (!string.IsNullOrEmpty(ja["headers"]?.ToString()))
             {
