@@ -5,7 +5,6 @@
 // AsmHelper.Invoke calls a static method of the compiled assembly by name.
 using System;
 using System.CodeDom.Compiler;
-using System.Collections.Concurrent;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
@@ -15,13 +14,11 @@ namespace CSScriptLibrary
 {
     public static class CSScript
     {
-        // The same text is compiled once: the compiler is slow, and a loaded assembly stays loaded.
-        private static readonly ConcurrentDictionary<string, Assembly> Compiled = new ConcurrentDictionary<string, Assembly>();
-
+        // Each call compiles and loads a new assembly, which stays loaded; the caller keeps what it reuses.
         public static Assembly LoadCode(string code)
         {
             if (code == null) throw new ArgumentNullException(nameof(code));
-            return Compiled.TryGetValue(code, out var assembly) ? assembly : Compiled.GetOrAdd(code, Compile(code));
+            return Compile(code);
         }
 
         private static Assembly Compile(string code)

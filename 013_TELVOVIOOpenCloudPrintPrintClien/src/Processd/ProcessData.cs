@@ -1564,7 +1564,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
 
                 if (newPatten == filedName && enumValues.ContainsKey(newPatten) && val != null)
                 {
-                    val = enumValues[filedName][val != null ? val.ToString() : null];
+                    val = enumValues[filedName][val.ToString()];
                 }
                 str = str.Replace(pattern, EscapeDataValue(val != null ? val.ToString() : null));
             }

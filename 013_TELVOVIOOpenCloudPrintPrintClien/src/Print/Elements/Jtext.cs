@@ -195,11 +195,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             var writingMode = jObject["writingMode"] != null ? jObject["writingMode"].ToString() : "lr";//lr:从左往右，tb:从上往下
             //11.whiteSpace：nowrap != normal
             var whiteSpace = jObject["whiteSpace"] != null ? jObject["whiteSpace"].ToString() : "normal";
-            if (writingMode == "tb") {
-                // Vertical "tb" text sets both flags so that columns run top to bottom and advance
-                // from right to left.
-                fmtText.FormatFlags |= StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft;
-            }
+            // Vertical "tb" text sets both flags so that columns run top to bottom and advance
+            // from right to left.
+            var vertical = writingMode == "tb" ? StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft : 0;
+            fmtText.FormatFlags |= vertical;
             var outHeight = height;//输出高度
             var outWidth = width;//输出宽度
             switch (whiteSpace)
@@ -207,12 +206,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 case "pre-line":
                     // This assignment replaces every earlier flag, keeping the vertical-direction
                     // flags for "tb".
-                    fmtText.FormatFlags = StringFormatFlags.LineLimit | (writingMode == "tb" ? StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft : 0);
+                    fmtText.FormatFlags = StringFormatFlags.LineLimit | vertical;
                     break;
                 case "pre-wrap":
                     // Likewise keeps the vertical-direction flags; the box is then widened or
                     // heightened to the measured text rather than shrinking the font.
-                    fmtText.FormatFlags = StringFormatFlags.NoClip | (writingMode == "tb" ? StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft : 0);
+                    fmtText.FormatFlags = StringFormatFlags.NoClip | vertical;
                     switch (writingMode)
                     {
                         case "tb":
@@ -233,7 +232,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 default:
                     // Default and nowrap keep the box size and shrink the font until the text fits
                     // instead.
-                    fmtText.FormatFlags = StringFormatFlags.NoClip | (writingMode == "tb" ? StringFormatFlags.DirectionVertical | StringFormatFlags.DirectionRightToLeft : 0);
+                    fmtText.FormatFlags = StringFormatFlags.NoClip | vertical;
                     switch (writingMode) {
                         case "tb":
                             AutoSmallForVerticalText(ref ft, value, width, height, g, fontWeight, fmtText);

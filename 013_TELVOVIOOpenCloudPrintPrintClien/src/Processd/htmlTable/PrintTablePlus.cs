@@ -48,6 +48,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
             pen.DashStyle = DashStyle.Solid;
         }
 
+        //px按打印单位，in（英寸）换算为打印单位（百分之一英寸）
+        private static float PxOrInchToPrintUnit(string length)
+        {
+            return Convert.ToSingle(length.Replace("px", "").Replace("in", "").Trim()) * (length.Contains("in") ? 100 : 1);
+        }
+
         private float getTrHight(Dictionary<string, string> styles, string fieldName)
         {
             float height = 18;
@@ -56,7 +62,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 string heightStr = styles[fieldName].Trim();
                 if (heightStr.Contains("px") || heightStr.Contains("in"))
                 {
-                    height = Convert.ToSingle(heightStr.Replace("px", "").Replace("in", "").Trim()) * (heightStr.Contains("in") ? 100 : 1);
+                    height = PxOrInchToPrintUnit(heightStr);
                 }
                 else if (heightStr.Contains("%"))
                 {
@@ -106,8 +112,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 string cWidth = style["width"];
                 if (cWidth.Contains("px") || cWidth.Contains("in"))
                 {
-                    //英寸换算为打印单位（百分之一英寸）
-                    rectWidth = Convert.ToSingle(cWidth.Replace("px", "").Replace("in", "").Trim()) * (cWidth.Contains("in") ? 100 : 1);
+                    rectWidth = PxOrInchToPrintUnit(cWidth);
                 }
                 else
                 {
@@ -128,7 +133,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
                     if (preWidth.Contains("px") || preWidth.Contains("in"))
                     {
-                        preRowWidth = Convert.ToSingle(preWidth.Replace("px", "").Replace("in", "").Trim()) * (preWidth.Contains("in") ? 100 : 1);
+                        preRowWidth = PxOrInchToPrintUnit(preWidth);
                     }
                     else
                     {
@@ -178,7 +183,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 float lH = 18;
                 if (currStyles != null && currStyles.ContainsKey("height"))
                 {
-                    lH = Convert.ToSingle(currStyles["height"].Replace("px", "").Replace("in", "").Trim()) * (currStyles["height"].Contains("in") ? 100 : 1);
+                    lH = PxOrInchToPrintUnit(currStyles["height"]);
                 }
 
                 if (currStyles != null && currStyles.ContainsKey("overflow") && currStyles["overflow"] == "hidden")
@@ -316,7 +321,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 float lH = 18;
                 if (currStyles != null && currStyles.ContainsKey("height"))
                 {
-                    lH = Convert.ToSingle(currStyles["height"].Replace("px", "").Replace("in", "").Trim()) * (currStyles["height"].Contains("in") ? 100 : 1);
+                    lH = PxOrInchToPrintUnit(currStyles["height"]);
                 }
                 if ((cellMode != "compress-wrap" && cellMode != "pre-line") && !string.IsNullOrEmpty(cu.Value))
                 {
