@@ -1,5 +1,5 @@
 // Stand-in for FluentScheduler, which the package registry does not serve. It implements only the
-// members this project calls (005_TELVOVIOOpenCloudPrintFluentSche/src/*.cs), and works on
+// members this project calls (TELVOVIO.OpenCloudPrint.FluentScheduler/*.cs), and works on
 // System.Threading.Timer: each added job gets its own timer, which runs it at once when ToRunNow was
 // asked and then every interval, skipping a run while the previous one is still going when
 // NonReentrant was asked. A job's exception is traced and does not stop its timer.
