@@ -1,5 +1,5 @@
 // Stand-in for CS-Script (CSScriptLibrary), which the package registry does not serve. It implements
-// only the members this project calls (013_TELVOVIOOpenCloudPrintPrintClien/src/Processd/ProcessData.cs),
+// only the members this project calls (TELVOVIO.OpenCloudPrint.PrintClient/Processd/ProcessData.cs),
 // and works on the framework's CodeDom C# compiler (Microsoft.CSharp.CSharpCodeProvider, which Mono
 // runs through mcs): LoadCode compiles the text in memory against System and System.Core, and
 // AsmHelper.Invoke calls a static method of the compiled assembly by name.

@@ -1,5 +1,5 @@
 // Stand-in for Fleck, which the package registry does not serve. It implements only the members this
-// project calls (013_TELVOVIOOpenCloudPrintPrintClien/src/FleckWebSocketService.cs), and works on the
+// project calls (TELVOVIO.OpenCloudPrint.PrintClient/FleckWebSocketService.cs), and works on the
 // served package WebSocketSharp-netstandard: one WebSocketSharp server listens at the location's
 // address and port, and each connection's open, message, error and close events are handed to the
 // actions that Start's config set on that connection's IWebSocketConnection.

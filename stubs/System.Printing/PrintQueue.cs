@@ -1,5 +1,5 @@
 // Stand-in for System.Printing (Windows-only; Mono has none). It implements only the members this
-// project calls (013_TELVOVIOOpenCloudPrintPrintClien/src/Print/BasePrintServiceController.cs,
+// project calls (TELVOVIO.OpenCloudPrint.PrintClient/Print/BasePrintServiceController.cs,
 // TryGetPrinterStatus) and reads them from CUPS, through the IPP calls of libcups (the library
 // Mono's own printing uses): Get-Printer-Attributes gives a queue's state and state reasons,
 // Get-Jobs its unfinished jobs with name, state, pages and submit time.

@@ -1,5 +1,5 @@
 /* Stand-in for winspool.drv's SetDefaultPrinter (Windows-only), which the print client calls through
- * P/Invoke (013_TELVOVIOOpenCloudPrintPrintClien/src/Print/Externs.cs). Mono maps winspool.drv to this
+ * P/Invoke (TELVOVIO.OpenCloudPrint.PrintClient/Print/Externs.cs). Mono maps winspool.drv to this
  * library (libwinspool.so, a <dllmap> in the program's App.config). It makes the named CUPS queue the
  * user's default destination by running `lpoptions -d <name>`, the same default that Mono's printing
  * and lpstat read. Returns 1 (TRUE) when lpoptions succeeded, 0 (FALSE) otherwise, e.g. for an
