@@ -1,6 +1,6 @@
 // Stand-in for AutoUpdater.NET (namespace AutoUpdaterDotNET), which the package registry does not
 // serve. It implements only the members this project calls (TELVOVIO.OpenCloudPrint.FluentScheduler/
-// src/HeartBeatScheduler.cs), written from that caller: the heartbeat's answer sets the version,
+// HeartBeatScheduler.cs), written from that caller: the heartbeat's answer sets the version,
 // the installer's address and the notes, and Start fetches the installer. Start downloads
 // AppDownloadUrl into <program folder>/Update/<UpdateVersion>/ (and writes UpdateNotes beside it as
 // UpdateNotes.txt); it runs nothing. A file already downloaded for that version is fetched again

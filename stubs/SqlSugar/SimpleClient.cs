@@ -1,5 +1,5 @@
 // This is a stand-in for the SqlSugar ORM, which the package registry does not serve. It implements
-// only the members this project calls (see 003_.../DbContext.cs), over System.Data.SQLite.
+// only the members this project calls (see TELVOVIO.OpenCloudPrint.DataAccess/DbContext.cs), over System.Data.SQLite.
 // Every value reaches SQLite as a bound parameter; only quoted table/column names are put in SQL text.
 using System;
 using System.Collections.Generic;

@@ -260,7 +260,7 @@ namespace PrintClient.Tests
             }
         }
 
-        /// <summary>Folder 010's QuartzServer on a scheduler of its own (Settings), not the start's.</summary>
+        /// <summary>QuartzNet's QuartzServer on a scheduler of its own (Settings), not the start's.</summary>
         private class OwnQuartzServer : QuartzServer
         {
             public static NameValueCollection Settings;

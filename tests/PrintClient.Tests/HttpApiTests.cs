@@ -20,7 +20,7 @@ namespace PrintClient.Tests
 {
     /// <summary>
     /// The Web API host the start sets up (http://localhost:9112/): the print and fast-print
-    /// controllers, folder 011's controllers, the API description and the exception filter.
+    /// controllers, the WebApi project's controllers, the API description and the exception filter.
     /// </summary>
     [Collection("Program")]
     public class HttpApiTests
