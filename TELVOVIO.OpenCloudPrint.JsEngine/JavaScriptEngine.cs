@@ -55,7 +55,7 @@ namespace TELVOVIO.OpenCloudPrint.JsEngine
             var json = JSON.stringify(result);
             ");
 
-                return (string)Convert.ToString(engine.Script.json);
+                return Convert.ToString(engine.Script.json);
             }
             catch (Exception ex)
             {
@@ -106,9 +106,7 @@ namespace TELVOVIO.OpenCloudPrint.JsEngine
             //Console.WriteLine(json);
             ");
 
-            var json = engine.Script.json;
-            string _json = (string)Convert.ToString(json);
-            return _json;
+            return Convert.ToString(engine.Script.json);
         }
         /// <summary>
         /// lodash求和
@@ -125,9 +123,7 @@ namespace TELVOVIO.OpenCloudPrint.JsEngine
             //Console.WriteLine(json);
             ");
 
-                var json = engine.Script.json;
-                string _json = (string)Convert.ToString(json);
-                return _json;
+                return Convert.ToString(engine.Script.json);
             }
             catch (Exception ex)
             {
