@@ -17,9 +17,9 @@ namespace TELVOVIO.OpenCloudPrint.Mediator
         private static ILog logger = log4NetFactory.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         private Control _messageControl;
-        public MessageNotificationHandler(Control c)
+        public MessageNotificationHandler(Control messageControl)
         {
-            _messageControl = c;
+            _messageControl = messageControl;
         }
 
         /// <summary>
