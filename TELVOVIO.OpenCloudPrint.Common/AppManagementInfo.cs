@@ -225,8 +225,8 @@ namespace TELVOVIO.OpenCloudPrint.Common
 
         private static string GetBaseDir()
         {
-            DirectoryInfo askLogDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            return askLogDir.FullName;
+            DirectoryInfo baseDir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            return baseDir.FullName;
         }
 
         public static string GetResourceImage
