@@ -372,7 +372,7 @@ namespace TELVOVIO.OpenCloudPrint.Common
                               tempJObject.Add("TemplatePlatform", "3.0");
                               decodeBase64String = tempJObject.ToString();
                           }
-                          tc.tempData = Base64Utile.base64enorde(decodeBase64String, true); ;
+                          tc.tempData = Base64Utile.base64enorde(decodeBase64String, true);
 
                           
                         return tc;
