@@ -551,7 +551,7 @@ namespace TELVOVIO.OpenCloudPrint.Common
         {
             try
             {
-                Uri testUri = new Uri(str);
+                new Uri(str);
                 return true;
             }
             catch (Exception e)
