@@ -50,14 +50,14 @@ namespace TELVOVIO.OpenCloudPrint.FluentScheduler
                 heartbeat.heartbeatTime = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString();
                 heartbeat.relations = AppManagementInfo.GetRelationsAppkeyAndPin();
                 heartbeat.needNotice = "1";
-                var noticeInfoPath = AppManagementInfo.GetNotificationInfo();
+                var noticeInfo = AppManagementInfo.GetNotificationInfo();
                 List<NotificationEntity> oldNotiInfos = null;
-                if (!string.IsNullOrEmpty(noticeInfoPath))
+                if (!string.IsNullOrEmpty(noticeInfo))
                 {
                     try
                     {
 
-                        oldNotiInfos = JsonConvert.DeserializeObject<List<NotificationEntity>>(noticeInfoPath);
+                        oldNotiInfos = JsonConvert.DeserializeObject<List<NotificationEntity>>(noticeInfo);
                         var notificationStatusList = new List<String>();
                         foreach (var notiInfos in oldNotiInfos)
                         {
