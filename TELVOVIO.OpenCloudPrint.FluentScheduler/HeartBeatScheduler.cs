@@ -37,8 +37,7 @@ namespace TELVOVIO.OpenCloudPrint.FluentScheduler
                 }
                 var heartbeat = new HeartbeatEntity();
                 heartbeat.UUID = uuid;
-                var PrintLoc = ConfigurationManager.AppSettings["PrintLoc"]?.ToString();
-                heartbeat.PrintLoc = PrintLoc;
+                heartbeat.PrintLoc = ConfigurationManager.AppSettings["PrintLoc"]?.ToString();
                 heartbeat.PcName = MachineInfoUtile.GetMachineName();
                 heartbeat.OsName = MachineInfoUtile.GetOsVersion();
                 heartbeat.CpuName = MachineInfoUtile.GetCpuName();
