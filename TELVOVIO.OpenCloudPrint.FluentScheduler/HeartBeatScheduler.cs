@@ -37,8 +37,7 @@ namespace TELVOVIO.OpenCloudPrint.FluentScheduler
                 }
                 var heartbeat = new HeartbeatEntity();
                 heartbeat.UUID = uuid;
-                var PrintLoc = ConfigurationManager.AppSettings["PrintLoc"]?.ToString();
-                heartbeat.PrintLoc = PrintLoc;
+                heartbeat.PrintLoc = ConfigurationManager.AppSettings["PrintLoc"]?.ToString();
                 heartbeat.PcName = MachineInfoUtile.GetMachineName();
                 heartbeat.OsName = MachineInfoUtile.GetOsVersion();
                 heartbeat.CpuName = MachineInfoUtile.GetCpuName();
@@ -50,14 +49,14 @@ namespace TELVOVIO.OpenCloudPrint.FluentScheduler
                 heartbeat.heartbeatTime = DateTimeOffset.Now.ToUnixTimeMilliseconds().ToString();
                 heartbeat.relations = AppManagementInfo.GetRelationsAppkeyAndPin();
                 heartbeat.needNotice = "1";
-                var noticeInfoPath = AppManagementInfo.GetNotificationInfo();
+                var noticeInfo = AppManagementInfo.GetNotificationInfo();
                 List<NotificationEntity> oldNotiInfos = null;
-                if (!string.IsNullOrEmpty(noticeInfoPath))
+                if (!string.IsNullOrEmpty(noticeInfo))
                 {
                     try
                     {
 
-                        oldNotiInfos = JsonConvert.DeserializeObject<List<NotificationEntity>>(noticeInfoPath);
+                        oldNotiInfos = JsonConvert.DeserializeObject<List<NotificationEntity>>(noticeInfo);
                         var notificationStatusList = new List<String>();
                         foreach (var notiInfos in oldNotiInfos)
                         {
