@@ -1,3 +1,4 @@
+using CrystalQuartz.Owin;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using System;
@@ -45,7 +46,7 @@ namespace TELVOVIO.OpenCloudPrint.QuartzNet
                 {
                     // The lambda reads Scheduler on each request, so replacing the property later
                     // changes what the dashboard shows.
-                    global::CrystalQuartz.Owin.AppBuilderExtensions.UseCrystalQuartz(appBuilder, () => Scheduler);
+                    appBuilder.UseCrystalQuartz(() => Scheduler);
                     // A missing or empty setting converts to false, so the browser opens only when
                     // it is explicitly true.
                     if (Convert.ToBoolean(ConfigurationManager.AppSettings["StartCrystalQuartz"]))
