@@ -1,3 +1,4 @@
+using Autofac;
 using TELVOVIO.OpenCloudPrint.Interfaces;
 using TELVOVIO.OpenCloudPrint.Logging.Log4Net;
 using System;
@@ -159,7 +160,7 @@ namespace TELVOVIO.OpenCloudPrint.WebSocketSharp
             {
                 Sessions.TryGetSession(ID, out IWebSocketSession session);
 
-                var printWrapperService = Autofac.ResolutionExtensions.Resolve<Interfaces.Print.IPrintWrapperService>(IOC.PrintContainer.Container);
+                var printWrapperService = IOC.PrintContainer.Container.Resolve<Interfaces.Print.IPrintWrapperService>();
 
                 if (printWrapperService != null)
                 {
