@@ -59,9 +59,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
 
             // Each of these flags is true only when the JSON value is the string "false". A
             // missing key leaves that section undrawn.
-            var hideHeader = ja["hideHeader"]?.ToString().ToLower() == "false"; //表头
-            var hideFooter = ja["hideFooter"]?.ToString().ToLower() == "false"; //表尾
-            var hideSummary = ja["hideSummary"]?.ToString().ToLower() == "false";
+            var showHeader = ja["hideHeader"]?.ToString().ToLower() == "false"; //表头
+            var showFooter = ja["hideFooter"]?.ToString().ToLower() == "false"; //表尾
+            var showSummary = ja["hideSummary"]?.ToString().ToLower() == "false";
             var headerAlwaysRender = ja["headerAlwaysRender"]?.ToString().ToLower() == "true";
 
             var footerAlwaysRender = ja["footerAlwaysRender"]?.ToString().ToLower() == "true";
@@ -105,8 +105,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             float footerHeight = 0.0f;//表尾高度
             float summaryHeight = 0.0f;//合计高度
 
-            float hotw = 0.0f;
-            if (hideHeader && headers != null)
+            float headerHeight = 0.0f;
+            if (showHeader && headers != null)
             {
                 //表头
                 if (PageEntity.CurrentTaskPageScript == 1 || PageEntity.CurrentTaskPageScript > 1 & headerAlwaysRender)
@@ -118,7 +118,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                         // can only grow it to fit wrapped text.
                         var rH = (list.OrderByDescending(a => a["height"]).FirstOrDefault()["height"]?.ToString()).StrDataTransToPrintUnit();
                         rH = AutoCalcTrHeight(g, rH, list, true);
-                        hotw += rH;
+                        headerHeight += rH;
 
                         // The header advances tableTop, so its height counts against height. Body
                         // rows then start below it.
@@ -129,7 +129,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             }
 
             //表尾
-            if (hideFooter)
+            if (showFooter)
             {
                 foreach (var footer in footers)
                 {
@@ -175,7 +175,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                         // caller can render it again on the next page. A null return means the
                         // whole table was drawn.
                         ja["lists"] = _lists;
-                        if (hideFooter)
+                        if (showFooter)
                         {
                             foreach (var footer in footers)//永远渲染表尾
                             {
@@ -205,7 +205,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 }
             }
 
-            if (hideSummary)
+            if (showSummary)
             {
                 if (summaryRow != null)
                 {
@@ -226,7 +226,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                         // This point is reached only after every body row printed, so _lists is
                         // empty. The next page then gets only the summary and footer.
                         ja["lists"] = _lists;
-                        if (hideFooter)
+                        if (showFooter)
                         {
                             foreach (var footer in footers)//永远渲染表尾
                             {
@@ -241,7 +241,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 }
             }
 
-            if (hideFooter)
+            if (showFooter)
             {
                 foreach (var footer in footers)
                 {
