@@ -95,13 +95,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             var borderss = border.Split(' ');
             //1. border:none|1px solid black
             var hasBorder = false;
-            float borderSyle = 1;
+            float borderWidth = 1;
             if (borderss[0] != "none" && !string.IsNullOrEmpty(borderss[0])) {
                 hasBorder = true;
                 try {
                     // An unparsable width is logged and the border still draws at the default
                     // width of 1.
-                    borderSyle = Convert.ToSingle(borderss[0].Replace("px", ""));
+                    borderWidth = Convert.ToSingle(borderss[0].Replace("px", ""));
                 }
                 catch (Exception e) {
                     logger.Error("Text border width data error:" + e.Message);
@@ -277,7 +277,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             }
             //绘制边框
             if (hasBorder) {
-                g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderSyle), rect1.X, rect1.Y, rect1.Width, rect1.Height);
+                g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderWidth), rect1.X, rect1.Y, rect1.Width, rect1.Height);
             }
             fmtText.Dispose();
         }

@@ -48,14 +48,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 // unparsable width is logged and the pen stays at 1.0.
                 var strborder = boder.Split(' ');
                 var isBorder = false;
-                float width = 1.0f;
+                float borderWidth = 1.0f;
 
                 if (strborder[0] != "none" && !string.IsNullOrEmpty(strborder[0]))
                 {
                     isBorder = true;
                     try
                     {
-                        width = UnitTransform.StrDataTransToPrintUnit(strborder[0]);
+                        borderWidth = UnitTransform.StrDataTransToPrintUnit(strborder[0]);
                     }
                     catch (Exception ex)
                     {
@@ -355,7 +355,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
 
                     if (isBorder)
                     {
-                        g.DrawRectangle(new Pen(new SolidBrush(Color.Black), width), drawRect.X, drawRect.Y, drawRect.Width, drawRect.Height);
+                        g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderWidth), drawRect.X, drawRect.Y, drawRect.Width, drawRect.Height);
 
                     }
                     // Rotating back by the same angle about the same point restores the transform
@@ -375,7 +375,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
 
                     if (isBorder)
                     {
-                        g.DrawRectangle(new Pen(new SolidBrush(Color.Black), width), drawRect.X, drawRect.Y, drawRect.Width, drawRect.Height);
+                        g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderWidth), drawRect.X, drawRect.Y, drawRect.Width, drawRect.Height);
 
                     }
                 }
