@@ -250,34 +250,34 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             outHeight = outHeight > height ? outHeight : height;
             outWidth = outWidth > width ? outWidth : width;
             // The 0.5 inset applies to the fill, text and border rectangle alike.
-            var rect1 = new RectangleF(left + 0.5f, top + 0.5f, outWidth, outHeight);
+            var drawRect = new RectangleF(left + 0.5f, top + 0.5f, outWidth, outHeight);
             //rotate ==> transform:rotate(90deg);
             var rotate = jObject["rotate"] != null ? jObject["rotate"].ToString() : "0";
             var m = g.Transform;
             if (!string.IsNullOrEmpty(rotate) && rotate != "0") {
-                float w=Convert.ToSingle(rotate);
+                float angle=Convert.ToSingle(rotate);
                 // Rotates about the centre of the template box, not the grown output box, then
                 // applies the inverse rotation so later elements are drawn unrotated.
-                m.RotateAt(w, new PointF(left + width / 2, top + height / 2));
+                m.RotateAt(angle, new PointF(left + width / 2, top + height / 2));
                 g.Transform = m;
                 // White is treated as no background; any other value, including an unparsable
                 // string, goes to FromHtml.
                 if (background.ToUpper() != "#FFFFFF") {
-                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), rect1);
+                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), drawRect);
                 }
-                g.DrawString(value, ft, brush, rect1, fmtText);
-                m.RotateAt(-w, new PointF(left + width / 2, top + height / 2));
+                g.DrawString(value, ft, brush, drawRect, fmtText);
+                m.RotateAt(-angle, new PointF(left + width / 2, top + height / 2));
                 g.Transform = m;
             }
             else {
                 if (background.ToUpper() != "#FFFFFF") {
-                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), rect1);
+                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), drawRect);
                 }
-                g.DrawString(value, ft, brush, rect1, fmtText);
+                g.DrawString(value, ft, brush, drawRect, fmtText);
             }
             //绘制边框
             if (hasBorder) {
-                g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderWidth), rect1.X, rect1.Y, rect1.Width, rect1.Height);
+                g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderWidth), drawRect.X, drawRect.Y, drawRect.Width, drawRect.Height);
             }
             fmtText.Dispose();
         }
