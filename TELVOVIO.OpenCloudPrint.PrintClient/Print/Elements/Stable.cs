@@ -37,7 +37,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
              **/
             if (PageEntity == null) return null;
             var isprint = PageEntity.IsPrintLight;
-            var MaxPage = PageEntity.CurrentPage;
+            var currentPage = PageEntity.CurrentPage;
             if (string.IsNullOrEmpty(html)) return null;
             if (isprint == 1)
             {
@@ -63,7 +63,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
                 RectangleF r = new RectangleF(left, top, width, height);
                 // CurrentPage indexes the bitmap list, so a table rendered into fewer pages than
                 // the current page number throws.
-                g.DrawImage(aryList[MaxPage], r);
+                g.DrawImage(aryList[currentPage], r);
                 aryList.ForEach(b => b.Dispose());
             }
             return null;
