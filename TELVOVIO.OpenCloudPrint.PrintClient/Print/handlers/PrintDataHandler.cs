@@ -277,10 +277,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
 
                 if (filedName.Contains(".") && !filedName.Contains(","))
                 {
-                    var tag1 = filedName.Substring(0, filedName.IndexOf('.'));
-                    var type1 = datas[tag1];
-                    var exp_1 = filedName.Substring(filedName.IndexOf('.') + 1);
-                    GetValue(exp_1, type1, out JToken value);
+                    var tag = filedName.Substring(0, filedName.IndexOf('.'));
+                    var type = datas[tag];
+                    var exp = filedName.Substring(filedName.IndexOf('.') + 1);
+                    GetValue(exp, type, out JToken value);
                     filedVal = value;
                 }
                 else
