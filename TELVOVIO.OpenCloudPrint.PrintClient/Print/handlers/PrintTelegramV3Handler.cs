@@ -181,14 +181,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                         break;
                     case "print":
                         //打印主任务
-                        string entityStr1 = handleTelegram["task"]?.ToString();
+                        string printTaskStr = handleTelegram["task"]?.ToString();
 
-                        PrintTaskEntity ptet1 = JsonConvert.DeserializeObject<PrintTaskEntity>(entityStr1);
-                        if (string.IsNullOrEmpty(ptet1.callSystem))
+                        PrintTaskEntity printTask = JsonConvert.DeserializeObject<PrintTaskEntity>(printTaskStr);
+                        if (string.IsNullOrEmpty(printTask.callSystem))
                         {
                             throw new PrintException("JDE0000002", "callSystem");
                         }
-                        if (string.IsNullOrEmpty(ptet1.operater))
+                        if (string.IsNullOrEmpty(printTask.operater))
                         {
                             throw new PrintException("JDE0000002", "operater");
                         }
@@ -199,12 +199,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                             maxDoucmentsCnt = Convert.ToInt32(ConfigurationUtil.printDocumentsLimit ?? "200");
                         }
                         catch (Exception) { }
-                        if (ptet1.documents.Count > maxDoucmentsCnt)
+                        if (printTask.documents.Count > maxDoucmentsCnt)
                         {
                             throw new PrintException("JDE0000004");
                         }
 
-                        PrintTaskHandler printTaskHandler = new PrintTaskHandler(ptet1, requestId);
+                        PrintTaskHandler printTaskHandler = new PrintTaskHandler(printTask, requestId);
                         MediatR.IMediator mediator = null;
                         try
                         {
@@ -216,12 +216,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                             pre.detail = JObject.Parse(printTaskHandler.TaskDispatch());
                             // All failed gives -1, some failed gives the failure count, and none
                             // failed gives success.
-                            if (printTaskHandler.errorPrintCount > 0 && printTaskHandler.errorPrintCount == ptet1.documents.Count)
+                            if (printTaskHandler.errorPrintCount > 0 && printTaskHandler.errorPrintCount == printTask.documents.Count)
                             {
                                 printStatus = -1;
                                 printTaskHandler.PJN.Status = (int)PrintJobStatus.Failure;
                             }
-                            else if (printTaskHandler.errorPrintCount > 0 && printTaskHandler.errorPrintCount != ptet1.documents.Count)
+                            else if (printTaskHandler.errorPrintCount > 0 && printTaskHandler.errorPrintCount != printTask.documents.Count)
                             {
                                 printStatus = printTaskHandler.errorPrintCount;
                                 printTaskHandler.PJN.Note = $"失败{printStatus}条";
