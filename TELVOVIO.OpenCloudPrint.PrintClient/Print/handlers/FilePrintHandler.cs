@@ -80,10 +80,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                     switch (_fileType.ToLower())
                     {
                         case "pdf":
-                            var printer1 = new PdfPrinter(printer);
+                            var pdfPrinter = new PdfPrinter(printer);
                             using (var doc = PdfDocument.Load(sourceFile))
                             {
-                                printer1.Print(doc, 1);
+                                pdfPrinter.Print(doc, 1);
                             }
                             break;
                         default:
@@ -118,7 +118,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                 System.Diagnostics.Stopwatch sw = new System.Diagnostics.Stopwatch();
                 sw.Start();
                 // 循环打印机打印任务
-                foreach (var ont in _pte.outputConfig)
+                foreach (var output in _pte.outputConfig)
                 {
                     JObject objOutput = new JObject();
                     JArray arrInfo = new JArray();
@@ -132,7 +132,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                             doc.fileType,
                             doc.fileSrcMode,
                             doc.fileSrcData);
-                            this.Print(ont.printerName);
+                            this.Print(output.printerName);
                         }
                         catch (Exception e)
                         {
@@ -152,7 +152,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                     }
                     if (arrInfo.Count > 0)
                     {
-                        objOutput.Add("printer", ont.printerName);
+                        objOutput.Add("printer", output.printerName);
                         objOutput.Add("info", arrInfo);
                     }
 
@@ -160,7 +160,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                     {
                         arrOutput.Add(objOutput);
                     }
-                    printerList.Add(ont.printerName);
+                    printerList.Add(output.printerName);
                 }
 
                 if (arrOutput.Count > 0)
@@ -181,16 +181,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
         {
             if (!string.IsNullOrEmpty(fileType))
             {
-                bool flag = false;
+                bool isSupported = false;
                 foreach (var type in SupportFileType)
                 {
                     if (type == fileType)
                     {
-                        flag = true;
+                        isSupported = true;
                         break;
                     }
                 }
-                if (flag)
+                if (isSupported)
                 {
                     this._fileType = fileType;
                     this.tempFileName = Path.ChangeExtension(this.tempFileName, fileType);
