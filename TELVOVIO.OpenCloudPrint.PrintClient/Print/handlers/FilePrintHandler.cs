@@ -197,7 +197,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                 }
                 else
                 {
-                    throw new PrintException("JDE0100001"); ;
+                    throw new PrintException("JDE0100001");
                 }
 
             }
