@@ -129,21 +129,21 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                             //打印机输出
                             string outputPrinter = PrinterUtil.CheckPrinter(oc.printerName);
                             outputList.Add(outputPrinter);
-                            string de= td.DispathToPrinter(printDocumentSummary, outputPrinter);
+                            string dispatchResult= td.DispathToPrinter(printDocumentSummary, outputPrinter);
                             result.outputType = (int)OutputType.Printer;
                             result.printer = outputPrinter;
                             // Merge failures and printer errors are combined into one array. For
-                            // example, 1 merge failure plus 2 printer errors gives pp.Count = 3.
-                            JArray pp = JArray.Parse(JsonConvert.SerializeObject(renderDetailResultList));
-                            pp.Merge(JArray.Parse(de));
-                            if (pp.Count > 0)
+                            // example, 1 merge failure plus 2 printer errors gives failedDocuments.Count = 3.
+                            JArray failedDocuments = JArray.Parse(JsonConvert.SerializeObject(renderDetailResultList));
+                            failedDocuments.Merge(JArray.Parse(dispatchResult));
+                            if (failedDocuments.Count > 0)
                             {
-                                result.info = pp;
+                                result.info = failedDocuments;
                                 outputDetailList.Add(result);
                                 // This assigns rather than adds. With several printer outputs, the
                                 // last printer's count wins, and image errors counted earlier are
                                 // overwritten.
-                                errorPrintCount = pp.Count;
+                                errorPrintCount = failedDocuments.Count;
                             }
 
                         }
