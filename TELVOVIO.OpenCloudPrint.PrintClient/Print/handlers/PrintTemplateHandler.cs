@@ -137,10 +137,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                 // it as JDE0000800.
                 if (code == "200")
                 {
-                    JObject d = ((JObject)httpResponseInfoJsonObj["data"]);
-                    masterTemplateContent = Base64Utile.base64enorde(d["tempData"].ToString());
+                    JObject data = (JObject)httpResponseInfoJsonObj["data"];
+                    masterTemplateContent = Base64Utile.base64enorde(data["tempData"].ToString());
                     // cusTempData is optional. A missing value passes null to the converter.
-                    customTemplateContent = Base64Utile.base64enorde(d["cusTempData"]?.ToString());
+                    customTemplateContent = Base64Utile.base64enorde(data["cusTempData"]?.ToString());
                 }
                 else
                 {
