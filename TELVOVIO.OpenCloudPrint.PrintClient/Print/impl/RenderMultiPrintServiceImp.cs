@@ -153,11 +153,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                     // Iterates a copy because each item is removed from
                                     // ItemBelowTable inside the loop.
                                     var list = item.ItemBelowTable.ToList();
-                                    foreach (JObject soarItem in list)
+                                    foreach (JObject belowItem in list)
                                     {
                                         try
                                         {
-                                            var keyBelow = soarItem["type"].ToString();
+                                            var keyBelow = belowItem["type"].ToString();
                                             // Below-table items with an empty or unknown type are
                                             // skipped here. Header and footer children have no
                                             // such check: an unknown type there throws outside the
@@ -166,7 +166,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                             {
                                                 continue;
                                             }
-                                            ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[keyBelow.ToLower()], e.Graphics, soarItem, new PageEntity()
+                                            ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[keyBelow.ToLower()], e.Graphics, belowItem, new PageEntity()
                                             {
                                                 Key = requestId + '-' + _documentId,
                                                 IsPrintLight = 1,
@@ -182,13 +182,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                         }
                                         catch (Exception belowItemEx)
                                         {
-                                            logger.Error(string.Format("Document page[{0}] table related item render error:{1} {2}{3}{4}", printTaskCurrentPage, belowItemEx.GetType(), belowItemEx.Message, Environment.NewLine, soarItem));
+                                            logger.Error(string.Format("Document page[{0}] table related item render error:{1} {2}{3}{4}", printTaskCurrentPage, belowItemEx.GetType(), belowItemEx.Message, Environment.NewLine, belowItem));
                                         }
                                         // The item is removed even when it was skipped or its render
                                         // failed, so a failed below-table item is never retried.
                                         finally
                                         {
-                                            item.ItemBelowTable.Remove(soarItem);
+                                            item.ItemBelowTable.Remove(belowItem);
                                         }
                                     }
                                 }
