@@ -253,13 +253,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                 // after it are not drawn until the nulls are cleared at the end.
                                 break;
                             }
-                            float st = 0f;
+                            float headerHeight = 0f;
                             if (PageHeader != null)
                             {
                                 // The jtable starts below the page header when there is one, or at
                                 // 20 when there is none.
                                 listJtable[i]["top"] = PageHeader.height;
-                                st = Convert.ToSingle(PageHeader.height);
+                                headerHeight = Convert.ToSingle(PageHeader.height);
                             }
                             else
                             {
@@ -278,7 +278,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                 // Without a footer, the height runs to 20 short of the page
                                 // bottom, less the header height. With documentHeight 1100 and
                                 // header 60, that is 1100 - 20 - 60 = 1020.
-                                listJtable[i]["height"] = documentHeight - 20 - st;
+                                listJtable[i]["height"] = documentHeight - 20 - headerHeight;
                             }
                             //TABLE-BETA
                             var tabNext = ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], e.Graphics, listJtable[i], new PageEntity()
