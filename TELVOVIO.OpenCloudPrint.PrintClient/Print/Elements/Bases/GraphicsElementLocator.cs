@@ -32,8 +32,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements.Bases
             return Task.Factory.StartNew(() =>
             {
                 Assembly asm = Assembly.GetExecutingAssembly();
-                Type[] t = asm.GetTypes();
-                foreach (Type item in t)
+                Type[] types = asm.GetTypes();
+                foreach (Type item in types)
                 {
                     if (item.GetInterface("IRenderGraphicsElement") != null)
                     {
