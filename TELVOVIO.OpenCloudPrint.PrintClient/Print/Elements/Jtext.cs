@@ -253,21 +253,21 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             var drawRect = new RectangleF(left + 0.5f, top + 0.5f, outWidth, outHeight);
             //rotate ==> transform:rotate(90deg);
             var rotate = jObject["rotate"] != null ? jObject["rotate"].ToString() : "0";
-            var m = g.Transform;
+            var matrix = g.Transform;
             if (!string.IsNullOrEmpty(rotate) && rotate != "0") {
                 float angle=Convert.ToSingle(rotate);
                 // Rotates about the centre of the template box, not the grown output box, then
                 // applies the inverse rotation so later elements are drawn unrotated.
-                m.RotateAt(angle, new PointF(left + width / 2, top + height / 2));
-                g.Transform = m;
+                matrix.RotateAt(angle, new PointF(left + width / 2, top + height / 2));
+                g.Transform = matrix;
                 // White is treated as no background; any other value, including an unparsable
                 // string, goes to FromHtml.
                 if (background.ToUpper() != "#FFFFFF") {
                     g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), drawRect);
                 }
                 g.DrawString(value, ft, brush, drawRect, fmtText);
-                m.RotateAt(-angle, new PointF(left + width / 2, top + height / 2));
-                g.Transform = m;
+                matrix.RotateAt(-angle, new PointF(left + width / 2, top + height / 2));
+                g.Transform = matrix;
             }
             else {
                 if (background.ToUpper() != "#FFFFFF") {
