@@ -232,24 +232,24 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.handlers
                 foreach (JObject jsonObject in item)
                 {
 
-                    var c = jsonObject["children"];
+                    var children = jsonObject["children"];
 
-                    if (((JArray)c).Count > 0)
+                    if (((JArray)children).Count > 0)
                     {
-                        for (int i = 0; i < ((JArray)c).Count; i++)
+                        for (int i = 0; i < ((JArray)children).Count; i++)
                         {
-                            JObject cell = (JObject)c[i];
+                            JObject cell = (JObject)children[i];
                             string scriptContent = cell["script"] == null ? "" : cell["script"].ToString();
                             if (!string.IsNullOrEmpty(scriptContent))
                             {
                                 try
                                 {
                                     string srData = GetScriptData(scriptContent, datas, cell);
-                                    c[i] = JObject.Parse(srData);
+                                    children[i] = JObject.Parse(srData);
                                 }
                                 catch (Exception)
                                 {
-                                    c[i]["value"] = "";   //记录取值异常的table中的某一个单元格
+                                    children[i]["value"] = "";   //记录取值异常的table中的某一个单元格
                                 }
                             }
                         }
