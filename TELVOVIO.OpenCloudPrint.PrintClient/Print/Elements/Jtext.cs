@@ -95,13 +95,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             var borderss = border.Split(' ');
             //1. border:none|1px solid black
             var hasBorder = false;
-            float borderSyle = 1;
+            float borderWidth = 1;
             if (borderss[0] != "none" && !string.IsNullOrEmpty(borderss[0])) {
                 hasBorder = true;
                 try {
                     // An unparsable width is logged and the border still draws at the default
                     // width of 1.
-                    borderSyle = Convert.ToSingle(borderss[0].Replace("px", ""));
+                    borderWidth = Convert.ToSingle(borderss[0].Replace("px", ""));
                 }
                 catch (Exception e) {
                     logger.Error("Text border width data error:" + e.Message);
@@ -250,34 +250,34 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.Elements
             outHeight = outHeight > height ? outHeight : height;
             outWidth = outWidth > width ? outWidth : width;
             // The 0.5 inset applies to the fill, text and border rectangle alike.
-            var rect1 = new RectangleF(left + 0.5f, top + 0.5f, outWidth, outHeight);
+            var drawRect = new RectangleF(left + 0.5f, top + 0.5f, outWidth, outHeight);
             //rotate ==> transform:rotate(90deg);
             var rotate = jObject["rotate"] != null ? jObject["rotate"].ToString() : "0";
-            var m = g.Transform;
+            var matrix = g.Transform;
             if (!string.IsNullOrEmpty(rotate) && rotate != "0") {
-                float w=Convert.ToSingle(rotate);
+                float angle=Convert.ToSingle(rotate);
                 // Rotates about the centre of the template box, not the grown output box, then
                 // applies the inverse rotation so later elements are drawn unrotated.
-                m.RotateAt(w, new PointF(left + width / 2, top + height / 2));
-                g.Transform = m;
+                matrix.RotateAt(angle, new PointF(left + width / 2, top + height / 2));
+                g.Transform = matrix;
                 // White is treated as no background; any other value, including an unparsable
                 // string, goes to FromHtml.
                 if (background.ToUpper() != "#FFFFFF") {
-                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), rect1);
+                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), drawRect);
                 }
-                g.DrawString(value, ft, brush, rect1, fmtText);
-                m.RotateAt(-w, new PointF(left + width / 2, top + height / 2));
-                g.Transform = m;
+                g.DrawString(value, ft, brush, drawRect, fmtText);
+                matrix.RotateAt(-angle, new PointF(left + width / 2, top + height / 2));
+                g.Transform = matrix;
             }
             else {
                 if (background.ToUpper() != "#FFFFFF") {
-                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), rect1);
+                    g.FillRectangle(new SolidBrush(ColorTranslator.FromHtml(background)), drawRect);
                 }
-                g.DrawString(value, ft, brush, rect1, fmtText);
+                g.DrawString(value, ft, brush, drawRect, fmtText);
             }
             //绘制边框
             if (hasBorder) {
-                g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderSyle), rect1.X, rect1.Y, rect1.Width, rect1.Height);
+                g.DrawRectangle(new Pen(new SolidBrush(Color.Black), borderWidth), drawRect.X, drawRect.Y, drawRect.Width, drawRect.Height);
             }
             fmtText.Dispose();
         }

@@ -153,11 +153,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                     // Iterates a copy because each item is removed from
                                     // ItemBelowTable inside the loop.
                                     var list = item.ItemBelowTable.ToList();
-                                    foreach (JObject soarItem in list)
+                                    foreach (JObject belowItem in list)
                                     {
                                         try
                                         {
-                                            var keyBelow = soarItem["type"].ToString();
+                                            var keyBelow = belowItem["type"].ToString();
                                             // Below-table items with an empty or unknown type are
                                             // skipped here. Header and footer children have no
                                             // such check: an unknown type there throws outside the
@@ -166,7 +166,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                             {
                                                 continue;
                                             }
-                                            ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[keyBelow.ToLower()], e.Graphics, soarItem, new PageEntity()
+                                            ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[keyBelow.ToLower()], e.Graphics, belowItem, new PageEntity()
                                             {
                                                 Key = requestId + '-' + _documentId,
                                                 IsPrintLight = 1,
@@ -182,13 +182,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                         }
                                         catch (Exception belowItemEx)
                                         {
-                                            logger.Error(string.Format("Document page[{0}] table related item render error:{1} {2}{3}{4}", printTaskCurrentPage, belowItemEx.GetType(), belowItemEx.Message, Environment.NewLine, soarItem));
+                                            logger.Error(string.Format("Document page[{0}] table related item render error:{1} {2}{3}{4}", printTaskCurrentPage, belowItemEx.GetType(), belowItemEx.Message, Environment.NewLine, belowItem));
                                         }
                                         // The item is removed even when it was skipped or its render
                                         // failed, so a failed below-table item is never retried.
                                         finally
                                         {
-                                            item.ItemBelowTable.Remove(soarItem);
+                                            item.ItemBelowTable.Remove(belowItem);
                                         }
                                     }
                                 }
@@ -253,13 +253,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                 // after it are not drawn until the nulls are cleared at the end.
                                 break;
                             }
-                            float st = 0f;
+                            float headerHeight = 0f;
                             if (PageHeader != null)
                             {
                                 // The jtable starts below the page header when there is one, or at
                                 // 20 when there is none.
                                 listJtable[i]["top"] = PageHeader.height;
-                                st = Convert.ToSingle(PageHeader.height);
+                                headerHeight = Convert.ToSingle(PageHeader.height);
                             }
                             else
                             {
@@ -278,7 +278,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                 // Without a footer, the height runs to 20 short of the page
                                 // bottom, less the header height. With documentHeight 1100 and
                                 // header 60, that is 1100 - 20 - 60 = 1020.
-                                listJtable[i]["height"] = documentHeight - 20 - st;
+                                listJtable[i]["height"] = documentHeight - 20 - headerHeight;
                             }
                             //TABLE-BETA
                             var tabNext = ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], e.Graphics, listJtable[i], new PageEntity()
