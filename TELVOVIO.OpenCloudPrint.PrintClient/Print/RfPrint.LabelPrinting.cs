@@ -95,12 +95,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         case "image":
                             // Drops any data-URI prefix up to the first comma. When there is no comma,
                             // IndexOf gives -1 and the whole string is decoded.
-                            int FIndex = indexValue.IndexOf(",");
-                            indexValue = indexValue.Substring(FIndex+1);
+                            int commaIndex = indexValue.IndexOf(",");
+                            indexValue = indexValue.Substring(commaIndex+1);
                             string imageName = "base64png"+ indexcode;
                             byte[] arr = Convert.FromBase64String(indexValue);
-                            int resultPart6 = PrintLab.PTK_AnyGraphicsPrintFromMemory(xVertical,yVertical, imageName, 3, Convert.ToUInt32(arr.Length), 0, wv, hv, 1, arr);
-                            logger.Info("打印图片==>>" + resultPart6);
+                            int imageResult = PrintLab.PTK_AnyGraphicsPrintFromMemory(xVertical,yVertical, imageName, 3, Convert.ToUInt32(arr.Length), 0, wv, hv, 1, arr);
+                            logger.Info("打印图片==>>" + imageResult);
 
                             break;
                         //Html,
