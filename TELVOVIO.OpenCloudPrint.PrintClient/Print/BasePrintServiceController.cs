@@ -1152,7 +1152,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                             }
                                         }
                                         /*获取模板*/
-                                        GetTemplateContent2(jobj, out templateUrl, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
+                                        GetTemplateContentByTemplateProcess(jobj, out templateUrl, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
                                         /*防止模板中不带offset属性,需要在生成此值。此操作是为了兼容3.1.5及以下版本打印机的pdf打印接口*/
                                         if (jobj["offsetTop"] != null || jobj["offsetLeft"] != null)
                                         {
@@ -1283,7 +1283,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                             string templateUrl2 = string.Empty;
                             string template_id2 = string.Empty;
-                            GetTemplateContent2((JObject)token, out templateUrl2, pin, appKey, cpCode1, out template_id2, printName, sysflag);
+                            GetTemplateContentByTemplateProcess((JObject)token, out templateUrl2, pin, appKey, cpCode1, out template_id2, printName, sysflag);
                             
                             customTemplateString = token["customData"]?.ToString();
 
@@ -1774,7 +1774,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             SettingUtil.DebugLogRecord($"Get template content end ... Duration [{watch.ElapsedMilliseconds}]ms ");
         }
 
-        private void GetTemplateContent2(JObject jobj, out string templateContent, string pin, string appKey, string cpCode, out string customTemplateContent, string printName, string sysflag)
+        private void GetTemplateContentByTemplateProcess(JObject jobj, out string templateContent, string pin, string appKey, string cpCode, out string customTemplateContent, string printName, string sysflag)
         {
             SettingUtil.DebugLogRecord("Get template content begin ...");
             Stopwatch watch = new Stopwatch();
