@@ -1704,10 +1704,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                 if (!string.IsNullOrEmpty(templateContent))
                 {
-                    JObject tcjt = null;
+                    JObject templateJson = null;
                     try
                     {
-                        tcjt = (JObject)JsonConvert.DeserializeObject(templateContent);
+                        templateJson = (JObject)JsonConvert.DeserializeObject(templateContent);
                     }
                     catch (Exception e)
                     {
@@ -1716,10 +1716,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //特定为wms系统添加的参数
                     if (sysflag == "jwms")
                     {
-                        tcjt["jwms"] = (int)1;
+                        templateJson["jwms"] = (int)1;
                     }
 
-                    if (tcjt["TemplatePlatform"]?.ToString() == "3.0")
+                    if (templateJson["TemplatePlatform"]?.ToString() == "3.0")
                     {
                         ProcessData.useNewPrintData = true;
                     }
@@ -1728,16 +1728,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         ProcessData.useNewPrintData = false;
                     }
 
-                    tcjt["printerName"] = printName;
+                    templateJson["printerName"] = printName;
                     if (!string.IsNullOrEmpty(customTemplateContent))
                     {
-                        JObject cntjson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
+                        JObject customTemplateJson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
 
                         #region 处理退款自动合并单据返回值 2018-08-28 16：45
 
-                        if (cntjson != null && cntjson["pageFilter"]?.ToString() == "1")
+                        if (customTemplateJson != null && customTemplateJson["pageFilter"]?.ToString() == "1")
                         {
-                            tcjt["pageFilter"] = cntjson["pageFilter"];
+                            templateJson["pageFilter"] = customTemplateJson["pageFilter"];
                         }
                         #endregion
 
@@ -1745,16 +1745,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         {
                             case 1:
                             case 2:
-                                JArray vvto = (JArray)tcjt["items"];
-                                JArray vvcj = (JArray)cntjson["items"];
-                                vvto.Merge(vvcj);
+                                JArray templateItems = (JArray)templateJson["items"];
+                                JArray customItems = (JArray)customTemplateJson["items"];
+                                templateItems.Merge(customItems);
                                 break;
                             default:
                                 break;
                         }
                     }
 
-                    templateContent = tcjt.ToString();
+                    templateContent = templateJson.ToString();
                 }
                 else
                 {
@@ -1924,10 +1924,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                 if (!string.IsNullOrEmpty(templateContent))
                 {
-                    JObject tcjt = null;
+                    JObject templateJson = null;
                     try
                     {
-                        tcjt = (JObject)JsonConvert.DeserializeObject(templateContent);
+                        templateJson = (JObject)JsonConvert.DeserializeObject(templateContent);
                     }
                     catch (Exception e)
                     {
@@ -1936,10 +1936,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //特定为wms系统添加的参数
                     if (sysflag == "jwms")
                     {
-                        tcjt["jwms"] = (int)1;
+                        templateJson["jwms"] = (int)1;
                     }
 
-                    if (tcjt["TemplatePlatform"]?.ToString() == "3.0")
+                    if (templateJson["TemplatePlatform"]?.ToString() == "3.0")
                     {
                         ProcessData.useNewPrintData = true;
                     }
@@ -1948,16 +1948,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         ProcessData.useNewPrintData = false;
                     }
 
-                    tcjt["printerName"] = printName;
+                    templateJson["printerName"] = printName;
                     if (!string.IsNullOrEmpty(customTemplateContent))
                     {
-                        JObject cntjson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
+                        JObject customTemplateJson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
 
                         #region 处理退款自动合并单据返回值 2018-08-28 16：45
 
-                        if (cntjson != null && cntjson["pageFilter"]?.ToString() == "1")
+                        if (customTemplateJson != null && customTemplateJson["pageFilter"]?.ToString() == "1")
                         {
-                            tcjt["pageFilter"] = cntjson["pageFilter"];
+                            templateJson["pageFilter"] = customTemplateJson["pageFilter"];
                         }
                         #endregion
 
@@ -1965,16 +1965,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         {
                             case 1:
                             case 2:
-                                JArray vvto = (JArray)tcjt["items"];
-                                JArray vvcj = (JArray)cntjson["items"];
-                                vvto.Merge(vvcj);
+                                JArray templateItems = (JArray)templateJson["items"];
+                                JArray customItems = (JArray)customTemplateJson["items"];
+                                templateItems.Merge(customItems);
                                 break;
                             default:
                                 break;
                         }
                     }
 
-                    templateContent = tcjt.ToString();
+                    templateContent = templateJson.ToString();
                 }
                 else
                 {
@@ -2166,22 +2166,22 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             {
                 templateContentRequestMode = $"{TemplateProcess.GetTemplateContentMode}0";
 
-                JObject tcjt = (JObject)JsonConvert.DeserializeObject(templateContent);
-                tcjt["printerName"] = printName;
+                JObject templateJson = (JObject)JsonConvert.DeserializeObject(templateContent);
+                templateJson["printerName"] = printName;
                 if (!string.IsNullOrEmpty(customTemplateContent))
                 {
                     templateContentRequestMode = $"{TemplateProcess.GetTemplateContentMode}{TemplateProcess.GetTemplateContentMode}";
 
-                    JObject cntjson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
+                    JObject customTemplateJson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
 
                     #region 处理退款自动合并单据返回值 2018-08-28 16：45
-                    if (cntjson != null && cntjson["pageFilter"]?.ToString() == "1")
+                    if (customTemplateJson != null && customTemplateJson["pageFilter"]?.ToString() == "1")
                     {
-                        tcjt["pageFilter"] = cntjson["pageFilter"];
+                        templateJson["pageFilter"] = customTemplateJson["pageFilter"];
                     }
                     #endregion
                 }
-                templateContent = tcjt.ToString();
+                templateContent = templateJson.ToString();
             }
         }
 
