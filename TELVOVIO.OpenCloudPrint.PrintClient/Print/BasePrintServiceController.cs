@@ -1716,7 +1716,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //特定为wms系统添加的参数
                     if (sysflag == "jwms")
                     {
-                        templateJson["jwms"] = (int)1;
+                        templateJson["jwms"] = 1;
                     }
 
                     if (templateJson["TemplatePlatform"]?.ToString() == "3.0")
@@ -1936,7 +1936,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //特定为wms系统添加的参数
                     if (sysflag == "jwms")
                     {
-                        templateJson["jwms"] = (int)1;
+                        templateJson["jwms"] = 1;
                     }
 
                     if (templateJson["TemplatePlatform"]?.ToString() == "3.0")
