@@ -922,16 +922,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //检查输入的打印机名称在机器上是否存在
                     if (!printers.Contains(printer))
                     {
-                        var dadforwarding = "[" + printer + "] not exist，use default printer [" + PrintNames.DefaultPrinter + "] ";
-                        logger.Info(dadforwarding);
+                        logger.Info("[" + printer + "] not exist，use default printer [" + PrintNames.DefaultPrinter + "] ");
                         //如果输入的打印机名不存在，则使用本机默认打印机名称打印
                         printer = PrintNames.DefaultPrinter;
                     }
                 }
                 else
                 {
-                    var df = "No printer param, use default printer [" + PrintNames.DefaultPrinter + "] ";
-                    logger.Info(df);
+                    logger.Info("No printer param, use default printer [" + PrintNames.DefaultPrinter + "] ");
                     printer = PrintNames.DefaultPrinter;
                 }
             }
