@@ -982,7 +982,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     JToken tempcode = jsonObject["templateCode"];
                     JToken tempversion = jsonObject["templateVersion"];
 
-                    string jsontype = "[";
+                    string pagesJson = "[";
 
                     GetTemplateContent(tempcode?.ToString(), tempversion?.ToString(), out templateContent, out customTemplateContent, printName);
                     
@@ -999,7 +999,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             {
                                 var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, printdata, customTemplateContent, printdata) + ",";
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
-                                jsontype += singlejson;
+                                pagesJson += singlejson;
                                 successfulOrderNumber.Add(ordernum);
                             }
                             catch (Exception ex)
@@ -1011,9 +1011,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             }
                             i++;
                         }
-                        jsontype += "]";
-                        json = jsontype;
-                        if (jsontype.Length < 3)
+                        pagesJson += "]";
+                        json = pagesJson;
+                        if (pagesJson.Length < 3)
                         {
                             response_status = PrintTypes.RETURN_ERROR_WRONGPRINTDATA;
                             throw new Exception("print data process error.");
@@ -1028,7 +1028,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     
                     string dataType = jsonObject["dataType"]?.ToString(); //该类型为自定义元素类型字段（cpcode，app之类）
 
-                    var jsontype = "[";
+                    var pagesJson = "[";
                     
                     #region 版本区分
                     switch (version)
@@ -1041,9 +1041,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             {
                                 pdjobj["printerName"] = printName;
                                 pdjobj["jwms"] = "1";
-                                jsontype += HtmlEscapeCharacterReplace(pdjobj.ToString()) + ",";
+                                pagesJson += HtmlEscapeCharacterReplace(pdjobj.ToString()) + ",";
                             }
-                            jsontype = jsontype.TrimEnd(',');
+                            pagesJson = pagesJson.TrimEnd(',');
                             #endregion
                             break;
                         case "8":
@@ -1061,10 +1061,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
 
-                                jsontype += singlejson;
+                                pagesJson += singlejson;
                                 i++;
                             }
-                            jsontype = jsontype.TrimEnd(',');
+                            pagesJson = pagesJson.TrimEnd(',');
                             #endregion
                             break;
                         case "9":
@@ -1181,7 +1181,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl, decodedPrintdata, customTemplateContent, customTemplateContentS) + ",";
                                     singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (eid + 1).ToString());
 
-                                    jsontype += singlejson;
+                                    pagesJson += singlejson;
                                 }
                                 catch (Exception ex)
                                 {
@@ -1213,9 +1213,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             break;
                     }
                     #endregion
-                    jsontype += "]";
-                    json = jsontype;
-                    if (jsontype.Length < 3)
+                    pagesJson += "]";
+                    json = pagesJson;
+                    if (pagesJson.Length < 3)
                     {
                         if (string.IsNullOrEmpty(response_status))
                         {
@@ -1232,7 +1232,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     errorlist = "";
                     errorinfo = "";
 
-                    string jsontype = "[";
+                    string pagesJson = "[";
                     RequestDataCount = dataArray.Count();  //请求打印数据量
                     if (RequestDataCount > 0)
                     {
@@ -1299,7 +1299,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                                 var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl2, printData, template_id2, customTemplateString) + ",";
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
-                                jsontype += singlejson;
+                                pagesJson += singlejson;
                             }
                             catch (Exception ex)
                             {
@@ -1322,9 +1322,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             i++;
                         }
                     }
-                    jsontype += "]";
-                    json = jsontype;
-                    if (jsontype.Length < 3)
+                    pagesJson += "]";
+                    json = pagesJson;
+                    if (pagesJson.Length < 3)
                     {
                         if (string.IsNullOrEmpty(response_status))
                         {
