@@ -658,13 +658,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     g.Clear(Color.White);
                     Pen blackPen = new Pen(Color.FromArgb(0, 0, 0), 1);
                     blackPen.DashStyle = DashStyle.Solid;
-                    int num = 0;
+                    int imageTop = 0;
                     int width2 = (int)UnitTransform.TransInchToDOCPrintInch(totalWidth);
                     foreach (string base64str in imglist)
                     {
                         Image image = ImageChangeUtile.Base64StringToImage(base64str);
-                        g.DrawImage(image, new Point(0, num));
-                        num += (image.Height + 5);
+                        g.DrawImage(image, new Point(0, imageTop));
+                        imageTop += (image.Height + 5);
                     }
                     switch (dataFormat)
                     {
@@ -828,13 +828,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             g.Clear(Color.White);
             Pen blackPen = new Pen(Color.FromArgb(0, 0, 0), 1);
             blackPen.DashStyle = DashStyle.Solid;
-            int num = 0;
+            int imageTop = 0;
             int width2 = (int)UnitTransform.TransInchToDOCPrintInch(totalWidth);
             foreach (string base64str in imglist)
             {
                 Image image = ImageChangeUtile.Base64StringToImage(base64str);
-                g.DrawImage(image, new Point(0, num));
-                num += (image.Height + 5);
+                g.DrawImage(image, new Point(0, imageTop));
+                imageTop += (image.Height + 5);
             }
 
             if (picData.Contains("local"))
