@@ -659,7 +659,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     Pen blackPen = new Pen(Color.FromArgb(0, 0, 0), 1);
                     blackPen.DashStyle = DashStyle.Solid;
                     int imageTop = 0;
-                    int width2 = (int)UnitTransform.TransInchToDOCPrintInch(totalWidth);
                     foreach (string base64str in imglist)
                     {
                         Image image = ImageChangeUtile.Base64StringToImage(base64str);
@@ -829,7 +828,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             Pen blackPen = new Pen(Color.FromArgb(0, 0, 0), 1);
             blackPen.DashStyle = DashStyle.Solid;
             int imageTop = 0;
-            int width2 = (int)UnitTransform.TransInchToDOCPrintInch(totalWidth);
             foreach (string base64str in imglist)
             {
                 Image image = ImageChangeUtile.Base64StringToImage(base64str);
