@@ -635,15 +635,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     break;
                 case 2:  //图片 .jpg
                 default: 
-                    foreach (JObject ja in dataArray)
+                    foreach (JObject page in dataArray)
                     {
-                        string width = string.IsNullOrEmpty(ja["width"]?.ToString()) ? "0" : ja["width"].ToString();
-                        string height = string.IsNullOrEmpty(ja["height"]?.ToString()) ? "0" : ja["height"].ToString();
+                        string width = string.IsNullOrEmpty(page["width"]?.ToString()) ? "0" : page["width"].ToString();
+                        string height = string.IsNullOrEmpty(page["height"]?.ToString()) ? "0" : page["height"].ToString();
                         float widthInInch = UnitTransform.StrDataTransToInch(width, "");
                         float heightInInch = UnitTransform.StrDataTransToInch(height, "");
                         totalWidth = widthInInch > totalWidth ? widthInInch : totalWidth;
 
-                        string base64Str = new PreView().getPreViewImage(key, ja, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
+                        string base64Str = new PreView().getPreViewImage(key, page, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
                         Bitmap bitmap = ImageChangeUtile.Base64StringToImage(base64Str);
                         totalHeight += (Convert.ToSingle(bitmap.Height) / 100f / highres ) + 0.05f;
                         imglist.Add(base64Str);
@@ -799,15 +799,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             string picRatio = CachUtile.GetValue("picRatio");
             int highres = string.IsNullOrEmpty(picRatio) ? 1 : Convert.ToInt32(picRatio);
 
-            foreach (JObject ja in dataArray)
+            foreach (JObject page in dataArray)
             {
-                string width = string.IsNullOrEmpty(ja["width"]?.ToString()) ? "0" : ja["width"].ToString();
-                string height = string.IsNullOrEmpty(ja["height"]?.ToString()) ? "0" : ja["height"].ToString();
+                string width = string.IsNullOrEmpty(page["width"]?.ToString()) ? "0" : page["width"].ToString();
+                string height = string.IsNullOrEmpty(page["height"]?.ToString()) ? "0" : page["height"].ToString();
                 float widthInInch = UnitTransform.StrDataTransToInch(width, "");
                 float heightInInch = UnitTransform.StrDataTransToInch(height, "");
                 totalWidth = widthInInch > totalWidth ? widthInInch : totalWidth;
 
-                string base64Str = new PreView().getPreViewImage(key, ja, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
+                string base64Str = new PreView().getPreViewImage(key, page, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
                 Bitmap bitmap = ImageChangeUtile.Base64StringToImage(base64Str);
                 totalHeight += (Convert.ToSingle(bitmap.Height) / 100f / highres) + 0.05f;
                 imglist.Add(base64Str);
