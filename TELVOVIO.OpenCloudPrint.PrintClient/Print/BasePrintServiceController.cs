@@ -463,8 +463,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 watch.Stop();
                 logEntity.DurationProcessData = watch.ElapsedMilliseconds;
 
-                JArray ja = (JArray)JsonConvert.DeserializeObject(disPrintData);
-                jo["printData"] = ja;
+                jo["printData"] = (JArray)JsonConvert.DeserializeObject(disPrintData);
                 jo["printName"] = printer;
 
                 logEntity.PrinterName = printer;
