@@ -1237,7 +1237,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         {
                             string dataType = token["dataType"]?.ToString();
                             string printData = "";
-                            string cpCode1 = "";
+                            string cpCode = "";
                             string pin = "";
                             string appKey = "";
                             string customTemplateString = "";
@@ -1263,7 +1263,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                                     pin = jo["pin"]?.ToString();
                                     appKey = jo["appKey"]?.ToString();
-                                    cpCode1 = jo["cpCode"]?.ToString();
+                                    cpCode = jo["cpCode"]?.ToString();
                                     if (!string.IsNullOrEmpty(pin) && !string.IsNullOrEmpty(appKey))
                                     {
                                         AppManagementInfo.UpdateRelationsAppkeyAndPin($"{pin},{appKey}");
@@ -1276,9 +1276,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 }
                             }
 
-                            string templateUrl2 = string.Empty;
-                            string template_id2 = string.Empty;
-                            GetTemplateContentByTemplateProcess((JObject)token, out templateUrl2, pin, appKey, cpCode1, out template_id2, printName, sysflag);
+                            string templateContent = string.Empty;
+                            string customTemplateContent = string.Empty;
+                            GetTemplateContentByTemplateProcess((JObject)token, out templateContent, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
                             
                             customTemplateString = token["customData"]?.ToString();
 
@@ -1294,7 +1294,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     printData = ProcessData.ProcessAddDataJObject(printData, adObj);
                                 }
 
-                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl2, printData, template_id2, customTemplateString) + ",";
+                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, printData, customTemplateContent, customTemplateString) + ",";
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
                                 pagesJson += singlejson;
                             }
