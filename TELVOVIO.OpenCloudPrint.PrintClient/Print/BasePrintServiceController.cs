@@ -1020,7 +1020,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 else if (!version.Equals("2"))
                 {
                     JObject jobj = (JObject)jsonObject["parameters"];
-                    var templateUrl = string.Empty;
+                    var templateContent = string.Empty;
                     var customTemplateContent = string.Empty;
                     
                     string dataType = jsonObject["dataType"]?.ToString(); //该类型为自定义元素类型字段（cpcode，app之类）
@@ -1049,12 +1049,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             JObject tempJo = JObject.Parse(jobj["tempUrl"]?.ToString());
                             tempJo["printerName"] = printName;
                             tempJo["jwms"] = 1;
-                            templateUrl = tempJo.ToString();
+                            templateContent = tempJo.ToString();
                             int i = 0;
                             RequestDataCount = pda.Count();  //请求打印数据量
                             foreach (JObject pdjobj in pda)
                             {
-                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl, pdjobj.ToString(), "", "") + ",";
+                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, pdjobj.ToString(), "", "") + ",";
 
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
 
@@ -1147,14 +1147,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                             }
                                         }
                                         /*获取模板*/
-                                        GetTemplateContentByTemplateProcess(jobj, out templateUrl, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
+                                        GetTemplateContentByTemplateProcess(jobj, out templateContent, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
                                         /*防止模板中不带offset属性,需要在生成此值。此操作是为了兼容3.1.5及以下版本打印机的pdf打印接口*/
                                         if (jobj["offsetTop"] != null || jobj["offsetLeft"] != null)
                                         {
-                                            JObject temp = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(templateUrl);
+                                            JObject temp = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(templateContent);
                                             temp["offsetTop"] = jobj["offsetTop"];
                                             temp["offsetLeft"] = jobj["offsetLeft"];
-                                            templateUrl = temp.ToString();
+                                            templateContent = temp.ToString();
                                         }
                                     }
                                     string customTemplateContentS = string.Empty;
@@ -1175,7 +1175,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                         decodedPrintdata = ProcessData.ProcessAddDataJObject(decodedPrintdata, adObja);
                                     }
 
-                                    var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl, decodedPrintdata, customTemplateContent, customTemplateContentS) + ",";
+                                    var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, decodedPrintdata, customTemplateContent, customTemplateContentS) + ",";
                                     singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (eid + 1).ToString());
 
                                     pagesJson += singlejson;
