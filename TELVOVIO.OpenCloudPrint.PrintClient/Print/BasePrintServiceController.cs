@@ -975,7 +975,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 {
                     string templateContent = string.Empty;
                     string customTemplateContent = string.Empty;
-                    JToken jt = jsonObject["printData"];   //printdata是不会为空的。
+                    JToken orders = jsonObject["printData"];   //printdata是不会为空的。
                     JToken tempcode = jsonObject["templateCode"];
                     JToken tempversion = jsonObject["templateVersion"];
 
@@ -983,14 +983,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                     GetTemplateContent(tempcode?.ToString(), tempversion?.ToString(), out templateContent, out customTemplateContent, printName);
                     
-                    if (jt.Type.Equals(JTokenType.Array))
+                    if (orders.Type.Equals(JTokenType.Array))
                     {
                         int i = 0;
-                        RequestDataCount = jt.Count();  //请求打印数据量
-                        foreach (var temptc in jt)
+                        RequestDataCount = orders.Count();  //请求打印数据量
+                        foreach (var order in orders)
                         {
-                            var printdata = temptc["customizedPrintData"]?.ToString();
-                            var ordernum = temptc["orderNum"]?.ToString();
+                            var printdata = order["customizedPrintData"]?.ToString();
+                            var ordernum = order["orderNum"]?.ToString();
 
                             try
                             {
