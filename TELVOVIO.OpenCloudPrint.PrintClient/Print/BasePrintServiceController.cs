@@ -1100,7 +1100,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 dataType = "app";
                             }
                             #endregion
-                            var eid = 0;
+                            var dataIndex = 0;
                             errorlist = "";
                             errorinfo = "";
                             foreach (JToken singlePrintData in pdatasa)
@@ -1112,7 +1112,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     string decodedPrintdata = string.Empty;
                                     if(String.Equals("app",dataType))
                                     {
-                                        decodedPrintdata = pdatasa[eid]?.ToString();
+                                        decodedPrintdata = pdatasa[dataIndex]?.ToString();
                                     }
                                     else
                                     {
@@ -1121,7 +1121,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     #endregion
 
                                     //第一个打印数据用于获取模板，
-                                    if (eid == 0)
+                                    if (dataIndex == 0)
                                     {
                                         /*解析第一个打印数据，获取cpCode用于获取模板*/
                                         var pin = string.Empty;
@@ -1159,9 +1159,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     }
                                     string customTemplateContentS = string.Empty;
                                     //获取执行此订单过程中使用的自定义模板
-                                    if (cdatasa != null && (cdatasa.Count - eid) > 0)
+                                    if (cdatasa != null && (cdatasa.Count - dataIndex) > 0)
                                     {
-                                        customTemplateContentS = cdatasa[eid]?.ToString();
+                                        customTemplateContentS = cdatasa[dataIndex]?.ToString();
                                     }
 
                                     if (adObj != null)
@@ -1176,7 +1176,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     }
 
                                     var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, decodedPrintdata, customTemplateContent, customTemplateContentS) + ",";
-                                    singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (eid + 1).ToString());
+                                    singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (dataIndex + 1).ToString());
 
                                     pagesJson += singlejson;
                                 }
@@ -1190,14 +1190,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                         message = computedEntity.RspToUserMsg;
                                     }
                                     errorinfo = errorinfo + "|" + message + "|";
-                                    errorlist += string.Format("|{0}-{1}|", eid + 1, message);
+                                    errorlist += string.Format("|{0}-{1}|", dataIndex + 1, message);
 
                                     JObject jerr = new JObject();
-                                    jerr.Add("seq", (eid + 1).ToString());
+                                    jerr.Add("seq", (dataIndex + 1).ToString());
                                     jerr.Add("msg", message);
                                     jErrors.Add(jerr);
 
-                                    eid++;
+                                    dataIndex++;
                                     if (pdatasa.Count == 1)
                                     {
                                         throw ex;
@@ -1205,7 +1205,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     continue;
                                 }
                                 #endregion
-                                eid++;
+                                dataIndex++;
                             }
                             break;
                     }
