@@ -447,9 +447,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 #region 重复打印
                 if (CachUtile.GetValue("noReplicateTaskID") == "1" && !"PRE_View".Equals(orderType) && !"PRE_View:multi".Equals(orderType) && !"PDF".Equals(orderType))
                 {
-                    var dic = new PrintJobManager().GetList().Where(s => s.job_id == key && s.print_name == printer && s.status == (int)PrintJobStatus.FINISHED).ToList();
-                    var data = dic.OrderByDescending(a => a.id).FirstOrDefault();
-                    if (data != null)
+                    var finishedJobs = new PrintJobManager().GetList().Where(s => s.job_id == key && s.print_name == printer && s.status == (int)PrintJobStatus.FINISHED).ToList();
+                    var lastFinishedJob = finishedJobs.OrderByDescending(a => a.id).FirstOrDefault();
+                    if (lastFinishedJob != null)
                     {
                         logger.Error("[" + key + "] has proccess successfully use printer " + printer + "，task don't proccess for setting repeated task don't print.");
                         throw new PrintException("JDE0010000");
