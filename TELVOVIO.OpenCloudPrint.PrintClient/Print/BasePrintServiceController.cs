@@ -2096,7 +2096,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
         private bool IsJDTemplateUrl(string url)
         {
-            bool url1 = false;
+            bool isTemplateUrl = false;
 
             try
             {
@@ -2129,7 +2129,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 logger.Error(e.Message??"");
             }
 
-            return url1;
+            return isTemplateUrl;
         }
 
         private string GetUrlArgsStr(string domain, string url)
