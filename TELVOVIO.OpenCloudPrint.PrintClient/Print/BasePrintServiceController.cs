@@ -2406,9 +2406,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                 if (errorForm.ShowDialog() == DialogResult.OK)
                 {
-                    IPrintWrapperService _controllers = PrintContainer.Container.ResolveNamed<IPrintWrapperService>(printName); 
+                    IPrintWrapperService printWrapperService = PrintContainer.Container.ResolveNamed<IPrintWrapperService>(printName); 
 
-                    _controllers.StopAsync();
+                    printWrapperService.StopAsync();
                     GlobalConstants.PrintControlDict.AddOrUpdate(printName, "继续", new Func<string, string, string>((k, v) => { return "继续"; }));
                     var mediatR = MediatRContainer.Container.Resolve<IMediator>();
                     mediatR?.Publish(new MessageNotification() { Message = "继续" });
