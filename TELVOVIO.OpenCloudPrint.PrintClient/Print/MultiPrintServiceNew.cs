@@ -282,7 +282,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             }
                             // The drawer returns the remainder still to print, or null once the
                             // table is done; nulls are cleared right after the loop.
-                            var parm = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintClient.Common.PrintItemDictMap.ElementDrawerDict["jtable"], e.Graphics, listJtable[i], new PageEntity()
+                            var rest = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintClient.Common.PrintItemDictMap.ElementDrawerDict["jtable"], e.Graphics, listJtable[i], new PageEntity()
                             {
                                 Key = this.key,
                                 IsPrintLight = 1,
@@ -299,9 +299,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 CurrentTaskPageCount = printTaskPageSize,
                                 CurrentTaskPageScript = printTaskCurrentPage
                             });
-                            if (parm != null)
+                            if (rest != null)
                             {
-                                listJtable[i] = parm;
+                                listJtable[i] = rest;
                             }
                             else
                             {

@@ -292,12 +292,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 }
                             }
 
-                            var jata = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], g_next, basePrintService.listJtable[i], new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            var rest = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], g_next, basePrintService.listJtable[i], new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                             // A non-null result holds the rows still left for the next page. Null
                             // means the table is done, and the entry is removed below.
-                            if (jata != null)
+                            if (rest != null)
                             {
-                                basePrintService.listJtable[i] = jata;
+                                basePrintService.listJtable[i] = rest;
                             }
                             else
                             {
