@@ -321,8 +321,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             {
                 // Total height covers every page. It does not add the 5 pixel gap that each
                 // separator adds, so the lowest separators and content can be cut off.
-                var img = TargetBitList.Count * (Int32)height;
-                Bitmap dst = new Bitmap((Int32)width * picRatio, img * picRatio);//建立底图A
+                var totalHeight = TargetBitList.Count * (Int32)height;
+                Bitmap dst = new Bitmap((Int32)width * picRatio, totalHeight * picRatio);//建立底图A
                 Graphics g_temp = Graphics.FromImage(dst);
                 g_temp.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 //设置高质量,低速度复合
