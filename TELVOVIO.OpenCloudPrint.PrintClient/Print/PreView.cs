@@ -90,7 +90,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             basePrintService.logoTop = MemoryCacheUtil<int>.Get(printName + "-LogoTop");
             basePrintService.logoBottom = MemoryCacheUtil<int>.Get(printName + "-LogoBottom");
 
-            string pageFilter = (string)ob["pageFilter"]?.ToString();
+            string pageFilter = ob["pageFilter"]?.ToString();
             // With no pageFilter the service gets "0". The local pageFilter stays null, so the
             // multipage branch below is skipped.
             basePrintService.pageFilter = pageFilter ?? "0";
