@@ -27,7 +27,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         /// Parses a raw JSON message and routes it by its print type. A message without a type
         /// becomes "-1" and matches no case. A non-object JSON makes the cast throw.
         /// </summary>
-        public void Dispatch2(Object message)
+        public void DispatchMessage(Object message)
         {
             var obj = JsonConvert.DeserializeObject(message.ToString());
             JObject oj = (JObject)obj;
