@@ -29,8 +29,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         /// </summary>
         public void DispatchMessage(Object message)
         {
-            var obj = JsonConvert.DeserializeObject(message.ToString());
-            JObject oj = (JObject)obj;
+            JObject oj = (JObject)JsonConvert.DeserializeObject(message.ToString());
             string type = "-1";
             if (oj.ContainsKey(CommonFileds.PRINT_TYPE))
             {
