@@ -45,20 +45,20 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         /// </summary>
         public void Dispatch(string type, JObject oj)
         {
-            string printNames = oj.ContainsKey(CommonFileds.PRINT_NAME) ? oj[CommonFileds.PRINT_NAME].ToString() : "";
-            if (!string.IsNullOrEmpty(printNames))
+            string printName = oj.ContainsKey(CommonFileds.PRINT_NAME) ? oj[CommonFileds.PRINT_NAME].ToString() : "";
+            if (!string.IsNullOrEmpty(printName))
             {
-                string xxP = CachUtile.GetDic(CommonFileds.PRINTERS);
+                string printers = CachUtile.GetDic(CommonFileds.PRINTERS);
                 // The cached list is the printer names joined with commas; only a whole name passes.
-                if (Array.IndexOf(xxP.Split(','), printNames) == -1)
+                if (Array.IndexOf(printers.Split(','), printName) == -1)
                 {
-                    MessageBox.Show("打印机【" + printNames + "】在本地不存", "提示");
+                    MessageBox.Show("打印机【" + printName + "】在本地不存", "提示");
                     return;
                 }
                 else
                 {
                     // The accepted printer name is cached for the handlers that read it later.
-                    CachUtile.Add(CommonFileds.PRINT_NAME, printNames);
+                    CachUtile.Add(CommonFileds.PRINT_NAME, printName);
                 }
             }
 
