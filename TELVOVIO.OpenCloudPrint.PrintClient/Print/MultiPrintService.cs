@@ -136,13 +136,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             // later "done" does not overwrite an earlier failure.
             string sql = "update print_job set status = " + status.ToString() + " where job_id = " + jobId + " and status in(0,1)";
             db.ExecuteQuery(sql);
-            string openid = CachUtile.GetValue(CommonFileds.CALL_BACK_URL);
+            string callBackUrl = CachUtile.GetValue(CommonFileds.CALL_BACK_URL);
             string cookies = CachUtile.GetValue(CommonFileds.COOKIES);
             // The callback fires only when both the callback address and cookies are cached;
             // without them the status is recorded locally only.
-            if (!string.IsNullOrEmpty(openid) && !string.IsNullOrEmpty(cookies))
+            if (!string.IsNullOrEmpty(callBackUrl) && !string.IsNullOrEmpty(cookies))
             {
-                HttpClient.pushData(openid, key, cookies, "", "");
+                HttpClient.pushData(callBackUrl, key, cookies, "", "");
                 logger.Info(key + "Update print job status");
             }
         }
