@@ -82,7 +82,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             string reponsestr = "";
             Newtonsoft.Json.Linq.JObject reponsejo = Newtonsoft.Json.Linq.JObject.Parse(reponse);
             string msg = "";
-            JObject returnJa = new JObject();
+            JObject details = new JObject();
             PrintServer printServer = new PrintServer();
             PrintQueue myQueue = new PrintQueue(printServer, printer);
             myQueue.Refresh();
@@ -120,12 +120,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 case PrintQueueStatus.DoorOpen:
                 case PrintQueueStatus.ServerUnknown:
                     msg = String.Format("Printer in 【{0}】,please check【{1}】.", myQueue.QueueStatus, printer);
-                    returnJa.Add("msg", msg);
-                    returnJa.Add("printer name", myQueue.Name);
-                    returnJa.Add("number of jobs", myQueue.NumberOfJobs);
-                    returnJa.Add("queue status", myQueue.QueueStatus.ToString());
-                    returnJa.Add("pagepunt", myQueue.PagePunt);
-                    returnJa.Add("printer in error", myQueue.IsInError);
+                    details.Add("msg", msg);
+                    details.Add("printer name", myQueue.Name);
+                    details.Add("number of jobs", myQueue.NumberOfJobs);
+                    details.Add("queue status", myQueue.QueueStatus.ToString());
+                    details.Add("pagepunt", myQueue.PagePunt);
+                    details.Add("printer in error", myQueue.IsInError);
                     
                     timeOutTimer = 100;
                     break;
@@ -159,18 +159,18 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         if (timeOutTimer > 10)
                         {
                             msg = "No response in 11 secords,please check【" + printer + "】.";
-                            returnJa.Add("msg", msg);
-                            returnJa.Add("printer name", myQueue.Name);
-                            returnJa.Add("number of jobs", myQueue.NumberOfJobs);
-                            returnJa.Add("queue status", myQueue.QueueStatus.ToString());
-                            returnJa.Add("pagepunt", myQueue.PagePunt);
-                            returnJa.Add("printer in error", myQueue.IsInError);
-                            returnJa.Add("job name", job.Name);
-                            returnJa.Add("job status", job.JobStatus.ToString());
-                            returnJa.Add("number of pages", job.NumberOfPages);
-                            returnJa.Add("pages of printed", job.NumberOfPagesPrinted);
-                            returnJa.Add("location in queue", job.PositionInPrintQueue);
-                            returnJa.Add("job create time",job.TimeJobSubmitted.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"));
+                            details.Add("msg", msg);
+                            details.Add("printer name", myQueue.Name);
+                            details.Add("number of jobs", myQueue.NumberOfJobs);
+                            details.Add("queue status", myQueue.QueueStatus.ToString());
+                            details.Add("pagepunt", myQueue.PagePunt);
+                            details.Add("printer in error", myQueue.IsInError);
+                            details.Add("job name", job.Name);
+                            details.Add("job status", job.JobStatus.ToString());
+                            details.Add("number of pages", job.NumberOfPages);
+                            details.Add("pages of printed", job.NumberOfPagesPrinted);
+                            details.Add("location in queue", job.PositionInPrintQueue);
+                            details.Add("job create time",job.TimeJobSubmitted.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"));
                             break;
                         }
                         Thread.Sleep(timeOutTimer * 200);
@@ -190,7 +190,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 result = true;
             }   
             string statusCode = result ? PrintTypes.PRINTER_PROCESS_OK : PrintTypes.PRINTER_PROCESS_ERROR;
-            return GetReponseMsg(reponsejo["code"]?.ToString(), "printer process", PrintTypes.ResponseMessageByCode(statusCode), reponsejo["key"].ToString(), statusCode, result.ToString().ToLower(), returnJa);
+            return GetReponseMsg(reponsejo["code"]?.ToString(), "printer process", PrintTypes.ResponseMessageByCode(statusCode), reponsejo["key"].ToString(), statusCode, result.ToString().ToLower(), details);
         }
 
         /// <summary>
