@@ -79,7 +79,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         /// <returns></returns>
         public string TryGetPrinterStatus(string printer,string document,string reponse)
         {
-            string reponsestr = "";
             Newtonsoft.Json.Linq.JObject reponsejo = Newtonsoft.Json.Linq.JObject.Parse(reponse);
             string msg = "";
             JObject details = new JObject();
