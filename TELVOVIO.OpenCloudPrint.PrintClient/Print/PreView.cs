@@ -146,8 +146,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     {
                         foreach (JObject childrenItem in basePrintService.PageHeader.children)
                         {
-                            var family = childrenItem["type"].ToString();
-                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[family.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            var itemType = childrenItem["type"].ToString();
+                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                         }
                     }
 
@@ -157,8 +157,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     {
                         foreach (JObject childrenItem in basePrintService.PageFooter.children)
                         {
-                            var family = childrenItem["type"].ToString();
-                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[family.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            var itemType = childrenItem["type"].ToString();
+                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                         }
                     }
 
@@ -169,11 +169,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         // tables still draw on this page.
                         try
                         {
-                            var family = item["type"].ToString();
-                            if (PrintItemDictMap.ElementDrawerDict.ContainsKey(family.ToLower()))
+                            var itemType = item["type"].ToString();
+                            if (PrintItemDictMap.ElementDrawerDict.ContainsKey(itemType.ToLower()))
                             {
-                                SettingUtil.DebugLogRecord($"【{key}】fix item type=\"{family}\" ");
-                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[family.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                                SettingUtil.DebugLogRecord($"【{key}】fix item type=\"{itemType}\" ");
+                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                             }
                         }
                         catch (Exception ex)
