@@ -64,11 +64,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     // Lines were stored with the true flag in SendLog. The false
                                     // flag is applied to them before resending.
                                     string lineMsg = Base64Utile.base64enorde(lineTxt, false);
-                                    var r = GatewayUtils.SendPrintLogAsync(ConfigurationManager.AppSettings["PrintLogGatewayBaseUrl"], ConfigurationManager.AppSettings["ServiceDomain"], lineMsg, 1).GetAwaiter().GetResult();
+                                    var reply = GatewayUtils.SendPrintLogAsync(ConfigurationManager.AppSettings["PrintLogGatewayBaseUrl"], ConfigurationManager.AppSettings["ServiceDomain"], lineMsg, 1).GetAwaiter().GetResult();
                                     // A reply counts as sent only when it is non-empty and has no
                                     // "error_response". On failure the rest of this file waits for
                                     // the next cycle.
-                                    if (!string.IsNullOrEmpty(r) && !r.Contains("error_response"))
+                                    if (!string.IsNullOrEmpty(reply) && !reply.Contains("error_response"))
                                     {
                                         //发送成功 删除
                                         lines.RemoveAt(0);
@@ -134,9 +134,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         do
                         {
                             logger.Debug("SLService...");
-                            var s = GatewayUtils.SendPrintLogAsync(ConfigurationUtil.PrintLogUrl, ConfigurationUtil.ServiceDomain, sendMsg, i).GetAwaiter().GetResult();
+                            var reply = GatewayUtils.SendPrintLogAsync(ConfigurationUtil.PrintLogUrl, ConfigurationUtil.ServiceDomain, sendMsg, i).GetAwaiter().GetResult();
 
-                            if (string.IsNullOrEmpty(s) || s.Contains("error_response"))
+                            if (string.IsNullOrEmpty(reply) || reply.Contains("error_response"))
                             {
                                 i++;
                                 // Retries are 1 second apart, so a failing record waits about 2
@@ -153,7 +153,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 break;
                             }
 
-                            logger.Info("SLS status:" + s);
+                            logger.Info("SLS status:" + reply);
                         } while (i < 3);
                     }
                     catch (Exception ex)
