@@ -14,11 +14,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
     partial class RfPrint
     {
         //像素转换
-        public static uint changeUint(uint orint) {
+        public static uint changeUint(uint value) {
             // Divides by 3.78 and then by 0.085, so one layout unit becomes about 3.11 printer
             // dots, rounded up. Example: 100 becomes ceil(311.2) = 312.
-            double bdouble = (orint / 3.78 / 0.085);
-            return Convert.ToUInt32(Math.Ceiling(bdouble));
+            double dots = (value / 3.78 / 0.085);
+            return Convert.ToUInt32(Math.Ceiling(dots));
         }
 
         public static void doPrintRF(JObject jo)
