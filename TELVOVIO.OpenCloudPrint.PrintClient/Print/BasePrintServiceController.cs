@@ -1033,11 +1033,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             #region  版本判断
                             JArray pdatas = JArray.Parse(jobj["printData"]?.ToString());
                             RequestDataCount = pdatas.Count();  //请求打印数据量
-                            foreach (JObject pdjobj in pdatas)
+                            foreach (JObject printDataItem in pdatas)
                             {
-                                pdjobj["printerName"] = printName;
-                                pdjobj["jwms"] = "1";
-                                pagesJson += HtmlEscapeCharacterReplace(pdjobj.ToString()) + ",";
+                                printDataItem["printerName"] = printName;
+                                printDataItem["jwms"] = "1";
+                                pagesJson += HtmlEscapeCharacterReplace(printDataItem.ToString()) + ",";
                             }
                             pagesJson = pagesJson.TrimEnd(',');
                             #endregion
@@ -1051,9 +1051,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             templateContent = tempJo.ToString();
                             int i = 0;
                             RequestDataCount = pda.Count();  //请求打印数据量
-                            foreach (JObject pdjobj in pda)
+                            foreach (JObject printDataItem in pda)
                             {
-                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, pdjobj.ToString(), "", "") + ",";
+                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, printDataItem.ToString(), "", "") + ",";
 
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
 
@@ -1130,11 +1130,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                         {
                                             try
                                             {
-                                                JObject pdjo = Newtonsoft.Json.Linq.JObject.Parse(decodedPrintdata);
+                                                JObject decodedJson = Newtonsoft.Json.Linq.JObject.Parse(decodedPrintdata);
 
-                                                pin = pdjo["pin"]?.ToString();
-                                                appKey = pdjo["appKey"]?.ToString();
-                                                cpCode = pdjo["cpCode"]?.ToString();
+                                                pin = decodedJson["pin"]?.ToString();
+                                                appKey = decodedJson["appKey"]?.ToString();
+                                                cpCode = decodedJson["cpCode"]?.ToString();
                                                 if (!string.IsNullOrEmpty(appKey) && !string.IsNullOrEmpty(pin))
                                                 {
                                                     AppManagementInfo.UpdateRelationsAppkeyAndPin($"{pin},{appKey}");
