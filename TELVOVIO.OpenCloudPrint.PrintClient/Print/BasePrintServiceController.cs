@@ -79,10 +79,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         /// <returns></returns>
         public string TryGetPrinterStatus(string printer,string document,string reponse)
         {
-            string reponsestr = "";
             Newtonsoft.Json.Linq.JObject reponsejo = Newtonsoft.Json.Linq.JObject.Parse(reponse);
             string msg = "";
-            JObject returnJa = new JObject();
+            JObject details = new JObject();
             PrintServer printServer = new PrintServer();
             PrintQueue myQueue = new PrintQueue(printServer, printer);
             myQueue.Refresh();
@@ -120,12 +119,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 case PrintQueueStatus.DoorOpen:
                 case PrintQueueStatus.ServerUnknown:
                     msg = String.Format("Printer in 【{0}】,please check【{1}】.", myQueue.QueueStatus, printer);
-                    returnJa.Add("msg", msg);
-                    returnJa.Add("printer name", myQueue.Name);
-                    returnJa.Add("number of jobs", myQueue.NumberOfJobs);
-                    returnJa.Add("queue status", myQueue.QueueStatus.ToString());
-                    returnJa.Add("pagepunt", myQueue.PagePunt);
-                    returnJa.Add("printer in error", myQueue.IsInError);
+                    details.Add("msg", msg);
+                    details.Add("printer name", myQueue.Name);
+                    details.Add("number of jobs", myQueue.NumberOfJobs);
+                    details.Add("queue status", myQueue.QueueStatus.ToString());
+                    details.Add("pagepunt", myQueue.PagePunt);
+                    details.Add("printer in error", myQueue.IsInError);
                     
                     timeOutTimer = 100;
                     break;
@@ -159,18 +158,18 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         if (timeOutTimer > 10)
                         {
                             msg = "No response in 11 secords,please check【" + printer + "】.";
-                            returnJa.Add("msg", msg);
-                            returnJa.Add("printer name", myQueue.Name);
-                            returnJa.Add("number of jobs", myQueue.NumberOfJobs);
-                            returnJa.Add("queue status", myQueue.QueueStatus.ToString());
-                            returnJa.Add("pagepunt", myQueue.PagePunt);
-                            returnJa.Add("printer in error", myQueue.IsInError);
-                            returnJa.Add("job name", job.Name);
-                            returnJa.Add("job status", job.JobStatus.ToString());
-                            returnJa.Add("number of pages", job.NumberOfPages);
-                            returnJa.Add("pages of printed", job.NumberOfPagesPrinted);
-                            returnJa.Add("location in queue", job.PositionInPrintQueue);
-                            returnJa.Add("job create time",job.TimeJobSubmitted.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"));
+                            details.Add("msg", msg);
+                            details.Add("printer name", myQueue.Name);
+                            details.Add("number of jobs", myQueue.NumberOfJobs);
+                            details.Add("queue status", myQueue.QueueStatus.ToString());
+                            details.Add("pagepunt", myQueue.PagePunt);
+                            details.Add("printer in error", myQueue.IsInError);
+                            details.Add("job name", job.Name);
+                            details.Add("job status", job.JobStatus.ToString());
+                            details.Add("number of pages", job.NumberOfPages);
+                            details.Add("pages of printed", job.NumberOfPagesPrinted);
+                            details.Add("location in queue", job.PositionInPrintQueue);
+                            details.Add("job create time",job.TimeJobSubmitted.ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss"));
                             break;
                         }
                         Thread.Sleep(timeOutTimer * 200);
@@ -190,7 +189,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 result = true;
             }   
             string statusCode = result ? PrintTypes.PRINTER_PROCESS_OK : PrintTypes.PRINTER_PROCESS_ERROR;
-            return GetReponseMsg(reponsejo["code"]?.ToString(), "printer process", PrintTypes.ResponseMessageByCode(statusCode), reponsejo["key"].ToString(), statusCode, result.ToString().ToLower(), returnJa);
+            return GetReponseMsg(reponsejo["code"]?.ToString(), "printer process", PrintTypes.ResponseMessageByCode(statusCode), reponsejo["key"].ToString(), statusCode, result.ToString().ToLower(), details);
         }
 
         /// <summary>
@@ -447,9 +446,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 #region 重复打印
                 if (CachUtile.GetValue("noReplicateTaskID") == "1" && !"PRE_View".Equals(orderType) && !"PRE_View:multi".Equals(orderType) && !"PDF".Equals(orderType))
                 {
-                    var dic = new PrintJobManager().GetList().Where(s => s.job_id == key && s.print_name == printer && s.status == (int)PrintJobStatus.FINISHED).ToList();
-                    var data = dic.OrderByDescending(a => a.id).FirstOrDefault();
-                    if (data != null)
+                    var finishedJobs = new PrintJobManager().GetList().Where(s => s.job_id == key && s.print_name == printer && s.status == (int)PrintJobStatus.FINISHED).ToList();
+                    var lastFinishedJob = finishedJobs.OrderByDescending(a => a.id).FirstOrDefault();
+                    if (lastFinishedJob != null)
                     {
                         logger.Error("[" + key + "] has proccess successfully use printer " + printer + "，task don't proccess for setting repeated task don't print.");
                         throw new PrintException("JDE0010000");
@@ -463,8 +462,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 watch.Stop();
                 logEntity.DurationProcessData = watch.ElapsedMilliseconds;
 
-                JArray ja = (JArray)JsonConvert.DeserializeObject(disPrintData);
-                jo["printData"] = ja;
+                jo["printData"] = (JArray)JsonConvert.DeserializeObject(disPrintData);
                 jo["printName"] = printer;
 
                 logEntity.PrinterName = printer;
@@ -635,15 +633,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     break;
                 case 2:  //图片 .jpg
                 default: 
-                    foreach (JObject ja in dataArray)
+                    foreach (JObject page in dataArray)
                     {
-                        string width = string.IsNullOrEmpty(ja["width"]?.ToString()) ? "0" : ja["width"].ToString();
-                        string height = string.IsNullOrEmpty(ja["height"]?.ToString()) ? "0" : ja["height"].ToString();
+                        string width = string.IsNullOrEmpty(page["width"]?.ToString()) ? "0" : page["width"].ToString();
+                        string height = string.IsNullOrEmpty(page["height"]?.ToString()) ? "0" : page["height"].ToString();
                         float widthInInch = UnitTransform.StrDataTransToInch(width, "");
                         float heightInInch = UnitTransform.StrDataTransToInch(height, "");
                         totalWidth = widthInInch > totalWidth ? widthInInch : totalWidth;
 
-                        string base64Str = new PreView().getPreViewImage(key, ja, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
+                        string base64Str = new PreView().getPreViewImage(key, page, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
                         Bitmap bitmap = ImageChangeUtile.Base64StringToImage(base64Str);
                         totalHeight += (Convert.ToSingle(bitmap.Height) / 100f / highres ) + 0.05f;
                         imglist.Add(base64Str);
@@ -658,13 +656,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     g.Clear(Color.White);
                     Pen blackPen = new Pen(Color.FromArgb(0, 0, 0), 1);
                     blackPen.DashStyle = DashStyle.Solid;
-                    int num = 0;
-                    int width2 = (int)UnitTransform.TransInchToDOCPrintInch(totalWidth);
+                    int imageTop = 0;
                     foreach (string base64str in imglist)
                     {
                         Image image = ImageChangeUtile.Base64StringToImage(base64str);
-                        g.DrawImage(image, new Point(0, num));
-                        num += (image.Height + 5);
+                        g.DrawImage(image, new Point(0, imageTop));
+                        imageTop += (image.Height + 5);
                     }
                     switch (dataFormat)
                     {
@@ -800,15 +797,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             string picRatio = CachUtile.GetValue("picRatio");
             int highres = string.IsNullOrEmpty(picRatio) ? 1 : Convert.ToInt32(picRatio);
 
-            foreach (JObject ja in dataArray)
+            foreach (JObject page in dataArray)
             {
-                string width = string.IsNullOrEmpty(ja["width"]?.ToString()) ? "0" : ja["width"].ToString();
-                string height = string.IsNullOrEmpty(ja["height"]?.ToString()) ? "0" : ja["height"].ToString();
+                string width = string.IsNullOrEmpty(page["width"]?.ToString()) ? "0" : page["width"].ToString();
+                string height = string.IsNullOrEmpty(page["height"]?.ToString()) ? "0" : page["height"].ToString();
                 float widthInInch = UnitTransform.StrDataTransToInch(width, "");
                 float heightInInch = UnitTransform.StrDataTransToInch(height, "");
                 totalWidth = widthInInch > totalWidth ? widthInInch : totalWidth;
 
-                string base64Str = new PreView().getPreViewImage(key, ja, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
+                string base64Str = new PreView().getPreViewImage(key, page, UnitTransform.TransInchToDOCPrintInch(widthInInch), UnitTransform.TransInchToDOCPrintInch(heightInInch));
                 Bitmap bitmap = ImageChangeUtile.Base64StringToImage(base64Str);
                 totalHeight += (Convert.ToSingle(bitmap.Height) / 100f / highres) + 0.05f;
                 imglist.Add(base64Str);
@@ -828,13 +825,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             g.Clear(Color.White);
             Pen blackPen = new Pen(Color.FromArgb(0, 0, 0), 1);
             blackPen.DashStyle = DashStyle.Solid;
-            int num = 0;
-            int width2 = (int)UnitTransform.TransInchToDOCPrintInch(totalWidth);
+            int imageTop = 0;
             foreach (string base64str in imglist)
             {
                 Image image = ImageChangeUtile.Base64StringToImage(base64str);
-                g.DrawImage(image, new Point(0, num));
-                num += (image.Height + 5);
+                g.DrawImage(image, new Point(0, imageTop));
+                imageTop += (image.Height + 5);
             }
 
             if (picData.Contains("local"))
@@ -922,16 +918,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //检查输入的打印机名称在机器上是否存在
                     if (!printers.Contains(printer))
                     {
-                        var dadforwarding = "[" + printer + "] not exist，use default printer [" + PrintNames.DefaultPrinter + "] ";
-                        logger.Info(dadforwarding);
+                        logger.Info("[" + printer + "] not exist，use default printer [" + PrintNames.DefaultPrinter + "] ");
                         //如果输入的打印机名不存在，则使用本机默认打印机名称打印
                         printer = PrintNames.DefaultPrinter;
                     }
                 }
                 else
                 {
-                    var df = "No printer param, use default printer [" + PrintNames.DefaultPrinter + "] ";
-                    logger.Info(df);
+                    logger.Info("No printer param, use default printer [" + PrintNames.DefaultPrinter + "] ");
                     printer = PrintNames.DefaultPrinter;
                 }
             }
@@ -980,28 +974,28 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 {
                     string templateContent = string.Empty;
                     string customTemplateContent = string.Empty;
-                    JToken jt = jsonObject["printData"];   //printdata是不会为空的。
+                    JToken orders = jsonObject["printData"];   //printdata是不会为空的。
                     JToken tempcode = jsonObject["templateCode"];
                     JToken tempversion = jsonObject["templateVersion"];
 
-                    string jsontype = "[";
+                    string pagesJson = "[";
 
                     GetTemplateContent(tempcode?.ToString(), tempversion?.ToString(), out templateContent, out customTemplateContent, printName);
                     
-                    if (jt.Type.Equals(JTokenType.Array))
+                    if (orders.Type.Equals(JTokenType.Array))
                     {
                         int i = 0;
-                        RequestDataCount = jt.Count();  //请求打印数据量
-                        foreach (var temptc in jt)
+                        RequestDataCount = orders.Count();  //请求打印数据量
+                        foreach (var order in orders)
                         {
-                            var printdata = temptc["customizedPrintData"]?.ToString();
-                            var ordernum = temptc["orderNum"]?.ToString();
+                            var printdata = order["customizedPrintData"]?.ToString();
+                            var ordernum = order["orderNum"]?.ToString();
 
                             try
                             {
                                 var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, printdata, customTemplateContent, printdata) + ",";
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
-                                jsontype += singlejson;
+                                pagesJson += singlejson;
                                 successfulOrderNumber.Add(ordernum);
                             }
                             catch (Exception ex)
@@ -1013,9 +1007,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             }
                             i++;
                         }
-                        jsontype += "]";
-                        json = jsontype;
-                        if (jsontype.Length < 3)
+                        pagesJson += "]";
+                        json = pagesJson;
+                        if (pagesJson.Length < 3)
                         {
                             response_status = PrintTypes.RETURN_ERROR_WRONGPRINTDATA;
                             throw new Exception("print data process error.");
@@ -1025,12 +1019,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 else if (!version.Equals("2"))
                 {
                     JObject jobj = (JObject)jsonObject["parameters"];
-                    var templateUrl = string.Empty;
+                    var templateContent = string.Empty;
                     var customTemplateContent = string.Empty;
                     
                     string dataType = jsonObject["dataType"]?.ToString(); //该类型为自定义元素类型字段（cpcode，app之类）
 
-                    var jsontype = "[";
+                    var pagesJson = "[";
                     
                     #region 版本区分
                     switch (version)
@@ -1039,13 +1033,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             #region  版本判断
                             JArray pdatas = JArray.Parse(jobj["printData"]?.ToString());
                             RequestDataCount = pdatas.Count();  //请求打印数据量
-                            foreach (JObject pdjobj in pdatas)
+                            foreach (JObject printDataItem in pdatas)
                             {
-                                pdjobj["printerName"] = printName;
-                                pdjobj["jwms"] = "1";
-                                jsontype += HtmlEscapeCharacterReplace(pdjobj.ToString()) + ",";
+                                printDataItem["printerName"] = printName;
+                                printDataItem["jwms"] = "1";
+                                pagesJson += HtmlEscapeCharacterReplace(printDataItem.ToString()) + ",";
                             }
-                            jsontype = jsontype.TrimEnd(',');
+                            pagesJson = pagesJson.TrimEnd(',');
                             #endregion
                             break;
                         case "8":
@@ -1054,19 +1048,19 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             JObject tempJo = JObject.Parse(jobj["tempUrl"]?.ToString());
                             tempJo["printerName"] = printName;
                             tempJo["jwms"] = 1;
-                            templateUrl = tempJo.ToString();
+                            templateContent = tempJo.ToString();
                             int i = 0;
                             RequestDataCount = pda.Count();  //请求打印数据量
-                            foreach (JObject pdjobj in pda)
+                            foreach (JObject printDataItem in pda)
                             {
-                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl, pdjobj.ToString(), "", "") + ",";
+                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, printDataItem.ToString(), "", "") + ",";
 
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
 
-                                jsontype += singlejson;
+                                pagesJson += singlejson;
                                 i++;
                             }
-                            jsontype = jsontype.TrimEnd(',');
+                            pagesJson = pagesJson.TrimEnd(',');
                             #endregion
                             break;
                         case "9":
@@ -1105,7 +1099,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 dataType = "app";
                             }
                             #endregion
-                            var eid = 0;
+                            var dataIndex = 0;
                             errorlist = "";
                             errorinfo = "";
                             foreach (JToken singlePrintData in pdatasa)
@@ -1117,7 +1111,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     string decodedPrintdata = string.Empty;
                                     if(String.Equals("app",dataType))
                                     {
-                                        decodedPrintdata = pdatasa[eid]?.ToString();
+                                        decodedPrintdata = pdatasa[dataIndex]?.ToString();
                                     }
                                     else
                                     {
@@ -1126,7 +1120,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     #endregion
 
                                     //第一个打印数据用于获取模板，
-                                    if (eid == 0)
+                                    if (dataIndex == 0)
                                     {
                                         /*解析第一个打印数据，获取cpCode用于获取模板*/
                                         var pin = string.Empty;
@@ -1136,11 +1130,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                         {
                                             try
                                             {
-                                                JObject pdjo = Newtonsoft.Json.Linq.JObject.Parse(decodedPrintdata);
+                                                JObject decodedJson = Newtonsoft.Json.Linq.JObject.Parse(decodedPrintdata);
 
-                                                pin = pdjo["pin"]?.ToString();
-                                                appKey = pdjo["appKey"]?.ToString();
-                                                cpCode = pdjo["cpCode"]?.ToString();
+                                                pin = decodedJson["pin"]?.ToString();
+                                                appKey = decodedJson["appKey"]?.ToString();
+                                                cpCode = decodedJson["cpCode"]?.ToString();
                                                 if (!string.IsNullOrEmpty(appKey) && !string.IsNullOrEmpty(pin))
                                                 {
                                                     AppManagementInfo.UpdateRelationsAppkeyAndPin($"{pin},{appKey}");
@@ -1152,21 +1146,21 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                             }
                                         }
                                         /*获取模板*/
-                                        GetTemplateContent2(jobj, out templateUrl, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
+                                        GetTemplateContentByTemplateProcess(jobj, out templateContent, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
                                         /*防止模板中不带offset属性,需要在生成此值。此操作是为了兼容3.1.5及以下版本打印机的pdf打印接口*/
                                         if (jobj["offsetTop"] != null || jobj["offsetLeft"] != null)
                                         {
-                                            JObject temp = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(templateUrl);
+                                            JObject temp = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(templateContent);
                                             temp["offsetTop"] = jobj["offsetTop"];
                                             temp["offsetLeft"] = jobj["offsetLeft"];
-                                            templateUrl = temp.ToString();
+                                            templateContent = temp.ToString();
                                         }
                                     }
                                     string customTemplateContentS = string.Empty;
                                     //获取执行此订单过程中使用的自定义模板
-                                    if (cdatasa != null && (cdatasa.Count - eid) > 0)
+                                    if (cdatasa != null && (cdatasa.Count - dataIndex) > 0)
                                     {
-                                        customTemplateContentS = cdatasa[eid]?.ToString();
+                                        customTemplateContentS = cdatasa[dataIndex]?.ToString();
                                     }
 
                                     if (adObj != null)
@@ -1180,10 +1174,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                         decodedPrintdata = ProcessData.ProcessAddDataJObject(decodedPrintdata, adObja);
                                     }
 
-                                    var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl, decodedPrintdata, customTemplateContent, customTemplateContentS) + ",";
-                                    singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (eid + 1).ToString());
+                                    var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, decodedPrintdata, customTemplateContent, customTemplateContentS) + ",";
+                                    singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (dataIndex + 1).ToString());
 
-                                    jsontype += singlejson;
+                                    pagesJson += singlejson;
                                 }
                                 catch (Exception ex)
                                 {
@@ -1195,14 +1189,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                         message = computedEntity.RspToUserMsg;
                                     }
                                     errorinfo = errorinfo + "|" + message + "|";
-                                    errorlist += string.Format("|{0}-{1}|", eid + 1, message);
+                                    errorlist += string.Format("|{0}-{1}|", dataIndex + 1, message);
 
                                     JObject jerr = new JObject();
-                                    jerr.Add("seq", (eid + 1).ToString());
+                                    jerr.Add("seq", (dataIndex + 1).ToString());
                                     jerr.Add("msg", message);
                                     jErrors.Add(jerr);
 
-                                    eid++;
+                                    dataIndex++;
                                     if (pdatasa.Count == 1)
                                     {
                                         throw ex;
@@ -1210,14 +1204,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     continue;
                                 }
                                 #endregion
-                                eid++;
+                                dataIndex++;
                             }
                             break;
                     }
                     #endregion
-                    jsontype += "]";
-                    json = jsontype;
-                    if (jsontype.Length < 3)
+                    pagesJson += "]";
+                    json = pagesJson;
+                    if (pagesJson.Length < 3)
                     {
                         if (string.IsNullOrEmpty(response_status))
                         {
@@ -1234,7 +1228,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     errorlist = "";
                     errorinfo = "";
 
-                    string jsontype = "[";
+                    string pagesJson = "[";
                     RequestDataCount = dataArray.Count();  //请求打印数据量
                     if (RequestDataCount > 0)
                     {
@@ -1242,7 +1236,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         {
                             string dataType = token["dataType"]?.ToString();
                             string printData = "";
-                            string cpCode1 = "";
+                            string cpCode = "";
                             string pin = "";
                             string appKey = "";
                             string customTemplateString = "";
@@ -1268,7 +1262,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                                     pin = jo["pin"]?.ToString();
                                     appKey = jo["appKey"]?.ToString();
-                                    cpCode1 = jo["cpCode"]?.ToString();
+                                    cpCode = jo["cpCode"]?.ToString();
                                     if (!string.IsNullOrEmpty(pin) && !string.IsNullOrEmpty(appKey))
                                     {
                                         AppManagementInfo.UpdateRelationsAppkeyAndPin($"{pin},{appKey}");
@@ -1281,9 +1275,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 }
                             }
 
-                            string templateUrl2 = string.Empty;
-                            string template_id2 = string.Empty;
-                            GetTemplateContent2((JObject)token, out templateUrl2, pin, appKey, cpCode1, out template_id2, printName, sysflag);
+                            string templateContent = string.Empty;
+                            string customTemplateContent = string.Empty;
+                            GetTemplateContentByTemplateProcess((JObject)token, out templateContent, pin, appKey, cpCode, out customTemplateContent, printName, sysflag);
                             
                             customTemplateString = token["customData"]?.ToString();
 
@@ -1299,9 +1293,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     printData = ProcessData.ProcessAddDataJObject(printData, adObj);
                                 }
 
-                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateUrl2, printData, template_id2, customTemplateString) + ",";
+                                var singlejson = ProcessData.MergeOrderAndTemplateData(templateContent, printData, customTemplateContent, customTemplateString) + ",";
                                 singlejson = singlejson.Replace("${PageCount}", RequestDataCount.ToString()).Replace("${CurrentPage}", (i + 1).ToString());
-                                jsontype += singlejson;
+                                pagesJson += singlejson;
                             }
                             catch (Exception ex)
                             {
@@ -1324,9 +1318,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             i++;
                         }
                     }
-                    jsontype += "]";
-                    json = jsontype;
-                    if (jsontype.Length < 3)
+                    pagesJson += "]";
+                    json = pagesJson;
+                    if (pagesJson.Length < 3)
                     {
                         if (string.IsNullOrEmpty(response_status))
                         {
@@ -1704,10 +1698,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                 if (!string.IsNullOrEmpty(templateContent))
                 {
-                    JObject tcjt = null;
+                    JObject templateJson = null;
                     try
                     {
-                        tcjt = (JObject)JsonConvert.DeserializeObject(templateContent);
+                        templateJson = (JObject)JsonConvert.DeserializeObject(templateContent);
                     }
                     catch (Exception e)
                     {
@@ -1716,10 +1710,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //特定为wms系统添加的参数
                     if (sysflag == "jwms")
                     {
-                        tcjt["jwms"] = (int)1;
+                        templateJson["jwms"] = 1;
                     }
 
-                    if (tcjt["TemplatePlatform"]?.ToString() == "3.0")
+                    if (templateJson["TemplatePlatform"]?.ToString() == "3.0")
                     {
                         ProcessData.useNewPrintData = true;
                     }
@@ -1728,16 +1722,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         ProcessData.useNewPrintData = false;
                     }
 
-                    tcjt["printerName"] = printName;
+                    templateJson["printerName"] = printName;
                     if (!string.IsNullOrEmpty(customTemplateContent))
                     {
-                        JObject cntjson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
+                        JObject customTemplateJson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
 
                         #region 处理退款自动合并单据返回值 2018-08-28 16：45
 
-                        if (cntjson != null && cntjson["pageFilter"]?.ToString() == "1")
+                        if (customTemplateJson != null && customTemplateJson["pageFilter"]?.ToString() == "1")
                         {
-                            tcjt["pageFilter"] = cntjson["pageFilter"];
+                            templateJson["pageFilter"] = customTemplateJson["pageFilter"];
                         }
                         #endregion
 
@@ -1745,16 +1739,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         {
                             case 1:
                             case 2:
-                                JArray vvto = (JArray)tcjt["items"];
-                                JArray vvcj = (JArray)cntjson["items"];
-                                vvto.Merge(vvcj);
+                                JArray templateItems = (JArray)templateJson["items"];
+                                JArray customItems = (JArray)customTemplateJson["items"];
+                                templateItems.Merge(customItems);
                                 break;
                             default:
                                 break;
                         }
                     }
 
-                    templateContent = tcjt.ToString();
+                    templateContent = templateJson.ToString();
                 }
                 else
                 {
@@ -1774,7 +1768,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             SettingUtil.DebugLogRecord($"Get template content end ... Duration [{watch.ElapsedMilliseconds}]ms ");
         }
 
-        private void GetTemplateContent2(JObject jobj, out string templateContent, string pin, string appKey, string cpCode, out string customTemplateContent, string printName, string sysflag)
+        private void GetTemplateContentByTemplateProcess(JObject jobj, out string templateContent, string pin, string appKey, string cpCode, out string customTemplateContent, string printName, string sysflag)
         {
             SettingUtil.DebugLogRecord("Get template content begin ...");
             Stopwatch watch = new Stopwatch();
@@ -1924,10 +1918,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                 if (!string.IsNullOrEmpty(templateContent))
                 {
-                    JObject tcjt = null;
+                    JObject templateJson = null;
                     try
                     {
-                        tcjt = (JObject)JsonConvert.DeserializeObject(templateContent);
+                        templateJson = (JObject)JsonConvert.DeserializeObject(templateContent);
                     }
                     catch (Exception e)
                     {
@@ -1936,10 +1930,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     //特定为wms系统添加的参数
                     if (sysflag == "jwms")
                     {
-                        tcjt["jwms"] = (int)1;
+                        templateJson["jwms"] = 1;
                     }
 
-                    if (tcjt["TemplatePlatform"]?.ToString() == "3.0")
+                    if (templateJson["TemplatePlatform"]?.ToString() == "3.0")
                     {
                         ProcessData.useNewPrintData = true;
                     }
@@ -1948,16 +1942,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         ProcessData.useNewPrintData = false;
                     }
 
-                    tcjt["printerName"] = printName;
+                    templateJson["printerName"] = printName;
                     if (!string.IsNullOrEmpty(customTemplateContent))
                     {
-                        JObject cntjson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
+                        JObject customTemplateJson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
 
                         #region 处理退款自动合并单据返回值 2018-08-28 16：45
 
-                        if (cntjson != null && cntjson["pageFilter"]?.ToString() == "1")
+                        if (customTemplateJson != null && customTemplateJson["pageFilter"]?.ToString() == "1")
                         {
-                            tcjt["pageFilter"] = cntjson["pageFilter"];
+                            templateJson["pageFilter"] = customTemplateJson["pageFilter"];
                         }
                         #endregion
 
@@ -1965,16 +1959,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         {
                             case 1:
                             case 2:
-                                JArray vvto = (JArray)tcjt["items"];
-                                JArray vvcj = (JArray)cntjson["items"];
-                                vvto.Merge(vvcj);
+                                JArray templateItems = (JArray)templateJson["items"];
+                                JArray customItems = (JArray)customTemplateJson["items"];
+                                templateItems.Merge(customItems);
                                 break;
                             default:
                                 break;
                         }
                     }
 
-                    templateContent = tcjt.ToString();
+                    templateContent = templateJson.ToString();
                 }
                 else
                 {
@@ -2101,7 +2095,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
         private bool IsJDTemplateUrl(string url)
         {
-            bool url1 = false;
+            bool isTemplateUrl = false;
 
             try
             {
@@ -2134,7 +2128,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 logger.Error(e.Message??"");
             }
 
-            return url1;
+            return isTemplateUrl;
         }
 
         private string GetUrlArgsStr(string domain, string url)
@@ -2166,22 +2160,22 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             {
                 templateContentRequestMode = $"{TemplateProcess.GetTemplateContentMode}0";
 
-                JObject tcjt = (JObject)JsonConvert.DeserializeObject(templateContent);
-                tcjt["printerName"] = printName;
+                JObject templateJson = (JObject)JsonConvert.DeserializeObject(templateContent);
+                templateJson["printerName"] = printName;
                 if (!string.IsNullOrEmpty(customTemplateContent))
                 {
                     templateContentRequestMode = $"{TemplateProcess.GetTemplateContentMode}{TemplateProcess.GetTemplateContentMode}";
 
-                    JObject cntjson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
+                    JObject customTemplateJson = (JObject)Newtonsoft.Json.JsonConvert.DeserializeObject(customTemplateContent);
 
                     #region 处理退款自动合并单据返回值 2018-08-28 16：45
-                    if (cntjson != null && cntjson["pageFilter"]?.ToString() == "1")
+                    if (customTemplateJson != null && customTemplateJson["pageFilter"]?.ToString() == "1")
                     {
-                        tcjt["pageFilter"] = cntjson["pageFilter"];
+                        templateJson["pageFilter"] = customTemplateJson["pageFilter"];
                     }
                     #endregion
                 }
-                templateContent = tcjt.ToString();
+                templateContent = templateJson.ToString();
             }
         }
 
@@ -2411,9 +2405,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
                 if (errorForm.ShowDialog() == DialogResult.OK)
                 {
-                    IPrintWrapperService _controllers = PrintContainer.Container.ResolveNamed<IPrintWrapperService>(printName); 
+                    IPrintWrapperService printWrapperService = PrintContainer.Container.ResolveNamed<IPrintWrapperService>(printName); 
 
-                    _controllers.StopAsync();
+                    printWrapperService.StopAsync();
                     GlobalConstants.PrintControlDict.AddOrUpdate(printName, "继续", new Func<string, string, string>((k, v) => { return "继续"; }));
                     var mediatR = MediatRContainer.Container.Resolve<IMediator>();
                     mediatR?.Publish(new MessageNotification() { Message = "继续" });

@@ -90,7 +90,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             basePrintService.logoTop = MemoryCacheUtil<int>.Get(printName + "-LogoTop");
             basePrintService.logoBottom = MemoryCacheUtil<int>.Get(printName + "-LogoBottom");
 
-            string pageFilter = (string)ob["pageFilter"]?.ToString();
+            string pageFilter = ob["pageFilter"]?.ToString();
             // With no pageFilter the service gets "0". The local pageFilter stays null, so the
             // multipage branch below is skipped.
             basePrintService.pageFilter = pageFilter ?? "0";
@@ -146,8 +146,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     {
                         foreach (JObject childrenItem in basePrintService.PageHeader.children)
                         {
-                            var family = childrenItem["type"].ToString();
-                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[family.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            var itemType = childrenItem["type"].ToString();
+                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                         }
                     }
 
@@ -157,8 +157,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                     {
                         foreach (JObject childrenItem in basePrintService.PageFooter.children)
                         {
-                            var family = childrenItem["type"].ToString();
-                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[family.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            var itemType = childrenItem["type"].ToString();
+                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                         }
                     }
 
@@ -169,11 +169,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         // tables still draw on this page.
                         try
                         {
-                            var family = item["type"].ToString();
-                            if (PrintItemDictMap.ElementDrawerDict.ContainsKey(family.ToLower()))
+                            var itemType = item["type"].ToString();
+                            if (PrintItemDictMap.ElementDrawerDict.ContainsKey(itemType.ToLower()))
                             {
-                                SettingUtil.DebugLogRecord($"【{key}】fix item type=\"{family}\" ");
-                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[family.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                                SettingUtil.DebugLogRecord($"【{key}】fix item type=\"{itemType}\" ");
+                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                             }
                         }
                         catch (Exception ex)
@@ -292,12 +292,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 }
                             }
 
-                            var jata = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], g_next, basePrintService.listJtable[i], new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            var rest = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], g_next, basePrintService.listJtable[i], new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                             // A non-null result holds the rows still left for the next page. Null
                             // means the table is done, and the entry is removed below.
-                            if (jata != null)
+                            if (rest != null)
                             {
-                                basePrintService.listJtable[i] = jata;
+                                basePrintService.listJtable[i] = rest;
                             }
                             else
                             {
@@ -321,8 +321,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             {
                 // Total height covers every page. It does not add the 5 pixel gap that each
                 // separator adds, so the lowest separators and content can be cut off.
-                var img = TargetBitList.Count * (Int32)height;
-                Bitmap dst = new Bitmap((Int32)width * picRatio, img * picRatio);//建立底图A
+                var totalHeight = TargetBitList.Count * (Int32)height;
+                Bitmap dst = new Bitmap((Int32)width * picRatio, totalHeight * picRatio);//建立底图A
                 Graphics g_temp = Graphics.FromImage(dst);
                 g_temp.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 //设置高质量,低速度复合

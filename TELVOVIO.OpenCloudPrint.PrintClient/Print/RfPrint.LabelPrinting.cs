@@ -14,11 +14,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
     partial class RfPrint
     {
         //像素转换
-        public static uint changeUint(uint orint) {
+        public static uint changeUint(uint value) {
             // Divides by 3.78 and then by 0.085, so one layout unit becomes about 3.11 printer
             // dots, rounded up. Example: 100 becomes ceil(311.2) = 312.
-            double bdouble = (orint / 3.78 / 0.085);
-            return Convert.ToUInt32(Math.Ceiling(bdouble));
+            double dots = (value / 3.78 / 0.085);
+            return Convert.ToUInt32(Math.Ceiling(dots));
         }
 
         public static void doPrintRF(JObject jo)
@@ -95,12 +95,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         case "image":
                             // Drops any data-URI prefix up to the first comma. When there is no comma,
                             // IndexOf gives -1 and the whole string is decoded.
-                            int FIndex = indexValue.IndexOf(",");
-                            indexValue = indexValue.Substring(FIndex+1);
+                            int commaIndex = indexValue.IndexOf(",");
+                            indexValue = indexValue.Substring(commaIndex+1);
                             string imageName = "base64png"+ indexcode;
                             byte[] arr = Convert.FromBase64String(indexValue);
-                            int resultPart6 = PrintLab.PTK_AnyGraphicsPrintFromMemory(xVertical,yVertical, imageName, 3, Convert.ToUInt32(arr.Length), 0, wv, hv, 1, arr);
-                            logger.Info("打印图片==>>" + resultPart6);
+                            int imageResult = PrintLab.PTK_AnyGraphicsPrintFromMemory(xVertical,yVertical, imageName, 3, Convert.ToUInt32(arr.Length), 0, wv, hv, 1, arr);
+                            logger.Info("打印图片==>>" + imageResult);
 
                             break;
                         //Html,
