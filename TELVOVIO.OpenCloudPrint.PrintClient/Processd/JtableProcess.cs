@@ -105,11 +105,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 //表格相对于body的顶边距
                 float top = Convert.ToSingle(Table["top"]);
                 //是否显示表头
-                bool hideHeader = Table["hideHeader"]?.ToString().ToLower() == "false" ? true : false;
+                bool showHeader = Table["hideHeader"]?.ToString().ToLower() == "false" ? true : false;
                 //是否显示表尾
-                bool hideFooter = Table["hideFooter"]?.ToString().ToLower() == "false" ? true : false;
+                bool showFooter = Table["hideFooter"]?.ToString().ToLower() == "false" ? true : false;
                 //是否显示汇总行
-                bool hideSummary = Table["hideSummary"]?.ToString().ToLower() == "false" ? true : false;
+                bool showSummary = Table["hideSummary"]?.ToString().ToLower() == "false" ? true : false;
                 //是否多页显示表头
                 bool headerAlwaysRender = Table["headerAlwaysRender"]?.ToString().ToLower() == "true" ? true : false;
                 //是否多页显示表尾
@@ -132,7 +132,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 // The header height counts only when "hideHeader" is the string "false" in any
                 // letter case; a missing flag or any other value leaves headerTotal at 0. The
                 // footer and summary flags follow the same rule.
-                if (hideHeader && headers != null)
+                if (showHeader && headers != null)
                 {
                     foreach (var item in headers)
                     {
@@ -147,7 +147,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 #endregion
 
                 #region 计算表尾高度 行数可根据配置的参数、自动设置每页不在后面插入行
-                if (hideFooter && footers != null)
+                if (showFooter && footers != null)
                 {
                     //行数可根据配置的参数、自动设置每页不在后面插入行
                     foreach (var item in footers)
@@ -162,7 +162,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 #endregion
 
                 #region 计算分页汇总行高度
-                if (hideSummary && summaryRow != null)
+                if (showSummary && summaryRow != null)
                 {
                     foreach (var item in summaryRow)
                     {
