@@ -105,15 +105,15 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 //表格相对于body的顶边距
                 float top = Convert.ToSingle(Table["top"]);
                 //是否显示表头
-                bool showHeader = Table["hideHeader"]?.ToString().ToLower() == "false" ? true : false;
+                bool showHeader = Table["hideHeader"]?.ToString().ToLower() == "false";
                 //是否显示表尾
-                bool showFooter = Table["hideFooter"]?.ToString().ToLower() == "false" ? true : false;
+                bool showFooter = Table["hideFooter"]?.ToString().ToLower() == "false";
                 //是否显示汇总行
-                bool showSummary = Table["hideSummary"]?.ToString().ToLower() == "false" ? true : false;
+                bool showSummary = Table["hideSummary"]?.ToString().ToLower() == "false";
                 //是否多页显示表头
-                bool headerAlwaysRender = Table["headerAlwaysRender"]?.ToString().ToLower() == "true" ? true : false;
+                bool headerAlwaysRender = Table["headerAlwaysRender"]?.ToString().ToLower() == "true";
                 //是否多页显示表尾
-                bool footerAlwaysRender = Table["footerAlwaysRender"]?.ToString().ToLower() == "true" ? true : false;
+                bool footerAlwaysRender = Table["footerAlwaysRender"]?.ToString().ToLower() == "true";
 
                 // CalcTextHeight reads whiteSpace, so it has to be set here before any row is
                 // measured.
