@@ -263,22 +263,22 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             setFmt(textAligin.Trim());
                         }
 
-                        string wbGetLineHeightLired = cu.Value;
+                        string cellText = cu.Value;
                         float tdHeight = 0;
 
-                        if (wbGetLineHeightLired.Contains("<table") && wbGetLineHeightLired.Contains("</table>"))
+                        if (cellText.Contains("<table") && cellText.Contains("</table>"))
                         {
-                            tdHeight = CalTableHeight(g, wbGetLineHeightLired, w);
+                            tdHeight = CalTableHeight(g, cellText, w);
                         }
                         else
                         {
                             //去除script标签
-                            if (wbGetLineHeightLired.Contains("<script") && wbGetLineHeightLired.Contains("</script>"))
+                            if (cellText.Contains("<script") && cellText.Contains("</script>"))
                             {
-                                wbGetLineHeightLired = "";
+                                cellText = "";
                             }
                             //计算高度
-                            tdHeight = g.MeasureString(wbGetLineHeightLired, font, (int)w, fmt).Height;
+                            tdHeight = g.MeasureString(cellText, font, (int)w, fmt).Height;
                         }
                         lH = tdHeight > lH ? tdHeight : lH;
 
@@ -390,39 +390,39 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     }
 
                     //计算高度
-                    string wbGetLineHeightLired = cu.Value;
+                    string cellText = cu.Value;
                     float tdHeight = 0;
-                    if (wbGetLineHeightLired.Contains("<table") && wbGetLineHeightLired.Contains("</table>"))
+                    if (cellText.Contains("<table") && cellText.Contains("</table>"))
                     {
-                        tdHeight = CalTableHeight(g, wbGetLineHeightLired, w);
+                        tdHeight = CalTableHeight(g, cellText, w);
                     }
                     else
                     {
                         //去除script标签
-                        if (wbGetLineHeightLired.Contains("<script") && wbGetLineHeightLired.Contains("</script>"))
+                        if (cellText.Contains("<script") && cellText.Contains("</script>"))
                         {
-                            wbGetLineHeightLired = "";
+                            cellText = "";
                         }
                         int charactersFitted, linesFilled;
                         SizeF size = g.MeasureString(cu.Value, font, new SizeF(w, allowHeight), fmt, out charactersFitted, out linesFilled);
-                        if (wbGetLineHeightLired.Length > charactersFitted)
+                        if (cellText.Length > charactersFitted)
                         {
                             if (size.Height > allowHeight && linesFilled > 1)
                             {
                                 int splitIndex = (int)(((charactersFitted / linesFilled)) * (linesFilled - 1));
-                                tempTrds[col].Value = wbGetLineHeightLired.Substring(0, splitIndex);
-                                splitedTrCols[col].Value = wbGetLineHeightLired.Substring(splitIndex);
+                                tempTrds[col].Value = cellText.Substring(0, splitIndex);
+                                splitedTrCols[col].Value = cellText.Substring(splitIndex);
                             }
                             else
                             {
-                                tempTrds[col].Value = wbGetLineHeightLired.Substring(0, charactersFitted);
-                                splitedTrCols[col].Value = wbGetLineHeightLired.Substring(charactersFitted);
+                                tempTrds[col].Value = cellText.Substring(0, charactersFitted);
+                                splitedTrCols[col].Value = cellText.Substring(charactersFitted);
                             }
                         }
                         else
                         {
                             splitedTrCols[col].Value = "";
-                            tempTrds[col].Value = wbGetLineHeightLired;
+                            tempTrds[col].Value = cellText;
                         }
                     }
 
