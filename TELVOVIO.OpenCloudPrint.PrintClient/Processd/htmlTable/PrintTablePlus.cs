@@ -219,8 +219,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             col++;
                         }
 
-                        //本列所占矩形
-                        RectangleF rect1 = new RectangleF(0, 0, w, lH);
                         //字号
                         string tsize = "8";
                         if (currStyles != null && currStyles.ContainsKey("font-size"))
@@ -313,7 +311,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
             List<Entity.Td> tempTrds = Clone<Entity.Td>(cols);
 
-            bool lastCol = false;
             int col = 0;
             foreach (var cu in cols)
             {
@@ -345,8 +342,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                         w = getWidth(currStyles, width, baseTr, col);
                     }
 
-                    //本列所占矩形
-                    RectangleF rect1 = new RectangleF(0, 0, w, lH);
                     //字号
                     string tsize = "8";
                     if (currStyles != null && currStyles.ContainsKey("font-size"))
@@ -729,9 +724,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     {
                         string htmlStr = cu.Value;
                         Entity.TablePlus tp = new CreateTablePlus().CreateTable(htmlStr);
-                        float tempActTop = actTop;
-                        float tempActLeft = actLeft;
-                        float tempWidth = width;
                         PrintTablePlus ptp = new PrintTablePlus();
                         ptp.pintTableData(g, ref tp, actLeft, actTop, cellWidth, pageHeight - actTop, 0);
                     }
