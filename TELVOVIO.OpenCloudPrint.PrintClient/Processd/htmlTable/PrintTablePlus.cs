@@ -404,7 +404,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                         {
                             if (size.Height > allowHeight && linesFilled > 1)
                             {
-                                int splitIndex = (int)(((charactersFitted / linesFilled)) * (linesFilled - 1));
+                                int splitIndex = (charactersFitted / linesFilled) * (linesFilled - 1);
                                 tempTrds[col].Value = cellText.Substring(0, splitIndex);
                                 splitedTrCols[col].Value = cellText.Substring(splitIndex);
                             }
@@ -708,7 +708,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             && !cu.Value.Contains("</script>")
                         )
                         {
-                            cu.Value = cu.Value.Substring(0, (int)((chactersFitted / ilnesFilled) * (ilnesFilled - 1)));
+                            cu.Value = cu.Value.Substring(0, (chactersFitted / ilnesFilled) * (ilnesFilled - 1));
                         }
                     }
 
@@ -740,7 +740,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 if ((indexCol == 1 && (tableBorder == 1 || isTdBoder == 1 || isUpBorder == 1))
                      || (indexCol != 1 && isUpBorder != 0 && isTdBoder != 0))
                 {
-                    g.DrawLine(pen, actLeft, Convert.ToSingle(actTop), actLeft, (actTop + lineHeight));
+                    g.DrawLine(pen, actLeft, actTop, actLeft, (actTop + lineHeight));
                 }
 
                 float lineH = 0;
