@@ -445,9 +445,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 if (scriptContent.Contains("@{"))
                 {
                     Regex fieldReg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-                    bool isMatch = fieldReg.IsMatch(scriptContent);
                     MatchCollection mc = fieldReg.Matches(scriptContent);
-                    int count = mc.Count;
                     for (int i = 0; i < mc.Count; i++)
                     {
                         string pattern = mc[i].Value;
@@ -1201,7 +1199,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                                             {
                                                 //取出@{}中的文本  
                                                 Regex rg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-                                                bool isMatch = rg.IsMatch(pattern);
                                                 MatchCollection mc = rg.Matches(pattern);
                                                 if (mc.Count > 0)
                                                 {
@@ -1508,7 +1505,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
             }
 
             Regex rg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-            bool isMatch = rg.IsMatch(str);
             MatchCollection mc = rg.Matches(str);
             int count = mc.Count;
             for (int i = 0; i < count; i++)
@@ -1538,7 +1534,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
             }
             //正则表达式 修改为支持[]数组类型，已经用来确定是引用了那一个id
             Regex rg = new Regex(@"\@\{[\w\.\[\d\]\,\-\:\s]+\}");
-            bool isMatch = rg.IsMatch(str);
             MatchCollection mc = rg.Matches(str);
             int count = mc.Count;
             for (int i = 0; i < count; i++)
@@ -1647,7 +1642,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         {
             string retVal = "";
             Regex rg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-            bool isMatch = rg.IsMatch(inputStr);
             MatchCollection mc = rg.Matches(inputStr);
             int count = mc.Count;
             for (int i = 0; i < count; i++)
@@ -1731,7 +1725,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         public string getContentMulti(string str, JObject datas, ref string type, JObject enumValues)
         {
             Regex rg = new Regex(@"\@\{[\w\.\[\d\]\,\-\:\s]+\}");
-            bool isMatch = rg.IsMatch(str);
             MatchCollection mc = rg.Matches(str);
             int count = mc.Count;
             try
