@@ -1059,17 +1059,17 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         private JToken TableDataSort(JToken value, List<TableSortAttributeDTO> sortDtoList)
         {
             JToken vals = value;
-            string hssTHS = "";
+            string sortValue = "";
             foreach (var ssdto in sortDtoList)
             {
                 if (ssdto.direction != "desc")
                 {
                     ssdto.direction = "asc";
                 }
-                hssTHS += (ssdto.fieldName + "#" + ssdto.direction + ";");
+                sortValue += (ssdto.fieldName + "#" + ssdto.direction + ";");
             }
-            hssTHS = hssTHS.Trim(';');
-            vals = SortJArray(hssTHS, JArray.FromObject(value));
+            sortValue = sortValue.Trim(';');
+            vals = SortJArray(sortValue, JArray.FromObject(value));
             return vals;
         }
 
