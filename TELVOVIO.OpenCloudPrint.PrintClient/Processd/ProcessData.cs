@@ -1037,10 +1037,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         {
                             //这里要实现转换表格的数据格式
                             string afterdata = ReleaseContent(resultrm, jsonval, arrayEnumValues, rowIndex + 1);
-                            JArray bbdys = JArray.Parse(afterdata);
-                            foreach (JArray bbd in bbdys)
+                            JArray rows = JArray.Parse(afterdata);
+                            foreach (JArray row in rows)
                             {
-                                jbody.Insert(rowIndex, bbd);
+                                jbody.Insert(rowIndex, row);
                                 rowIndex += 1;
                             }
                         }
@@ -1113,10 +1113,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         foreach (JObject jsonval in vals)
                         {
                             string afterdata = ReleaseContent(resultrm, jsonval, arrayEnumValues, rowIndex + 1);
-                            JArray bbdys = JArray.Parse(afterdata);
-                            foreach (JArray bbd in bbdys)
+                            JArray rows = JArray.Parse(afterdata);
+                            foreach (JArray row in rows)
                             {
-                                jbody.Insert(rowIndex, bbd);
+                                jbody.Insert(rowIndex, row);
                                 rowIndex += 1;
                             }
                         }
