@@ -175,13 +175,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         {
                             for (int i = 0; i < tj.Count; i++)
                             {
-                                JObject jojo = (JObject)tj[i];
-                                string scriptContent = jojo["script"] == null ? "" : jojo["script"].ToString();
+                                JObject child = (JObject)tj[i];
+                                string scriptContent = child["script"] == null ? "" : child["script"].ToString();
                                 if (!String.IsNullOrEmpty(scriptContent))
                                 {
                                     try
                                     {
-                                        string extraInfoValue = getScriptResult(scriptContent, datas, jojo);
+                                        string extraInfoValue = getScriptResult(scriptContent, datas, child);
                                         tj[i] = JObject.Parse(extraInfoValue);
                                     }
                                     catch (Exception e)
