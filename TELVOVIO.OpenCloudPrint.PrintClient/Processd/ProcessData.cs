@@ -998,8 +998,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         /// <param name="tableSource">绑定数据源</param>
         public string ProcessJTableBody(string inStr, JObject datas, string tableSource, JObject enumValues = null, List<TableSortAttributeDTO> sortDto = null)
         {
-            string fRs = inStr;
-            JArray jbody = JArray.Parse(fRs);
+            JArray jbody = JArray.Parse(inStr);
             GetValue2(tableSource, datas, out JToken vals);
             if (vals != null)
             {
@@ -1081,8 +1080,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         /// <param name="tableSource">绑定数据源</param>
         public string ProcessJTableBody2(string inStr, JObject datas, string tableSource, JObject enumValues = null)
         {
-            string fRs = inStr;
-            JArray jbody = JArray.Parse(fRs);
+            JArray jbody = JArray.Parse(inStr);
             GetValueOld(tableSource, datas, out JToken vals);
             if (vals != null)
             {
