@@ -41,10 +41,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
         /// </summary>
         private Table setValues(Table table, string tableHtml, string regex, int type)
         {
-            Regex regexThead = new Regex(regex, RegexOptions.Singleline);
-            Match mTheadMatch = regexThead.Match(tableHtml);
+            Regex sectionRegex = new Regex(regex, RegexOptions.Singleline);
+            Match sectionMatch = sectionRegex.Match(tableHtml);
 
-            string str = mTheadMatch.Value;
+            string str = sectionMatch.Value;
 
             if (!string.IsNullOrEmpty(str))
             {
@@ -54,28 +54,28 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 string firsttr = mcTrPlus[0].Value;
 
                 List<Dictionary<string, string>> trStyles = getTrStyels(firsttr);
-                List<Dictionary<string, string>> headertds = getStylesNew(firsttr);
-                List<List<string>> listOfChineses = getColumVs(mcTrPlus);
+                List<Dictionary<string, string>> tdStyles = getStylesNew(firsttr);
+                List<List<string>> trValues = getColumVs(mcTrPlus);
 
                 if (type == 1)
                 {
                     table.TheadTrStyles = trStyles;
-                    table.TheadStyles = headertds;
-                    table.TheadRows = listOfChineses;
+                    table.TheadStyles = tdStyles;
+                    table.TheadRows = trValues;
 
                 }
                 else if (type == 2)
                 {
                     table.TbodyTrStyles = trStyles;
-                    table.TbodyStyles = headertds;
-                    table.TbodyRows = listOfChineses;
+                    table.TbodyStyles = tdStyles;
+                    table.TbodyRows = trValues;
 
                 }
                 else if (type == 3)
                 {
                     table.TfootTrStyles = trStyles;
-                    table.TfootStyles = headertds;
-                    table.TfootRows = listOfChineses;
+                    table.TfootStyles = tdStyles;
+                    table.TfootRows = trValues;
 
                 }
             }
