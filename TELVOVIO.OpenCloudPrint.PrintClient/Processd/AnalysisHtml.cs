@@ -123,20 +123,20 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
             var mytable = doucment.DocumentNode.SelectSingleNode("//table[1]");
             // Only mytable's own sections are read, and only its first header row. Rows written
             // directly under the table, without a tbody, are body rows.
-            var trs1 = mytable.SelectNodes("./thead[1]/tr[1]");
-            if (trs1 != null)
+            var theadTrs = mytable.SelectNodes("./thead[1]/tr[1]");
+            if (theadTrs != null)
             {
-                setValues(table, trs1, 1);
+                setValues(table, theadTrs, 1);
             }
-            var trs2 = mytable.SelectNodes("./tbody[1]/tr|./tr");
-            if (trs2 != null)
+            var tbodyTrs = mytable.SelectNodes("./tbody[1]/tr|./tr");
+            if (tbodyTrs != null)
             {
-                setValues(table, trs2, 2);
+                setValues(table, tbodyTrs, 2);
             }
-            var trs3 = mytable.SelectNodes("./tfoot[1]/tr");
-            if (trs3 != null)
+            var tfootTrs = mytable.SelectNodes("./tfoot[1]/tr");
+            if (tfootTrs != null)
             {
-                setValues(table, trs3, 3);
+                setValues(table, tfootTrs, 3);
             }
             return table;
         }
