@@ -1334,29 +1334,29 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
             Entity.TablePlus tablePlus = new CreateTablePlus().CreateTable(tableHtml);
             tablePlus.Width = width;
 
-            Entity.Thbf thbf = tablePlus.Thead;
-            if (thbf != null)
+            Entity.Thbf thead = tablePlus.Thead;
+            if (thead != null)
             {
-                foreach (Entity.Tr tr in thbf.Rows)
+                foreach (Entity.Tr tr in thead.Rows)
                 {
                     float minLineHeight = 0;
                     calLineHeight = calLineHeight + getLineHeight(tr.Cols, g, width, tablePlus.BaseTr, out minLineHeight);
                 }
             }
 
-            Entity.Thbf thbf2 = tablePlus.Tbody;
-            if (thbf2 != null)
+            Entity.Thbf tbody = tablePlus.Tbody;
+            if (tbody != null)
             {
-                foreach (Entity.Tr tr in thbf2.Rows)
+                foreach (Entity.Tr tr in tbody.Rows)
                 {
                     float minLineHeight = 0;
                     calLineHeight = calLineHeight + getLineHeight(tr.Cols, g, width, tablePlus.BaseTr, out minLineHeight);
                 }
             }
-            Entity.Thbf thbf3 = tablePlus.Tfoot;
-            if (thbf3 != null)
+            Entity.Thbf tfoot = tablePlus.Tfoot;
+            if (tfoot != null)
             {
-                foreach (Entity.Tr tr in thbf3.Rows)
+                foreach (Entity.Tr tr in tfoot.Rows)
                 {
                     float minLineHeight = 0;
                     calLineHeight = calLineHeight + getLineHeight(tr.Cols, g, width, tablePlus.BaseTr, out minLineHeight);
