@@ -918,13 +918,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             List<Entity.Td> splitedTrds = Clone<Entity.Td>(cols);
                             List<Entity.Td> tempTrds = SplitLineContent(cols, g, width, baseTr, ref splitedTrds, temp, pageLoseHeight);
 
-                            List<string> rowVal11;
-                            drawVLine(tempTrds, g, top, left, width, ref pageLoseHeight, baseTr, out rowVal11, tabBorder, pageHeight, trBoder);
-                            if (rowVal11 != null && rowVal11.Count > 0)
+                            List<string> rowVal;
+                            drawVLine(tempTrds, g, top, left, width, ref pageLoseHeight, baseTr, out rowVal, tabBorder, pageHeight, trBoder);
+                            if (rowVal != null && rowVal.Count > 0)
                             {
-                                rowVal11.Insert(0, tablePage.ToString());
-                                rowVal11.Insert(0, i.ToString());
-                                printedRows.Add(rowVal11);
+                                rowVal.Insert(0, tablePage.ToString());
+                                rowVal.Insert(0, i.ToString());
+                                printedRows.Add(rowVal);
                             }
                             tablePage++;
                             thbf.Rows[i].Cols = splitedTrds;
