@@ -1089,12 +1089,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
                     if (thbfReal.Rows.Count == 0 && !tablePlus.IsNext)
                     {
-                        Entity.Thbf thbfa = tablePlus.Tfoot;
-                        if (thbfa != null)
+                        Entity.Thbf thbfFt = tablePlus.Tfoot;
+                        if (thbfFt != null)
                         {
-                            List<List<string>> rowVal1 = new List<List<string>>();
-                            tableH = exeTablePrint(g, ref thbfa, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref rowVal1, tablePlus.Border);
-                            if (thbfa.Rows != null && thbfa.Rows.Count > 0)
+                            List<List<string>> footRowVal = new List<List<string>>();
+                            tableH = exeTablePrint(g, ref thbfFt, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref footRowVal, tablePlus.Border);
+                            if (thbfFt.Rows != null && thbfFt.Rows.Count > 0)
                             {
                                 tablePlus.IsNext = true;
                             }
@@ -1113,8 +1113,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     Entity.Thbf thbfFt = tablePlus.Tfoot;
                     if (thbfFt != null)
                     {
-                        List<List<string>> rowVal2 = new List<List<string>>();
-                        tableH = exeTablePrint(g, ref thbfFt, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref rowVal2, tablePlus.Border);
+                        List<List<string>> footRowVal = new List<List<string>>();
+                        tableH = exeTablePrint(g, ref thbfFt, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref footRowVal, tablePlus.Border);
                         if (tableH > 0)
                         {
                             //有打印数据时才打印边线
