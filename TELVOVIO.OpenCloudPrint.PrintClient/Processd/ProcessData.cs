@@ -175,13 +175,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         {
                             for (int i = 0; i < tj.Count; i++)
                             {
-                                JObject jojo = (JObject)tj[i];
-                                string scriptContent = jojo["script"] == null ? "" : jojo["script"].ToString();
+                                JObject child = (JObject)tj[i];
+                                string scriptContent = child["script"] == null ? "" : child["script"].ToString();
                                 if (!String.IsNullOrEmpty(scriptContent))
                                 {
                                     try
                                     {
-                                        string extraInfoValue = getScriptResult(scriptContent, datas, jojo);
+                                        string extraInfoValue = getScriptResult(scriptContent, datas, child);
                                         tj[i] = JObject.Parse(extraInfoValue);
                                     }
                                     catch (Exception e)
@@ -445,9 +445,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                 if (scriptContent.Contains("@{"))
                 {
                     Regex fieldReg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-                    bool isMatch = fieldReg.IsMatch(scriptContent);
                     MatchCollection mc = fieldReg.Matches(scriptContent);
-                    int count = mc.Count;
                     for (int i = 0; i < mc.Count; i++)
                     {
                         string pattern = mc[i].Value;
@@ -1000,8 +998,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         /// <param name="tableSource">绑定数据源</param>
         public string ProcessJTableBody(string inStr, JObject datas, string tableSource, JObject enumValues = null, List<TableSortAttributeDTO> sortDto = null)
         {
-            string fRs = inStr;
-            JArray jbody = JArray.Parse(fRs);
+            JArray jbody = JArray.Parse(inStr);
             GetValue2(tableSource, datas, out JToken vals);
             if (vals != null)
             {
@@ -1039,10 +1036,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         {
                             //这里要实现转换表格的数据格式
                             string afterdata = ReleaseContent(resultrm, jsonval, arrayEnumValues, rowIndex + 1);
-                            JArray bbdys = JArray.Parse(afterdata);
-                            foreach (JArray bbd in bbdys)
+                            JArray rows = JArray.Parse(afterdata);
+                            foreach (JArray row in rows)
                             {
-                                jbody.Insert(rowIndex, bbd);
+                                jbody.Insert(rowIndex, row);
                                 rowIndex += 1;
                             }
                         }
@@ -1061,17 +1058,17 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         private JToken TableDataSort(JToken value, List<TableSortAttributeDTO> sortDtoList)
         {
             JToken vals = value;
-            string hssTHS = "";
+            string sortValue = "";
             foreach (var ssdto in sortDtoList)
             {
                 if (ssdto.direction != "desc")
                 {
                     ssdto.direction = "asc";
                 }
-                hssTHS += (ssdto.fieldName + "#" + ssdto.direction + ";");
+                sortValue += (ssdto.fieldName + "#" + ssdto.direction + ";");
             }
-            hssTHS = hssTHS.Trim(';');
-            vals = SortJArray(hssTHS, JArray.FromObject(value));
+            sortValue = sortValue.Trim(';');
+            vals = SortJArray(sortValue, JArray.FromObject(value));
             return vals;
         }
 
@@ -1083,8 +1080,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         /// <param name="tableSource">绑定数据源</param>
         public string ProcessJTableBody2(string inStr, JObject datas, string tableSource, JObject enumValues = null)
         {
-            string fRs = inStr;
-            JArray jbody = JArray.Parse(fRs);
+            JArray jbody = JArray.Parse(inStr);
             GetValueOld(tableSource, datas, out JToken vals);
             if (vals != null)
             {
@@ -1115,10 +1111,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                         foreach (JObject jsonval in vals)
                         {
                             string afterdata = ReleaseContent(resultrm, jsonval, arrayEnumValues, rowIndex + 1);
-                            JArray bbdys = JArray.Parse(afterdata);
-                            foreach (JArray bbd in bbdys)
+                            JArray rows = JArray.Parse(afterdata);
+                            foreach (JArray row in rows)
                             {
-                                jbody.Insert(rowIndex, bbd);
+                                jbody.Insert(rowIndex, row);
                                 rowIndex += 1;
                             }
                         }
@@ -1201,7 +1197,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
                                             {
                                                 //取出@{}中的文本  
                                                 Regex rg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-                                                bool isMatch = rg.IsMatch(pattern);
                                                 MatchCollection mc = rg.Matches(pattern);
                                                 if (mc.Count > 0)
                                                 {
@@ -1508,7 +1503,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
             }
 
             Regex rg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-            bool isMatch = rg.IsMatch(str);
             MatchCollection mc = rg.Matches(str);
             int count = mc.Count;
             for (int i = 0; i < count; i++)
@@ -1538,7 +1532,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
             }
             //正则表达式 修改为支持[]数组类型，已经用来确定是引用了那一个id
             Regex rg = new Regex(@"\@\{[\w\.\[\d\]\,\-\:\s]+\}");
-            bool isMatch = rg.IsMatch(str);
             MatchCollection mc = rg.Matches(str);
             int count = mc.Count;
             for (int i = 0; i < count; i++)
@@ -1647,7 +1640,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         {
             string retVal = "";
             Regex rg = new Regex("\\@\\{[\\w\\.\\,\\-\\:\\s]+\\}");
-            bool isMatch = rg.IsMatch(inputStr);
             MatchCollection mc = rg.Matches(inputStr);
             int count = mc.Count;
             for (int i = 0; i < count; i++)
@@ -1731,7 +1723,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd
         public string getContentMulti(string str, JObject datas, ref string type, JObject enumValues)
         {
             Regex rg = new Regex(@"\@\{[\w\.\[\d\]\,\-\:\s]+\}");
-            bool isMatch = rg.IsMatch(str);
             MatchCollection mc = rg.Matches(str);
             int count = mc.Count;
             try

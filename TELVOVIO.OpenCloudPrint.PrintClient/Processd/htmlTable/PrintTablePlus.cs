@@ -219,8 +219,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             col++;
                         }
 
-                        //本列所占矩形
-                        RectangleF rect1 = new RectangleF(0, 0, w, lH);
                         //字号
                         string tsize = "8";
                         if (currStyles != null && currStyles.ContainsKey("font-size"))
@@ -263,22 +261,22 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             setFmt(textAligin.Trim());
                         }
 
-                        string wbGetLineHeightLired = cu.Value;
+                        string cellText = cu.Value;
                         float tdHeight = 0;
 
-                        if (wbGetLineHeightLired.Contains("<table") && wbGetLineHeightLired.Contains("</table>"))
+                        if (cellText.Contains("<table") && cellText.Contains("</table>"))
                         {
-                            tdHeight = CalTableHeight(g, wbGetLineHeightLired, w);
+                            tdHeight = CalTableHeight(g, cellText, w);
                         }
                         else
                         {
                             //去除script标签
-                            if (wbGetLineHeightLired.Contains("<script") && wbGetLineHeightLired.Contains("</script>"))
+                            if (cellText.Contains("<script") && cellText.Contains("</script>"))
                             {
-                                wbGetLineHeightLired = "";
+                                cellText = "";
                             }
                             //计算高度
-                            tdHeight = g.MeasureString(wbGetLineHeightLired, font, (int)w, fmt).Height;
+                            tdHeight = g.MeasureString(cellText, font, (int)w, fmt).Height;
                         }
                         lH = tdHeight > lH ? tdHeight : lH;
 
@@ -313,7 +311,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
             List<Entity.Td> tempTrds = Clone<Entity.Td>(cols);
 
-            bool lastCol = false;
             int col = 0;
             foreach (var cu in cols)
             {
@@ -345,8 +342,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                         w = getWidth(currStyles, width, baseTr, col);
                     }
 
-                    //本列所占矩形
-                    RectangleF rect1 = new RectangleF(0, 0, w, lH);
                     //字号
                     string tsize = "8";
                     if (currStyles != null && currStyles.ContainsKey("font-size"))
@@ -390,39 +385,39 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     }
 
                     //计算高度
-                    string wbGetLineHeightLired = cu.Value;
+                    string cellText = cu.Value;
                     float tdHeight = 0;
-                    if (wbGetLineHeightLired.Contains("<table") && wbGetLineHeightLired.Contains("</table>"))
+                    if (cellText.Contains("<table") && cellText.Contains("</table>"))
                     {
-                        tdHeight = CalTableHeight(g, wbGetLineHeightLired, w);
+                        tdHeight = CalTableHeight(g, cellText, w);
                     }
                     else
                     {
                         //去除script标签
-                        if (wbGetLineHeightLired.Contains("<script") && wbGetLineHeightLired.Contains("</script>"))
+                        if (cellText.Contains("<script") && cellText.Contains("</script>"))
                         {
-                            wbGetLineHeightLired = "";
+                            cellText = "";
                         }
                         int charactersFitted, linesFilled;
                         SizeF size = g.MeasureString(cu.Value, font, new SizeF(w, allowHeight), fmt, out charactersFitted, out linesFilled);
-                        if (wbGetLineHeightLired.Length > charactersFitted)
+                        if (cellText.Length > charactersFitted)
                         {
                             if (size.Height > allowHeight && linesFilled > 1)
                             {
-                                int splitIndex = (int)(((charactersFitted / linesFilled)) * (linesFilled - 1));
-                                tempTrds[col].Value = wbGetLineHeightLired.Substring(0, splitIndex);
-                                splitedTrCols[col].Value = wbGetLineHeightLired.Substring(splitIndex);
+                                int splitIndex = (charactersFitted / linesFilled) * (linesFilled - 1);
+                                tempTrds[col].Value = cellText.Substring(0, splitIndex);
+                                splitedTrCols[col].Value = cellText.Substring(splitIndex);
                             }
                             else
                             {
-                                tempTrds[col].Value = wbGetLineHeightLired.Substring(0, charactersFitted);
-                                splitedTrCols[col].Value = wbGetLineHeightLired.Substring(charactersFitted);
+                                tempTrds[col].Value = cellText.Substring(0, charactersFitted);
+                                splitedTrCols[col].Value = cellText.Substring(charactersFitted);
                             }
                         }
                         else
                         {
                             splitedTrCols[col].Value = "";
-                            tempTrds[col].Value = wbGetLineHeightLired;
+                            tempTrds[col].Value = cellText;
                         }
                     }
 
@@ -713,7 +708,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             && !cu.Value.Contains("</script>")
                         )
                         {
-                            cu.Value = cu.Value.Substring(0, (int)((chactersFitted / ilnesFilled) * (ilnesFilled - 1)));
+                            cu.Value = cu.Value.Substring(0, (chactersFitted / ilnesFilled) * (ilnesFilled - 1));
                         }
                     }
 
@@ -729,9 +724,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     {
                         string htmlStr = cu.Value;
                         Entity.TablePlus tp = new CreateTablePlus().CreateTable(htmlStr);
-                        float tempActTop = actTop;
-                        float tempActLeft = actLeft;
-                        float tempWidth = width;
                         PrintTablePlus ptp = new PrintTablePlus();
                         ptp.pintTableData(g, ref tp, actLeft, actTop, cellWidth, pageHeight - actTop, 0);
                     }
@@ -748,7 +740,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                 if ((indexCol == 1 && (tableBorder == 1 || isTdBoder == 1 || isUpBorder == 1))
                      || (indexCol != 1 && isUpBorder != 0 && isTdBoder != 0))
                 {
-                    g.DrawLine(pen, actLeft, Convert.ToSingle(actTop), actLeft, (actTop + lineHeight));
+                    g.DrawLine(pen, actLeft, actTop, actLeft, (actTop + lineHeight));
                 }
 
                 float lineH = 0;
@@ -926,13 +918,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                             List<Entity.Td> splitedTrds = Clone<Entity.Td>(cols);
                             List<Entity.Td> tempTrds = SplitLineContent(cols, g, width, baseTr, ref splitedTrds, temp, pageLoseHeight);
 
-                            List<string> rowVal11;
-                            drawVLine(tempTrds, g, top, left, width, ref pageLoseHeight, baseTr, out rowVal11, tabBorder, pageHeight, trBoder);
-                            if (rowVal11 != null && rowVal11.Count > 0)
+                            List<string> rowVal;
+                            drawVLine(tempTrds, g, top, left, width, ref pageLoseHeight, baseTr, out rowVal, tabBorder, pageHeight, trBoder);
+                            if (rowVal != null && rowVal.Count > 0)
                             {
-                                rowVal11.Insert(0, tablePage.ToString());
-                                rowVal11.Insert(0, i.ToString());
-                                printedRows.Add(rowVal11);
+                                rowVal.Insert(0, tablePage.ToString());
+                                rowVal.Insert(0, i.ToString());
+                                printedRows.Add(rowVal);
                             }
                             tablePage++;
                             thbf.Rows[i].Cols = splitedTrds;
@@ -1097,12 +1089,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
 
                     if (thbfReal.Rows.Count == 0 && !tablePlus.IsNext)
                     {
-                        Entity.Thbf thbfa = tablePlus.Tfoot;
-                        if (thbfa != null)
+                        Entity.Thbf thbfFt = tablePlus.Tfoot;
+                        if (thbfFt != null)
                         {
-                            List<List<string>> rowVal1 = new List<List<string>>();
-                            tableH = exeTablePrint(g, ref thbfa, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref rowVal1, tablePlus.Border);
-                            if (thbfa.Rows != null && thbfa.Rows.Count > 0)
+                            List<List<string>> footRowVal = new List<List<string>>();
+                            tableH = exeTablePrint(g, ref thbfFt, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref footRowVal, tablePlus.Border);
+                            if (thbfFt.Rows != null && thbfFt.Rows.Count > 0)
                             {
                                 tablePlus.IsNext = true;
                             }
@@ -1121,8 +1113,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
                     Entity.Thbf thbfFt = tablePlus.Tfoot;
                     if (thbfFt != null)
                     {
-                        List<List<string>> rowVal2 = new List<List<string>>();
-                        tableH = exeTablePrint(g, ref thbfFt, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref rowVal2, tablePlus.Border);
+                        List<List<string>> footRowVal = new List<List<string>>();
+                        tableH = exeTablePrint(g, ref thbfFt, left, ref top, width, pageHeight, th, getTrHeight, tableH, ref footRowVal, tablePlus.Border);
                         if (tableH > 0)
                         {
                             //有打印数据时才打印边线
@@ -1342,29 +1334,29 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Processd.htmlTable
             Entity.TablePlus tablePlus = new CreateTablePlus().CreateTable(tableHtml);
             tablePlus.Width = width;
 
-            Entity.Thbf thbf = tablePlus.Thead;
-            if (thbf != null)
+            Entity.Thbf thead = tablePlus.Thead;
+            if (thead != null)
             {
-                foreach (Entity.Tr tr in thbf.Rows)
+                foreach (Entity.Tr tr in thead.Rows)
                 {
                     float minLineHeight = 0;
                     calLineHeight = calLineHeight + getLineHeight(tr.Cols, g, width, tablePlus.BaseTr, out minLineHeight);
                 }
             }
 
-            Entity.Thbf thbf2 = tablePlus.Tbody;
-            if (thbf2 != null)
+            Entity.Thbf tbody = tablePlus.Tbody;
+            if (tbody != null)
             {
-                foreach (Entity.Tr tr in thbf2.Rows)
+                foreach (Entity.Tr tr in tbody.Rows)
                 {
                     float minLineHeight = 0;
                     calLineHeight = calLineHeight + getLineHeight(tr.Cols, g, width, tablePlus.BaseTr, out minLineHeight);
                 }
             }
-            Entity.Thbf thbf3 = tablePlus.Tfoot;
-            if (thbf3 != null)
+            Entity.Thbf tfoot = tablePlus.Tfoot;
+            if (tfoot != null)
             {
-                foreach (Entity.Tr tr in thbf3.Rows)
+                foreach (Entity.Tr tr in tfoot.Rows)
                 {
                     float minLineHeight = 0;
                     calLineHeight = calLineHeight + getLineHeight(tr.Cols, g, width, tablePlus.BaseTr, out minLineHeight);
