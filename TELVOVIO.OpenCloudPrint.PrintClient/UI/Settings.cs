@@ -29,20 +29,20 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
     private void Settings_Load(object sender, EventArgs e)
     {
       LanguageHelper.SetLang(this,typeof(Settings));
-      var m = new DictManager();
-      var exeCfg = m.GetList();
+      var dictMgr = new DictManager();
+      var exeCfg = dictMgr.GetList();
       // With no stored entries every control keeps its designer default: auto startup on,
       // LocalMore, queue size 500, log 7.
       if (exeCfg != null && exeCfg.Count >= 1)
       {
-        foreach (var s1 in exeCfg)
+        foreach (var entry in exeCfg)
         {
           // Entries missing a name or value are not cached. The per-key lookups below query exeCfg
           // directly and still see them.
-          if (string.IsNullOrEmpty(s1.name) || string.IsNullOrEmpty(s1.value))
+          if (string.IsNullOrEmpty(entry.name) || string.IsNullOrEmpty(entry.value))
             continue;
-          string keyStr = s1.name;
-          string value = s1.value;
+          string keyStr = entry.name;
+          string value = entry.value;
           CachUtile.Add(keyStr, value);
         }
         // These read from the cache filled just above, so the loop must run first.
@@ -91,10 +91,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
         {
           checkBoxPauseWhenFailed.Checked = Convert.ToBoolean(pausePrint.value);
         }
-        var autoPdfSigned = exeCfg.Where(s => s.name.Equals(GlobalConstants.ResourceCacheStrategy)).FirstOrDefault();
-        if (autoPdfSigned != null)
+        var cacheStrategyEntry = exeCfg.Where(s => s.name.Equals(GlobalConstants.ResourceCacheStrategy)).FirstOrDefault();
+        if (cacheStrategyEntry != null)
         {
-          switch (autoPdfSigned.value)
+          switch (cacheStrategyEntry.value)
           {
             case "RealTime":
               radioButtonCacheStrategyRealTime.Checked = true;
@@ -119,11 +119,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
     {
       // Each value is written only when it is non-empty and differs from the cached one, so
       // confirming an unchanged dialog writes nothing to storage.
-      string portReverse = numericUpDownLog.Text.Trim();
-      if (!string.IsNullOrEmpty(portReverse) &&
-          portReverse != CachUtile.GetValue("log"))
+      string logDays = numericUpDownLog.Text.Trim();
+      if (!string.IsNullOrEmpty(logDays) &&
+          logDays != CachUtile.GetValue("log"))
       {
-        SetValue("log", portReverse);
+        SetValue("log", logDays);
       }
       string isUseCatch = comboCatch.Text.Trim();
       if (!string.IsNullOrEmpty(isUseCatch) &&
@@ -265,11 +265,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
       }
       else
       {
-        string portReverse = numericUpDownLog.Text.Trim();
-        if (!string.IsNullOrEmpty(portReverse) &&
-            portReverse != CachUtile.GetValue("log"))
+        string logDays = numericUpDownLog.Text.Trim();
+        if (!string.IsNullOrEmpty(logDays) &&
+            logDays != CachUtile.GetValue("log"))
         {
-          SetValue("log", portReverse);
+          SetValue("log", logDays);
         }
         string isUseCatch = comboCatch.Text.Trim();
         if (!string.IsNullOrEmpty(isUseCatch) &&
@@ -316,8 +316,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
 
     private void checkBoxAutoStartup_CheckedChanged(object sender, EventArgs e)
     {
-      var m = new DictManager();
-      var entity = m.GetList().Where(s => s.name.Equals(GlobalConstants.AutoStartup)).FirstOrDefault();
+      var dictMgr = new DictManager();
+      var entity = dictMgr.GetList().Where(s => s.name.Equals(GlobalConstants.AutoStartup)).FirstOrDefault();
       // A missing entry reports failure and leaves the checkbox in its new state.
       if (entity == null)
       {
@@ -328,7 +328,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
       {
         entity.value = "true";
         // The startup registration is only changed after the stored value has been saved.
-        if (m.Update(entity) == false)
+        if (dictMgr.Update(entity) == false)
         {
           this.BeginInvoke(new StatusUpdater(UpdateStatus), new object[] {String.Format("{0}!{1}", resmgr.GetString("SetAutoStartFailed"), DateTime.Now) });
         }
@@ -341,7 +341,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
       else
       {
         entity.value = "false";
-        if (m.Update(entity) == false)
+        if (dictMgr.Update(entity) == false)
         {
           this.BeginInvoke(new StatusUpdater(UpdateStatus), new object[] { String.Format("{0}!{1}", resmgr.GetString("CancelAutoStartFailed"), DateTime.Now) });
         }
