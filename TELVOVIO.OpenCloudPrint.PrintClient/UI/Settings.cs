@@ -41,9 +41,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
           // directly and still see them.
           if (string.IsNullOrEmpty(entry.name) || string.IsNullOrEmpty(entry.value))
             continue;
-          string keyStr = entry.name;
-          string value = entry.value;
-          CachUtile.Add(keyStr, value);
+          CachUtile.Add(entry.name, entry.value);
         }
         // These read from the cache filled just above, so the loop must run first.
         textPort.Text = CachUtile.GetValue("port");
