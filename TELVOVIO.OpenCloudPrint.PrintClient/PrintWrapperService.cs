@@ -123,11 +123,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                             // that handler does its own reporting.
                             if (version == "3")
                             {
-                                var origin = new PrintTelegramV3Handler(J_telegram, sessionId)
+                                var v3Handler = new PrintTelegramV3Handler(J_telegram, sessionId)
                                 {
                                     logEntity = printLog
                                 };
-                                origin.Run();
+                                v3Handler.Run();
                                 continue;
                             }
                             #endregion
@@ -163,7 +163,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                     JToken printData = J_telegram["printData"];
                                     if (!string.IsNullOrEmpty(operators) && !string.IsNullOrEmpty(appkey) && !string.IsNullOrEmpty(taskID) && outputConfig != null)
                                     {
-                                        string Exception = "";
+                                        string missingFields = "";
                                         try
                                         {
                                             // Each missing field name is added with a leading
@@ -171,12 +171,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                             // text "401" thrown below is how the handler tells
                                             // this case apart.
                                             if (string.IsNullOrEmpty(templateCode))
-                                                Exception += ",templateCode";
+                                                missingFields += ",templateCode";
                                             if (printData == null)
-                                                Exception += ",printData";
+                                                missingFields += ",printData";
                                             if (outputConfig == null)
-                                                Exception += ",outputConfig";
-                                            if (!string.IsNullOrEmpty(Exception))
+                                                missingFields += ",outputConfig";
+                                            if (!string.IsNullOrEmpty(missingFields))
                                                 throw new System.Exception("401");
 
                                             // One request fans out into one print per output
@@ -203,9 +203,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                                 // Parsing the telegram again gives each output entry
                                                 // its own copy, so J_telegram stays unchanged while
                                                 // its outputConfig is being enumerated.
-                                                JObject objtmp = (JObject)JsonConvert.DeserializeObject(telegram);
-                                                objtmp["outputConfig"] = outputConfigType;
-                                                reponseMsg = PrintTaskDistribute(taskID, sessionId, objtmp, ref printLog);
+                                                JObject outputTelegram = (JObject)JsonConvert.DeserializeObject(telegram);
+                                                outputTelegram["outputConfig"] = outputConfigType;
+                                                reponseMsg = PrintTaskDistribute(taskID, sessionId, outputTelegram, ref printLog);
                                             }
                                         }
                                         catch (Exception ex)
@@ -220,7 +220,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                             {
                                                 case "401":
                                                     ret_code = 401;
-                                                    msg = string.Format(ReponseCodeV3Internal.ResponseMessageByCode(401), Exception);
+                                                    msg = string.Format(ReponseCodeV3Internal.ResponseMessageByCode(401), missingFields);
                                                     break;
                                                 default:
                                                     msg = ReponseCodeV3Internal.ResponseMessageByCode(500);
