@@ -238,14 +238,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                         //查找执行任务时产生的任务
                         var printJob = new PrintJobManager().GetList().Where(s => s.job_id == responseKey).OrderByDescending(a => a.id).FirstOrDefault();
-                        if (printJob != null && bpsc.response_status != "502")
+                        if (printJob != null && bpsc.response_status != PrintTypes.RETURN_TASKID_DUPLICATE)
                         {
                             mediator?.Publish(new PrintJobNotification()
                             {
                                 OperationType = "update",
                                 JobID = printJob.job_id,
                                 ID = printJob.id,
-                                Status = 3,
+                                Status = (int)PrintJobStatus.Failure,
                                 PrintName = printJob.print_name,
                                 Num = printJob.num,
                                 CreateTime = printJob.create_time,
@@ -260,7 +260,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                             {
                                 OperationType = "insert",
                                 JobID = responseKey,
-                                Status = 3,
+                                Status = (int)PrintJobStatus.Failure,
                                 PrintName = printName,
                                 Num = bpsc.RequestDataCount,
                                 CreateTime = DateTime.Now,

@@ -214,16 +214,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                             // taskID and code 401 or 500, and are not rethrown.
                                             // The outer handler with its infotype mapping
                                             // therefore does not run for them.
-                                            var ret_code = 500;
+                                            var ret_code = ReponseCodeV3Internal.UnknownError;
                                             var msg = ex.Message;
                                             switch (msg)
                                             {
                                                 case "401":
-                                                    ret_code = 401;
-                                                    msg = string.Format(ReponseCodeV3Internal.ResponseMessageByCode(401), missingFields);
+                                                    ret_code = ReponseCodeV3Internal.WrongTelegram;
+                                                    msg = string.Format(ReponseCodeV3Internal.ResponseMessageByCode(ReponseCodeV3Internal.WrongTelegram), missingFields);
                                                     break;
                                                 default:
-                                                    msg = ReponseCodeV3Internal.ResponseMessageByCode(500);
+                                                    msg = ReponseCodeV3Internal.ResponseMessageByCode(ReponseCodeV3Internal.UnknownError);
                                                     break;
                                             }
                                             logger.Error("RCV3:" + ex.Message);
@@ -365,7 +365,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                                 bpsc.PJN.JobID = key;
                                 bpsc.PJN.Note = PrintTypes.ResponseMessageByCode(returnErrorEntity.ReturnErrorCode);
-                                bpsc.PJN.Status = 3;
+                                bpsc.PJN.Status = (int)PrintJobStatus.Failure;
                                 bpsc.PJN.CreateTime = DateTime.Now;
                                 bpsc.response_status = returnErrorEntity.ReturnErrorCode;
                                 publisher?.Publish(bpsc.PJN);
