@@ -56,7 +56,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             Stopwatch watch;
             //打印日志模型
             PrintLog log;
-            JObject cachMsg;
             //中介者
             IMediator mediator;
             //返回给客户端的响应对象
@@ -119,8 +118,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                     log.SessionID = SessionID;
                     log.Key = responseKey;
 
-
-                    cachMsg = new JObject();
 
                     //中介者
                     mediator = IOC.MediatorContainer.MediatRContainer.Container.Resolve<IMediator>();

@@ -102,7 +102,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                             var telegram = info.Telegram;
 
-                            telegramID = (info as TelegramContext).TelegramId;
+                            telegramID = info.TelegramId;
                             printLog.TelegramContent = telegram;
                             // The literal "undefined" is rejected along with empty input, because
                             // that is the text a script sends when it passes an unset value.
