@@ -193,9 +193,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                 case "7":
                     NewMsg["orderType"] = "SET_DefaultPrinter";
                     string printName = jmsg["printName"]?.ToString();
-                    JObject pp = new JObject();
-                    pp["printName"] = printName;
-                    NewMsg.Add("parameters", pp);
+                    JObject parameters = new JObject();
+                    parameters["printName"] = printName;
+                    NewMsg.Add("parameters", parameters);
                     break;
                 case "8":
                     NewMsg["orderType"] = "GET_CPUSerialNum";
@@ -214,8 +214,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             string printName = jmsg["printName"]?.ToString();
             string tempUrl = jmsg["tempUrl"]?.ToString();
 
-            JObject p = new JObject();
-            p["printData"] = printData;
+            JObject parameters = new JObject();
+            parameters["printData"] = printData;
             if (string.IsNullOrEmpty(tempUrl))
             {
                      newMsg["version"] = "7";
@@ -232,8 +232,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                 }
                     
             }
-            p["tempUrl"] = tempUrl;
-            p["printName"] = printName;
+            parameters["tempUrl"] = tempUrl;
+            parameters["printName"] = printName;
 
             //convert to new json array,fix the duplicate data exception
             JArray jArray = new JArray();
@@ -241,8 +241,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             {
                 jArray.Add(jToken);
             }
-            p["printData"] = jArray;
-            newMsg.Add("parameters", p);
+            parameters["printData"] = jArray;
+            newMsg.Add("parameters", parameters);
             return newMsg;
         }
 
