@@ -132,12 +132,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                             }
                             #endregion
 
-                            Stopwatch sp = new Stopwatch();
+                            Stopwatch stopwatch = new Stopwatch();
                             #region 解析判断请求格式
                             try
                             {
-                                sp = new Stopwatch();
-                                sp.Start();
+                                stopwatch = new Stopwatch();
+                                stopwatch.Start();
 
                                 key = J_telegram["key"]?.ToString();
                                 // With no key, one is made from a 32-character hex GUID plus a
@@ -302,8 +302,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                 }
                                 // Duration is set only when the item completes without an
                                 // exception, so failed items keep the default.
-                                sp.Stop();
-                                printLog.Duration = sp.ElapsedMilliseconds;
+                                stopwatch.Stop();
+                                printLog.Duration = stopwatch.ElapsedMilliseconds;
                             }
                             catch (Exception e1)
                             {
