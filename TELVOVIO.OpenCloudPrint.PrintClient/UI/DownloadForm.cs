@@ -81,16 +81,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
             catch (Exception ex)
             {
                 logger.Error(ex);
-                TextBox lbVersion = new TextBox();
-                lbVersion.Text = "网络请求错误，请检查网络是否可以ping通【http://print-update.example】";
-                lbVersion.Location = new Point(20, 15);
-                lbVersion.Width = this.Width - 50;
-                lbVersion.AutoSize = false;       //关键属性, 用于改变控件的大小  
-                lbVersion.Height = this.Height -100;
-                lbVersion.BorderStyle = BorderStyle.FixedSingle;
-                lbVersion.Multiline = true;
-                lbVersion.TextAlign = HorizontalAlignment.Center;
-                Controls.Add(lbVersion);
+                TextBox errorBox = new TextBox();
+                errorBox.Text = "网络请求错误，请检查网络是否可以ping通【http://print-update.example】";
+                errorBox.Location = new Point(20, 15);
+                errorBox.Width = this.Width - 50;
+                errorBox.AutoSize = false;       //关键属性, 用于改变控件的大小  
+                errorBox.Height = this.Height -100;
+                errorBox.BorderStyle = BorderStyle.FixedSingle;
+                errorBox.Multiline = true;
+                errorBox.TextAlign = HorizontalAlignment.Center;
+                Controls.Add(errorBox);
             }
 
         }
