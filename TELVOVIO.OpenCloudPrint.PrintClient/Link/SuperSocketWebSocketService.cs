@@ -41,7 +41,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
         {
             await Task.Factory.StartNew(() =>
             {
-                var serclinfig = new ServerConfig()
+                var serverConfig = new ServerConfig()
                 {
                     Port = Port,
                     MaxRequestLength = 1024000,
@@ -49,7 +49,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Link
                 };
 
                 webSocketServer = new WebSocketServer();
-                webSocketServer.Setup(serclinfig, null, null);
+                webSocketServer.Setup(serverConfig, null, null);
                 webSocketServer.Start();
 
                 webSocketServer.NewMessageReceived += async (session, value) =>
