@@ -135,10 +135,10 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
             else
             {
                 //匹配单位
-                Regex sWhite = new Regex("cm|mm|px|inch");
-                if (sWhite.IsMatch(data))
+                Regex unitRegex = new Regex("cm|mm|px|inch");
+                if (unitRegex.IsMatch(data))
                 {
-                    MatchCollection collection = sWhite.Matches(data);
+                    MatchCollection collection = unitRegex.Matches(data);
                     if (collection.Count > 1)
                     {
                         throw new System.ApplicationException(data + "存在多个单位字符，请检长度单位信息。");
