@@ -72,9 +72,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.UI
                 para.Add("parameters", parameters);
 
 
-                TextViewerWin f = (TextViewerWin)Owner;
-                f.txtText.Text = para.ToString();
-                f.txtMsg.Text ="";
+                TextViewerWin textViewer = (TextViewerWin)Owner;
+                textViewer.txtText.Text = para.ToString();
+                textViewer.txtMsg.Text ="";
                 this.Close();
             }
             catch (Exception ex)
