@@ -25,12 +25,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Common
         public string content { get { return Content; } set { Content = value; } }
         [JsonProperty("detailinfo", Order = 7)]
         public JObject detailinfo { get { return DetailInfo; } set { DetailInfo = value; } }
-        /// <summary>
-        /// Serialized as "maskinfo" even though the property is named haskCode. The JSON name is
-        /// what receivers see.
-        /// </summary>
         [JsonProperty("maskinfo", Order = 8)]
-        public string haskCode { get { return MaskInfo; } set { MaskInfo = value; } }
+        public string maskinfo { get { return MaskInfo; } set { MaskInfo = value; } }
 
         private string Code;
         private string Success;
