@@ -56,7 +56,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
             Stopwatch watch;
             //打印日志模型
             PrintLog log;
-            JObject cachMsg;
             //中介者
             IMediator mediator;
             //返回给客户端的响应对象
@@ -119,8 +118,6 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                     log.SessionID = SessionID;
                     log.Key = responseKey;
 
-
-                    cachMsg = new JObject();
 
                     //中介者
                     mediator = IOC.MediatorContainer.MediatRContainer.Container.Resolve<IMediator>();
@@ -238,14 +235,14 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                         //查找执行任务时产生的任务
                         var printJob = new PrintJobManager().GetList().Where(s => s.job_id == responseKey).OrderByDescending(a => a.id).FirstOrDefault();
-                        if (printJob != null && bpsc.response_status != "502")
+                        if (printJob != null && bpsc.response_status != PrintTypes.RETURN_TASKID_DUPLICATE)
                         {
                             mediator?.Publish(new PrintJobNotification()
                             {
                                 OperationType = "update",
                                 JobID = printJob.job_id,
                                 ID = printJob.id,
-                                Status = 3,
+                                Status = (int)PrintJobStatus.Failure,
                                 PrintName = printJob.print_name,
                                 Num = printJob.num,
                                 CreateTime = printJob.create_time,
@@ -260,7 +257,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                             {
                                 OperationType = "insert",
                                 JobID = responseKey,
-                                Status = 3,
+                                Status = (int)PrintJobStatus.Failure,
                                 PrintName = printName,
                                 Num = bpsc.RequestDataCount,
                                 CreateTime = DateTime.Now,

@@ -102,7 +102,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                             var telegram = info.Telegram;
 
-                            telegramID = (info as TelegramContext).TelegramId;
+                            telegramID = info.TelegramId;
                             printLog.TelegramContent = telegram;
                             // The literal "undefined" is rejected along with empty input, because
                             // that is the text a script sends when it passes an unset value.
@@ -123,21 +123,21 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                             // that handler does its own reporting.
                             if (version == "3")
                             {
-                                var origin = new PrintTelegramV3Handler(J_telegram, sessionId)
+                                var v3Handler = new PrintTelegramV3Handler(J_telegram, sessionId)
                                 {
                                     logEntity = printLog
                                 };
-                                origin.Run();
+                                v3Handler.Run();
                                 continue;
                             }
                             #endregion
 
-                            Stopwatch sp = new Stopwatch();
+                            Stopwatch stopwatch = new Stopwatch();
                             #region 解析判断请求格式
                             try
                             {
-                                sp = new Stopwatch();
-                                sp.Start();
+                                stopwatch = new Stopwatch();
+                                stopwatch.Start();
 
                                 key = J_telegram["key"]?.ToString();
                                 // With no key, one is made from a 32-character hex GUID plus a
@@ -163,7 +163,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                     JToken printData = J_telegram["printData"];
                                     if (!string.IsNullOrEmpty(operators) && !string.IsNullOrEmpty(appkey) && !string.IsNullOrEmpty(taskID) && outputConfig != null)
                                     {
-                                        string Exception = "";
+                                        string missingFields = "";
                                         try
                                         {
                                             // Each missing field name is added with a leading
@@ -171,12 +171,12 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                             // text "401" thrown below is how the handler tells
                                             // this case apart.
                                             if (string.IsNullOrEmpty(templateCode))
-                                                Exception += ",templateCode";
+                                                missingFields += ",templateCode";
                                             if (printData == null)
-                                                Exception += ",printData";
+                                                missingFields += ",printData";
                                             if (outputConfig == null)
-                                                Exception += ",outputConfig";
-                                            if (!string.IsNullOrEmpty(Exception))
+                                                missingFields += ",outputConfig";
+                                            if (!string.IsNullOrEmpty(missingFields))
                                                 throw new System.Exception("401");
 
                                             // One request fans out into one print per output
@@ -203,9 +203,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                                 // Parsing the telegram again gives each output entry
                                                 // its own copy, so J_telegram stays unchanged while
                                                 // its outputConfig is being enumerated.
-                                                JObject objtmp = (JObject)JsonConvert.DeserializeObject(telegram);
-                                                objtmp["outputConfig"] = outputConfigType;
-                                                reponseMsg = PrintTaskDistribute(taskID, sessionId, objtmp, ref printLog);
+                                                JObject outputTelegram = (JObject)JsonConvert.DeserializeObject(telegram);
+                                                outputTelegram["outputConfig"] = outputConfigType;
+                                                reponseMsg = PrintTaskDistribute(taskID, sessionId, outputTelegram, ref printLog);
                                             }
                                         }
                                         catch (Exception ex)
@@ -214,16 +214,16 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                             // taskID and code 401 or 500, and are not rethrown.
                                             // The outer handler with its infotype mapping
                                             // therefore does not run for them.
-                                            var ret_code = 500;
+                                            var ret_code = ReponseCodeV3Internal.UnknownError;
                                             var msg = ex.Message;
                                             switch (msg)
                                             {
                                                 case "401":
-                                                    ret_code = 401;
-                                                    msg = string.Format(ReponseCodeV3Internal.ResponseMessageByCode(401), Exception);
+                                                    ret_code = ReponseCodeV3Internal.WrongTelegram;
+                                                    msg = string.Format(ReponseCodeV3Internal.ResponseMessageByCode(ReponseCodeV3Internal.WrongTelegram), missingFields);
                                                     break;
                                                 default:
-                                                    msg = ReponseCodeV3Internal.ResponseMessageByCode(500);
+                                                    msg = ReponseCodeV3Internal.ResponseMessageByCode(ReponseCodeV3Internal.UnknownError);
                                                     break;
                                             }
                                             logger.Error("RCV3:" + ex.Message);
@@ -302,8 +302,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
                                 }
                                 // Duration is set only when the item completes without an
                                 // exception, so failed items keep the default.
-                                sp.Stop();
-                                printLog.Duration = sp.ElapsedMilliseconds;
+                                stopwatch.Stop();
+                                printLog.Duration = stopwatch.ElapsedMilliseconds;
                             }
                             catch (Exception e1)
                             {
@@ -365,7 +365,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient
 
                                 bpsc.PJN.JobID = key;
                                 bpsc.PJN.Note = PrintTypes.ResponseMessageByCode(returnErrorEntity.ReturnErrorCode);
-                                bpsc.PJN.Status = 3;
+                                bpsc.PJN.Status = (int)PrintJobStatus.Failure;
                                 bpsc.PJN.CreateTime = DateTime.Now;
                                 bpsc.response_status = returnErrorEntity.ReturnErrorCode;
                                 publisher?.Publish(bpsc.PJN);
