@@ -87,7 +87,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             reTry = 0;
             while (true)
             {
-                il = 0;
+                pageIndex = 0;
                 listTablePlus.Clear();
                 listJtable.Clear();
                 try
@@ -104,11 +104,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         }
 
         /// <summary>
-        /// Draws the first page of the current document (il).
+        /// Draws the first page of the current document (pageIndex).
         /// </summary>
         public override void excutePrintData(Graphics g, int isPrintLight)
         {
-            PrintData((JObject)pages[il], g, isPrintLight, 1);
+            PrintData((JObject)pages[pageIndex], g, isPrintLight, 1);
         }
 
         /// <summary>
@@ -127,8 +127,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         public override void docToPrint_PrintPage(object sender, PrintPageEventArgs e)
         {
             excutePrintData(e.Graphics, 1);
-            il++;
-            e.HasMorePages = il < pageSize;
+            pageIndex++;
+            e.HasMorePages = pageIndex < pageSize;
         }
     }
 }

@@ -19,7 +19,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         private float y_width;
         private float y_height;
         PrintDocument docToPrint = new PrintDocument();
-        private int il = 1;
+        private int pageIndex = 1;
         private int pageSize = 1;
         private String jobId = "";
         private String printer = "";
@@ -77,7 +77,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         {
             // The "printing" status (1) is written once, on the first page, on its own thread so
             // the database and callback do not hold up rendering.
-            if (il == 1)
+            if (pageIndex == 1)
             {
                 System.Threading.Thread thread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(UpdateDB));
                 thread.SetApartmentState(System.Threading.ApartmentState.STA);
@@ -87,7 +87,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             try
             {
                 var rp = new ProcessReport();
-                rp.excutePrintData(e.Graphics, (JObject)arrays[il - 1], y_width, y_height);
+                rp.excutePrintData(e.Graphics, (JObject)arrays[pageIndex - 1], y_width, y_height);
             }
             catch (Exception ex)
             {
@@ -96,8 +96,8 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                 UpdateDB("3");
                 logger.Error(ex.Message);
             }
-            il++;
-            if (il > pageSize)
+            pageIndex++;
+            if (pageIndex > pageSize)
                 e.HasMorePages = false;
         }
 

@@ -22,7 +22,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
 
         public override void docToPrint_PrintPage(object sender, PrintPageEventArgs e)
         {
-            logger.Info(string.Format("Document page [{0}] render...", il + 1));
+            logger.Info(string.Format("Document page [{0}] render...", pageIndex + 1));
             // Every page starts as "more to come"; only the end check below (or a render failure)
             // clears it, so a return before that check would make the spooler ask for another
             // page.
@@ -31,13 +31,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             {
                 #region 处理打印，如果没有表格，就不需要设置页眉页脚
                 // With no table left to carry, the whole job is one page: the task counters are
-                // pinned to 1 and il moves on, so the end check stops once il reaches pageSize.
+                // pinned to 1 and pageIndex moves on, so the end check stops once pageIndex reaches pageSize.
                 if (listTablePlus.Count < 1 && listJtable.Count < 1)
                 {
                     printTaskPageSize = 1;
                     printTaskCurrentPage = 1;
                     excutePrintData(e.Graphics, 1);
-                    il = il + 1;
+                    pageIndex = pageIndex + 1;
                 }
                 else
                 {
@@ -59,7 +59,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         {
                             Key = this.key ?? "",
                             IsPrintLight = 1,
-                            CurrentPage = il,
+                            CurrentPage = pageIndex,
                             PageCount = pageSize,
                             PageWidth = y_width,
                             PageHeight = y_height,
@@ -86,7 +86,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             {
                                 Key = this.key ?? "",
                                 IsPrintLight = 1,
-                                CurrentPage = il,
+                                CurrentPage = pageIndex,
                                 PageCount = pageSize,
                                 PageWidth = y_width,
                                 PageHeight = y_height,
@@ -178,7 +178,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                             {
                                                 Key = this.key,
                                                 IsPrintLight = 1,
-                                                CurrentPage = il,
+                                                CurrentPage = pageIndex,
                                                 PageCount = pageSize,
                                                 PageWidth = y_width,
                                                 PageHeight = y_height,
@@ -231,7 +231,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 {
                                     Key = this.key,
                                     IsPrintLight = 1,
-                                    CurrentPage = il,
+                                    CurrentPage = pageIndex,
                                     PageCount = pageSize,
                                     PageWidth = y_width,
                                     PageHeight = y_height,
@@ -286,7 +286,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             {
                                 Key = this.key,
                                 IsPrintLight = 1,
-                                CurrentPage = il,
+                                CurrentPage = pageIndex,
                                 PageCount = pageSize,
                                 PageWidth = y_width,
                                 PageHeight = y_height,
@@ -325,7 +325,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             }
             // Past the template's page count, pageFilter "1" keeps printing while any table still
             // has rows; in every other case the job ends.
-            if (il >= pageSize)
+            if (pageIndex >= pageSize)
             {
                 // pageFilter "1"继续打印表格 "0"不继续打印
                 if (pageFilter == "1" && (listTablePlus.Count > 0 || listJtable.Count > 0))

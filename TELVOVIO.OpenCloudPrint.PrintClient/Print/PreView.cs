@@ -147,7 +147,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         foreach (JObject childrenItem in basePrintService.PageHeader.children)
                         {
                             var itemType = childrenItem["type"].ToString();
-                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.pageIndex, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                         }
                     }
 
@@ -158,7 +158,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                         foreach (JObject childrenItem in basePrintService.PageFooter.children)
                         {
                             var itemType = childrenItem["type"].ToString();
-                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, childrenItem, new Elements.Bases.PageEntity() { Key = key ?? "", IsPrintLight = 1, CurrentPage = basePrintService.pageIndex, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                         }
                     }
 
@@ -173,7 +173,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                             if (PrintItemDictMap.ElementDrawerDict.ContainsKey(itemType.ToLower()))
                             {
                                 SettingUtil.DebugLogRecord($"【{key}】fix item type=\"{itemType}\" ");
-                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[itemType.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.pageIndex, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                             }
                         }
                         catch (Exception ex)
@@ -247,7 +247,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                     jTablePlus.ItemBelowTable.Remove(item);
                                     continue;
                                 }
-                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[jsonItemType.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity });
+                                GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict[jsonItemType.ToLower()], g_next, item, new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.pageIndex, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity });
                                 jTablePlus.ItemBelowTable.Remove(item);
                             }
                         }
@@ -292,7 +292,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
                                 }
                             }
 
-                            var rest = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], g_next, basePrintService.listJtable[i], new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.il, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
+                            var rest = GraphicsElementLocator.ExecuteRenderGraphicsElement(PrintItemDictMap.ElementDrawerDict["jtable"], g_next, basePrintService.listJtable[i], new Elements.Bases.PageEntity() { Key = key, IsPrintLight = 1, CurrentPage = basePrintService.pageIndex, PageCount = basePrintService.pageSize, PageWidth = basePrintService.y_width, PageHeight = basePrintService.y_height, OffsetX = basePrintService.x_offset, OffsetY = basePrintService.y_offset, WaterOpacity = basePrintService.WaterOpacity, logoTop = basePrintService.logoTop, logoBottom = basePrintService.logoBottom, CurrentTaskPageCount = basePrintService.printTaskPageSize, CurrentTaskPageScript = basePrintService.printTaskCurrentPage });
                             // A non-null result holds the rows still left for the next page. Null
                             // means the table is done, and the entry is removed below.
                             if (rest != null)

@@ -43,7 +43,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         /// <summary>
         /// Documents finished so far, so while a document's first page is drawn, its index.
         /// </summary>
-        public int il = 0;
+        public int pageIndex = 0;
 
         /// <summary>
         /// Documents of the job.
@@ -102,7 +102,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
         protected abstract void SetPageFooter(JObject footer);
 
         /// <summary>
-        /// Draws the first page of the current document (il) and queues what goes on.
+        /// Draws the first page of the current document (pageIndex) and queues what goes on.
         /// </summary>
         public abstract void excutePrintData(Graphics g, int isPrintLight);
 
@@ -322,7 +322,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print
             {
                 Key = RenderKey ?? "",
                 IsPrintLight = isPrintLight,
-                CurrentPage = il,
+                CurrentPage = pageIndex,
                 PageCount = pageSize,
                 PageWidth = PageWidth,
                 PageHeight = PageHeight,

@@ -65,7 +65,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
         {
             documents = printDocuments;
             pageSize = documents.Count;
-            il = 0;
+            pageIndex = 0;
             if (string.IsNullOrEmpty(printer))
             {
                 printer = new System.Drawing.Printing.PrinterSettings().PrinterName;
@@ -81,7 +81,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                 logger.Error("==Print error==" + Environment.NewLine + requestId + Environment.NewLine + ex);
                 string code = ex.Message.StartsWith("JDE") ? ex.Message.Split(':')[0] : "JDE2000000";
                 string message = "[" + code + "] " + (ex.InnerException ?? ex).Message;
-                for (int i = Math.Min(il, pageSize); i < pageSize; i++)
+                for (int i = Math.Min(pageIndex, pageSize); i < pageSize; i++)
                 {
                     string documentId = Document(i).documentId;
                     if (rdrList.Any(r => r.documentId == documentId)) continue;
@@ -97,11 +97,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
         }
 
         /// <summary>
-        /// Draws the first page of the current document (il).
+        /// Draws the first page of the current document (pageIndex).
         /// </summary>
         public override void excutePrintData(Graphics g, int isPrintLight)
         {
-            DocumentContentEntity document = Document(il);
+            DocumentContentEntity document = Document(pageIndex);
             _documentId = document.documentId;
             RenderDocument(document.documentItems ?? new JArray(), g, isPrintLight);
         }

@@ -41,7 +41,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
         public string GetRenderImageBase64Data()
         {
             pageSize = documents.Count;
-            il = 0;
+            pageIndex = 0;
             if (!string.IsNullOrEmpty(printer))
             {
                 UsePrintOptions(0, 0);

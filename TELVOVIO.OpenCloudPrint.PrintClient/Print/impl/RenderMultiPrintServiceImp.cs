@@ -24,7 +24,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
         /// <param name="e"></param>
         public override void docToPrint_PrintPage(object sender, PrintPageEventArgs e)
         {
-            logger.Info($"Document page [{il + 1}] render...");
+            logger.Info($"Document page [{pageIndex + 1}] render...");
             // More pages are assumed by default. Only the end-of-job check below or the outer
             // catch clears this flag, so every path that returns early leaves the job running.
             e.HasMorePages = true;
@@ -32,13 +32,13 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
             try
             {
                 // With no split tables, the whole page is drawn in one call as task page 1 of 1,
-                // and il advances here. The table branch below does not change il.
+                // and pageIndex advances here. The table branch below does not change pageIndex.
                 if (listTablePlus.Count < 1 && listJtable.Count < 1)
                 {
                     printTaskPageSize = 1;
                     printTaskCurrentPage = 1;
                     excutePrintData(e.Graphics, 1);
-                    il++;
+                    pageIndex++;
                 }
                 else
                 {
@@ -55,7 +55,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                             {
                                 Key = requestId + '-' + _documentId,
                                 IsPrintLight = 1,
-                                CurrentPage = il,
+                                CurrentPage = pageIndex,
                                 PageCount = pageSize,
                                 PageWidth = documentWidth,
                                 PageHeight = documentHeight,
@@ -80,7 +80,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                             {
                                 Key = requestId + '-' + _documentId,
                                 IsPrintLight = 1,
-                                CurrentPage = il,
+                                CurrentPage = pageIndex,
                                 PageCount = pageSize,
                                 PageWidth = documentWidth,
                                 PageHeight = documentHeight,
@@ -170,7 +170,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                             {
                                                 Key = requestId + '-' + _documentId,
                                                 IsPrintLight = 1,
-                                                CurrentPage = il,
+                                                CurrentPage = pageIndex,
                                                 PageCount = pageSize,
                                                 PageWidth = documentWidth,
                                                 PageHeight = documentHeight,
@@ -221,7 +221,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                                 {
                                     Key = requestId + '-' + _documentId,
                                     IsPrintLight = 1,
-                                    CurrentPage = il,
+                                    CurrentPage = pageIndex,
                                     PageCount = pageSize,
                                     PageWidth = documentWidth,
                                     PageHeight = documentHeight,
@@ -285,7 +285,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                             {
                                 Key = requestId + '-' + _documentId,
                                 IsPrintLight = 1,
-                                CurrentPage = il,
+                                CurrentPage = pageIndex,
                                 PageCount = pageSize,
                                 PageWidth = documentWidth,
                                 PageHeight = documentHeight,
@@ -326,7 +326,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
             // Once the page counter reaches pageSize, the job ends. The exception is pageFilter
             // "1": there, printing continues past pageSize while any TablePlus or jtable still has
             // rows or below-table items pending.
-            if (il >= pageSize)
+            if (pageIndex >= pageSize)
             {
                 if (pageFilter == "1")
                 {

@@ -25,7 +25,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
             e.HasMorePages = true;
             try
             {
-                if (il == 0)
+                if (pageIndex == 0)
                 {
                     excutePrintData(e.Graphics, 1);
                 }
@@ -63,7 +63,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                 e.HasMorePages = false;
             }
 
-            il++;
+            pageIndex++;
 
 
 
@@ -91,11 +91,11 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
             {
                 flag = 2;
             }
-            else if (il == 0)
+            else if (pageIndex == 0)
             {
                 flag = 0;
             }
-            else if (il == (perRows.Count - 1))
+            else if (pageIndex == (perRows.Count - 1))
             {
                 flag = 1;
             }

@@ -27,7 +27,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
             e.HasMorePages = true;
             try
             {
-                if (il == 0)
+                if (pageIndex == 0)
                 {
                     excutePrintData(e.Graphics, 0);
                 }
@@ -65,9 +65,9 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
                 logger.Error(key + "==打印异常==\n" + ex.Message);
             }
 
-            il++;
+            pageIndex++;
 
-            if (il < pageSize) return;
+            if (pageIndex < pageSize) return;
             e.HasMorePages = false;
         }
 
@@ -77,7 +77,7 @@ namespace TELVOVIO.OpenCloudPrint.PrintClient.Print.impl
             string x = ja["left"].ToString();
             string width = ja["width"].ToString();
 
-            g.DrawImage((Image)bs[il], Convert.ToInt32(x), Convert.ToInt32(y));
+            g.DrawImage((Image)bs[pageIndex], Convert.ToInt32(x), Convert.ToInt32(y));
         }
     }
 }
